@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
-using TallenorPlay;
+using ZenmeNia;
 
 public class BannerItemData
 {

@@ -15,9 +15,13 @@ public class BannersManager : GameView {
 	protected override void AddListeners ()
 	{
 		base.AddListeners ();
+		PsdkSingleton<PsdkEventSystem>.Instance.onBannerShownEvent += onBannerShownEvent;
+		PsdkSingleton<PsdkEventSystem>.Instance.onBannerHiddenEvent += onBannerHiddenEvent;
 	}
 	protected override void RemoveListeners ()
 	{
+		PsdkSingleton<PsdkEventSystem>.Instance.onBannerShownEvent -= onBannerShownEvent;
+		PsdkSingleton<PsdkEventSystem>.Instance.onBannerHiddenEvent -= onBannerHiddenEvent;
         base.RemoveListeners ();
 	}
 	public void ShowBanners()
@@ -86,7 +90,7 @@ public class BannersManager : GameView {
 	}
 
 	/// <summary>
-	/// The result is dpi / 160, e.g. 480 dpi gives 3; a dpi of 0 gives a scale of 0.
+	/// The result is dpi / 160, e.g. 480 dpi gives 3; a dpi of 0 gives the default 2.
 	/// </summary>
 	public float getBannersScale(){
 		
@@ -96,7 +100,6 @@ public class BannersManager : GameView {
 		{
 			scale = Screen.dpi / 160f;
 		}
-		scale = Screen.dpi / 160f;
 		return scale;
 	}
 }

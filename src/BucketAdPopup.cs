@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using TallenorPlay;
+using ZenmeNia;
 using TallenorPlayer;
 
 using strange.extensions.context.impl;

@@ -1,4 +1,4 @@
-using TallenorPlay;
+using ZenmeNia;
 using Game;
 using System;
 using System.Collections;

@@ -209,7 +209,7 @@ public class PaintingPaletteControl : GameView
 							// with state Normal marks it done, and the remaining count for that
 							// colour is reduced.
 							if (tVoxelTry.Value.Equals (mCurButton.data.colorIndex)) {
-								if (tVoxelTry.ColorState != VoxelColorState.Normal) {
+								if (tVoxelTry.ColorState == VoxelColorState.Normal) {
 									break;
 								}
 								tVoxelTry.Color = tVoxelTry.OriginColor;

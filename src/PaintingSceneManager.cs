@@ -151,6 +151,7 @@ public class PaintingSceneManager : GameGenericSceneBase
         StartCoroutine(GlobalData.StartDownloadVoxelText(LoadVoxel));
         
         yield return InitVoxelUI();
+        StartCoroutine(ShowContunuesColoring());
         pInitFinishSignal.Dispatch(true);
         StartCoroutine(ShowVidePopup());
         GlobalData.showBannerAdsSignal.Dispatch(true);

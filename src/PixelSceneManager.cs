@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TallenorPlay;
+using ZenmeNia;
 using System.IO;
 using System;
 using LitJson;
@@ -81,7 +81,7 @@ public class PixelSceneManager : GameGenericSceneBase
 					PlayCompleteTipParticel ();
 				}
 				break;
-			case PixelDrawMode.DrawPixcel:
+			case PixelDrawMode.Draw:
 				if (isSurpriseImage && mainCam.orthographicSize > 8f)
 				{
 					zoomInPlayed = false;
@@ -830,7 +830,7 @@ public class PixelSceneManager : GameGenericSceneBase
 		this.enablePaint = false;
 		Color pFindColor = pQuad.correctColor;
 		List<PixelQuad> pAvailableQuads = new List<PixelQuad>{ pQuad };
-		haveFoundQuads = new List<int>(pQuad.id);
+		haveFoundQuads = new List<int> { pQuad.id };
 		// The fill spreads outward one ring per pass and pauses two frames between rings so it can
 		// be seen spreading. Chunks are redrawn once per ring instead of once per cell.
 		while (pAvailableQuads.Count > 0) {

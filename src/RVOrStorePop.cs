@@ -5,7 +5,7 @@ using System.Collections;
 using UnityEngine.UI;
 using TabTale;
 using TabTale.Publishing;
-using TallenorPlay;
+using ZenmeNia;
 using Game;
 
 
@@ -208,7 +208,7 @@ public class RVOrStorePop : GameGenericPopupBase
 	/// Any successful purchase closes the popup, since the artwork no longer needs unlocking.
 	/// </summary>
 	private void OnPurchaseDoneEvent(PurchaseIAPResult pRes) {
-		if (pRes.result == EventProcessingState.Success) {
+		if (pRes.result == PurchaseResult.Successful) {
 			Debug.LogError ("1");
 			CloseBtnClick ();
 		}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TabTale;
-using TallenorPlay;
+using ZenmeNia;
 using Game;
 
 /// <summary>
@@ -54,12 +54,12 @@ private bool isWidthScreen{ get { return ((float)Screen.width/(float)Screen.heig
 			bgImage.SetHeight(2450);
 
 			titleWelcomeTxt.rectTransform.localPosition = new Vector2 (0, 33);
-			titleWelcomeTxt.text.Sized (90);
+			titleWelcomeTxt.fontSize = 90;
 			titleWelcomeTxt.rectTransform.SetWidth (1100);
 			titleWelcomeTxt.rectTransform.SetHeight (130);
 
 			welcomeDetailTxt.rectTransform.localPosition = new Vector2 (0, -191);
-			welcomeDetailTxt.text.Sized (58);
+			welcomeDetailTxt.fontSize = 58;
 			welcomeDetailTxt.rectTransform.SetWidth (1100);
 			welcomeDetailTxt.rectTransform.SetHeight (250);
 
@@ -73,21 +73,21 @@ private bool isWidthScreen{ get { return ((float)Screen.width/(float)Screen.heig
 			buyBtnContent.localScale = new Vector3 (0.885f, 0.885f, 1f);
 
 			buyBtnTxt.rectTransform.localPosition = new Vector2 (0, -6);
-			buyBtnTxt.text.Sized (78);
+			buyBtnTxt.fontSize = 78;
 
 			prizeTxt.rectTransform.localPosition = new Vector2 (0, -400);
 			prizeTxt.rectTransform.SetWidth (1000);
 			prizeTxt.rectTransform.SetHeight (80);
-			prizeTxt.text.Sized (43);
+			prizeTxt.fontSize = 43;
 
 			restoreBtn.localPosition = new Vector2 (0, -527);
 			restoreLine.localPosition = new Vector2 (0, -23);
 			restoreLine.SetWidth (140);
 			restoreLine.SetHeight (1);
-			restoreBtnTxt.text.Sized (40);
+			restoreBtnTxt.fontSize = 40;
 
 			buyDetailTxt.rectTransform.localPosition = new Vector2 (0, -655.9f);
-			buyDetailTxt.text.Sized (39);
+			buyDetailTxt.fontSize = 39;
 
 			fullStorePopBtn.localPosition = new Vector2 (0, -702);
 		}else if (!isWidthScreen) {
@@ -100,12 +100,12 @@ private bool isWidthScreen{ get { return ((float)Screen.width/(float)Screen.heig
 			bgImage.SetHeight(3000);
 
 			titleWelcomeTxt.rectTransform.localPosition = new Vector2 (0, 53);
-			titleWelcomeTxt.text.Sized (97);
+			titleWelcomeTxt.fontSize = 97;
 			titleWelcomeTxt.rectTransform.SetWidth (1100);
 			titleWelcomeTxt.rectTransform.SetHeight (140);
 
 			welcomeDetailTxt.rectTransform.localPosition = new Vector2 (0, -225);
-			welcomeDetailTxt.text.Sized (64);
+			welcomeDetailTxt.fontSize = 64;
 			welcomeDetailTxt.rectTransform.SetWidth (1120);
 			welcomeDetailTxt.rectTransform.SetHeight (250);
 
@@ -117,21 +117,21 @@ private bool isWidthScreen{ get { return ((float)Screen.width/(float)Screen.heig
 			buyBtnContent.localScale = new Vector3 (1, 1, 1);
 
 			buyBtnTxt.rectTransform.localPosition = new Vector2 (0, 0);
-			buyBtnTxt.text.Sized (85);
+			buyBtnTxt.fontSize = 85;
 
 			prizeTxt.rectTransform.localPosition = new Vector2 (0, -490);
 			prizeTxt.rectTransform.SetWidth (1000);
 			prizeTxt.rectTransform.SetHeight (80);
-			prizeTxt.text.Sized (50);
+			prizeTxt.fontSize = 50;
 
 			restoreBtn.localPosition = new Vector2 (0, -680);
 			restoreLine.localPosition = new Vector2 (0, -35);
 			restoreLine.SetWidth (170);
 			restoreLine.SetHeight (1);
-			restoreBtnTxt.text.Sized (50);
+			restoreBtnTxt.fontSize = 50;
 
 			buyDetailTxt.rectTransform.localPosition = new Vector2 (0, -825);
-			buyDetailTxt.text.Sized (42);
+			buyDetailTxt.fontSize = 42;
 
 			fullStorePopBtn.localPosition = new Vector2 (0, -930);
 		}

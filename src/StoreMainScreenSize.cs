@@ -82,7 +82,7 @@ public class StoreMainScreenSize : GameView
 			starImage.localPosition = new Vector2(-321,636);
 			if(starImage != null)
 			{
-				Game.TallenorLanguage tallenorLanguage = TallenorPlay.TallenorMainController.PluginManager.Language;
+				Game.TallenorLanguage tallenorLanguage = ZenmeNia.TallenorMainController.PluginManager.Language;
 				float pos = posWidthX1;
 				// Both Chinese variants share one X position. Every other language falls back to
 				// posWidthX1.

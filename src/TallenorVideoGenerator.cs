@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using TallenorPlay;
+using ZenmeNia;
 
 [RequireComponent(typeof(tw.com.championtek.VideoConverter))]
 public class TallenorVideoGenerator : MonoBehaviour
@@ -72,6 +72,7 @@ public class TallenorVideoGenerator : MonoBehaviour
 			return;
 		}
             videoFileName = "ColorZ" + System.DateTime.Now.ToString("_yyyyMMdd_HHmmss")+".mp4";
+		StartCoroutine(CheckAndroidPermission());
 	}
 
 	/// <summary>

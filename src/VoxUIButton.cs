@@ -3,7 +3,8 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.Sprites;
 using TabTale.Services.FullVersion.Unlocks;
-using TallenorPlay;
+using ZenmeNia;
+using Game;
 
 /// <summary>
 /// voxImgPath is a Resources path loaded as a Sprite. recordKey is not set by the constructor.

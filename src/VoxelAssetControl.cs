@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TallenorPlay;
+using ZenmeNia;
 using LitJson;
 
 /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using LitJson;
-using TallenorPlay;
+using ZenmeNia;
 
 /// <summary>
 /// Voxel artwork catalog stored as an asset, loaded on first use from Resources as
@@ -50,7 +50,7 @@ public class VoxelItemHolder
     public string dateTime = "2000-01-01T00:00:01";
     public int itemType = 0;
 
-    public TallenorLockType lockType = TallenorLockType.Type_Free;
+    public TallenorLockType lockType = TallenorLockType.Non;
 
     //Content
     public int chunkNum = 1;

@@ -1,4 +1,4 @@
-using TallenorPlay;
+using ZenmeNia;
 using DG.Tweening;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-using TallenorPlay;
+using ZenmeNia;
 
 namespace Game
 {

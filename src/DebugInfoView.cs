@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// God-mode label with the size and colour count of the open picture.
+/// </summary>
+public class DebugInfoView : MonoBehaviour
+{
+    [SerializeField]
+    private Text        m_InfoText;
+
+    public void SetInfo(PixelFileData data)
+    {
+        int tCells = 0;
+        foreach (PictureColorData tColor in data.pictureColors)
+        {
+            tCells += tColor.dots.Count;
+        }
+
+        if (m_InfoText != null)
+        {
+            m_InfoText.text = string.Format("{0}x{1} colors:{2} cells:{3}", data.columns, data.rows,
+                data.pictureColors.Count, tCells);
+        }
+    }
+}

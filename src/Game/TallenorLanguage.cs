@@ -1,0 +1,9 @@
+namespace Game
+{
+    public enum TallenorLanguage
+    {
+        English,
+        ChineseSimplified,
+        ChineseTraditional,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Game
+{
+    public enum TallenorStoreID
+    {
+        FullVersion,
+        Weekly,
+        Monthly,
+        Yearly,
+        WeeklyBTest,
+        MonthlyBTest,
+        SpecialOffer,
+    }
+}
