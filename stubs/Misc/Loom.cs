@@ -14,6 +14,7 @@ public class Loom : MonoBehaviour
 {
     private static Loom s_Current;
     private static readonly List<Action> s_Queue = new List<Action>();
+    private static readonly List<Thread> s_Threads = new List<Thread>();
 
     private static Loom Current
     {
@@ -44,6 +45,10 @@ public class Loom : MonoBehaviour
             }
         });
         thread.IsBackground = true;
+        lock (s_Threads)
+        {
+            s_Threads.Add(thread);
+        }
         thread.Start();
         return thread;
     }
@@ -58,6 +63,17 @@ public class Loom : MonoBehaviour
 
     private void Update()
     {
+        // Frames here run faster than real time, so a frame waits for the workers it has started.
+        Thread[] threads;
+        lock (s_Threads)
+        {
+            threads = s_Threads.ToArray();
+            s_Threads.Clear();
+        }
+        foreach (Thread thread in threads)
+        {
+            thread.Join(5000);
+        }
         Action[] actions;
         lock (s_Queue)
         {

@@ -94,16 +94,20 @@ namespace UnityEngine
                 if (!more)
                 {
                     co.m_Stack.Pop();
-                    if (co.m_Stack.Count == 0) { co.m_Done = true; return; }
+                    if (co.m_Stack.Count == 0) { co.m_Done = true; break; }
                     continue;
                 }
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.m_Stack.Push(nested); continue; }
+                if (y is Coroutine started && started.m_Done) continue;
                 co.m_Wait = y;
                 co.m_YieldFrame = Time.frameCount;
                 if (y is WaitForSeconds w) co.m_ResumeTime = Time.time + w.m_Seconds;
                 return;
             }
+            // As in Unity, a coroutine that waits on this one goes on in the same frame.
+            foreach (var waiter in s_All.ToArray())
+                if (!waiter.m_Done && ReferenceEquals(waiter.m_Wait, co)) Step(waiter);
         }
 
         internal static void Compact() => s_All.RemoveAll(c => c.m_Done);

@@ -32,6 +32,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t) => World.Destroy(obj, t);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => World.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => World.DontDestroyOnLoad(target);
+        public static T[] FindObjectsOfType<T>() where T : Object => World.FindLive(typeof(T)).ConvertAll(o => (T)o).ToArray();
 
         public static Object Instantiate(Object original) => Cloner.Clone(original, null);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);

@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Game;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using ZenmeNia;
+
+namespace Host
+{
+    /// <summary>
+    /// Plays Unity's part for the game: sets the screen and data folders, supplies the scenes and
+    /// prefabs, boots the game's own root, runs frames and turns typed commands into input. Each
+    /// command returns what changed.
+    /// </summary>
+    public class GameHost
+    {
+        readonly StringBuilder m_Out = new StringBuilder();
+        Dictionary<string, string> m_Last = new Dictionary<string, string>();
+        int m_ExceptionsSeen;
+
+        public GameHost(string dataDir, int width = 1080, int height = 1920, bool log = false)
+        {
+            EngineHost.Reset();
+            TallenorRoot.Reset();
+            Catalog.Clear();
+            EngineHost.LogEnabled = log;
+            Directory.CreateDirectory(dataDir);
+            EngineHost.PersistentDataPath = Path.GetFullPath(dataDir);
+            Screen.width = width;
+            Screen.height = height;
+            EngineHost.PrefabProvider = Catalog.Prefab;
+            EngineHost.SceneProvider = LoadScene;
+            TallenorRoot.Boot();
+            EngineHost.Frame();
+            m_Last = Snapshot();
+        }
+
+        static void LoadScene(string name)
+        {
+            GameObject tScene = Catalog.Scene(name);
+            if (tScene == null)
+            {
+                Debug.LogError("Host: no scene named " + name);
+                return;
+            }
+            GameObject tLive = UnityEngine.Object.Instantiate(tScene);
+            tLive.name = name;
+            UnityEngine.Object.Destroy(tScene);
+        }
+
+        /// <summary>Runs one command line and returns what changed (or an error line).</summary>
+        public string Run(string line)
+        {
+            m_Out.Clear();
+            string[] tArgs = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (tArgs.Length == 0)
+            {
+                return string.Empty;
+            }
+            try
+            {
+                switch (tArgs[0])
+                {
+                    case "frames": EngineHost.Frames(int.Parse(tArgs[1])); break;
+                    case "click": Click(string.Join(" ", tArgs.Skip(1))); break;
+                    case "tap": Tap(Number(tArgs[1]), Number(tArgs[2])); break;
+                    case "drag": Drag(new Vector2(Number(tArgs[1]), Number(tArgs[2])), new Vector2(Number(tArgs[3]), Number(tArgs[4]))); break;
+                    case "pinch": Pinch(Number(tArgs[1])); break;
+                    case "back": m_Out.AppendLine("back " + (TallenorMainController.Instance.HandleBackButton() ? "handled" : "not handled")); EngineHost.Frame(); break;
+                    case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), tArgs[1], true)); EngineHost.Frame(); break;
+                    case "state": State(); return m_Out.ToString();
+                    default: return "error: unknown command '" + tArgs[0] + "'\n";
+                }
+            }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is OverflowException)
+            {
+                return "error: " + line + ": " + e.Message + "\n";
+            }
+            Changes();
+            return m_Out.ToString();
+        }
+
+        static float Number(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Presses a TallenorUINormalButton by key or id: the newest popup's first. Where the
+        /// screen holds none of that name, the button is made where a scene file would have it (the
+        /// newest popup, else the scene). A name that is a GameObject with a pointer-click handler is
+        /// clicked as a tap on it.</summary>
+        void Click(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                throw new ArgumentException("click needs a name");
+            }
+            GameObject tPopup = UnityEngine.Object.FindObjectsOfType<GameGenericPopupBase>().Select(p => p.gameObject).LastOrDefault();
+            var tButtons = UnityEngine.Object.FindObjectsOfType<TallenorUINormalButton>()
+                .Where(b => b.ButtonKey == name || (b.ButtonID != TallenorUIButtonID.None && b.ButtonID.ToString() == name))
+                .OrderByDescending(b => tPopup != null && b.transform.IsChildOf(tPopup.transform)).ToList();
+            if (tButtons.Count == 0)
+            {
+                GameObject tTarget = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(m => m is IPointerClickHandler && m.name == name)
+                    .Select(m => m.gameObject).FirstOrDefault();
+                if (tTarget != null)
+                {
+                    foreach (IPointerClickHandler tHandler in tTarget.GetComponents<IPointerClickHandler>())
+                    {
+                        tHandler.OnPointerClick(new PointerEventData(null));
+                    }
+                    EngineHost.Frame();
+                    return;
+                }
+                Transform tParent = tPopup != null ? tPopup.transform : GameGenericSceneBase.Current != null ? GameGenericSceneBase.Current.transform : null;
+                if (tParent == null)
+                {
+                    throw new ArgumentException("nothing on screen to hold button " + name);
+                }
+                GameObject tObject = new GameObject(name);
+                tObject.transform.SetParent(tParent, false);
+                TallenorUINormalButton tButton = tObject.AddComponent<TallenorUINormalButton>();
+                TallenorUIButtonID tId;
+                if (Enum.TryParse(name, out tId) && !char.IsDigit(name[0]))
+                {
+                    tButton.ButtonID = tId;
+                }
+                else
+                {
+                    tButton.ButtonKey = name;
+                }
+                tButtons.Add(tButton);
+            }
+            m_Out.AppendLine("click " + name);
+            tButtons[0].OnClick();
+            EngineHost.Frame();
+        }
+
+        void Tap(float x, float y)
+        {
+            EngineHost.Fingers.Add(new Vector2(x, y));
+            EngineHost.Frame();
+            EngineHost.Fingers.Clear();
+            EngineHost.Frames(2);
+        }
+
+        void Drag(Vector2 from, Vector2 to)
+        {
+            const int tSteps = 10;
+            EngineHost.Fingers.Add(from);
+            EngineHost.Frame();
+            for (int i = 1; i <= tSteps; i++)
+            {
+                EngineHost.Fingers[0] = Vector2.Lerp(from, to, (float)i / tSteps);
+                EngineHost.Frame();
+            }
+            EngineHost.Fingers.Clear();
+            EngineHost.Frames(2);
+        }
+
+        /// <summary>Two fingers about the screen centre, their gap multiplied by factor.</summary>
+        void Pinch(float factor)
+        {
+            const int tSteps = 10;
+            Vector2 tCentre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            float tGap = Screen.width / 4f;
+            EngineHost.Fingers.Add(tCentre - new Vector2(tGap / 2, 0));
+            EngineHost.Fingers.Add(tCentre + new Vector2(tGap / 2, 0));
+            EngineHost.Frame();
+            for (int i = 1; i <= tSteps; i++)
+            {
+                float tHalf = Mathf.Lerp(tGap, tGap * factor, (float)i / tSteps) / 2;
+                EngineHost.Fingers[0] = tCentre - new Vector2(tHalf, 0);
+                EngineHost.Fingers[1] = tCentre + new Vector2(tHalf, 0);
+                EngineHost.Frame();
+            }
+            EngineHost.Fingers.Clear();
+            EngineHost.Frames(2);
+        }
+
+        void State()
+        {
+            GameRecordStateModel tRecord = TallenorRoot.GetInstance<GameRecordStateModel>();
+            VoxelPaintStateModel tPaint = TallenorRoot.GetInstance<VoxelPaintStateModel>();
+            m_Out.AppendLine("scene: " + SceneName());
+            m_Out.AppendLine("popups: " + string.Join(", ", TallenorMainController.OpenPopups));
+            m_Out.AppendLine("painted: " + string.Join(", ", tPaint.haveOperationFileList));
+            m_Out.AppendLine("finished: " + string.Join(", ", tPaint.finishedItemList));
+            m_Out.AppendLine("buckets: " + tRecord.NumberOfRemainingBucket);
+            m_Out.AppendLine("grid: " + tRecord.curGridType);
+        }
+
+        static string SceneName()
+        {
+            return GameGenericSceneBase.Current != null ? GameGenericSceneBase.Current.GetType().Name : "(none)";
+        }
+
+        Dictionary<string, string> Snapshot()
+        {
+            var tNow = new Dictionary<string, string>
+            {
+                { "scene", SceneName() },
+                { "popups", string.Join(", ", TallenorMainController.OpenPopups) },
+            };
+            foreach (string tFile in Directory.GetFiles(EngineHost.PersistentDataPath, "*", SearchOption.AllDirectories))
+            {
+                tNow["saved " + Path.GetRelativePath(EngineHost.PersistentDataPath, tFile)] = File.GetLastWriteTimeUtc(tFile).Ticks + "/" + new FileInfo(tFile).Length;
+            }
+            return tNow;
+        }
+
+        void Changes()
+        {
+            Dictionary<string, string> tNow = Snapshot();
+            foreach (var tPair in tNow)
+            {
+                string tOld;
+                if (!m_Last.TryGetValue(tPair.Key, out tOld) || tOld != tPair.Value)
+                {
+                    m_Out.AppendLine(tPair.Key.StartsWith("saved ") ? tPair.Key : tPair.Key + ": " + tPair.Value);
+                }
+            }
+            m_Last = tNow;
+            for (; m_ExceptionsSeen < EngineHost.CaughtExceptions.Count; m_ExceptionsSeen++)
+            {
+                Exception e = EngineHost.CaughtExceptions[m_ExceptionsSeen];
+                m_Out.AppendLine("exception: " + e.GetType().Name + ": " + e.Message);
+            }
+        }
+    }
+}
