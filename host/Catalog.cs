@@ -41,19 +41,38 @@ namespace Host
             GameObject tScene = BuildScene(name);
             if (tScene != null)
             {
-                Wire(tScene, tScene.GetComponentInChildren<MapSelectVoxelUiControl>(true));
+                Wire(name, tScene);
             }
             return tScene;
         }
 
-        /// <summary>The links a scene file holds between objects that filling made apart.</summary>
-        static void Wire(GameObject scene, MapSelectVoxelUiControl ui)
+        /// <summary>The components and links a scene file holds on objects that filling made blank.</summary>
+        static void Wire(string name, GameObject scene)
         {
-            if (ui != null)
+            switch (name)
             {
-                SceneBuilder.Add<UIScrollRectEndless>(scene, ui.bannerUiGrid);
-                SceneBuilder.Add<Image>(scene, ui.fontBarRectTrans);
-                SceneBuilder.Add<Image>(scene, ui.bgBarRectTrans);
+                case "Map":
+                    MapSelectVoxelUiControl tUi = scene.GetComponentInChildren<MapSelectVoxelUiControl>(true);
+                    SceneBuilder.Add<UIScrollRectEndless>(scene, tUi.bannerUiGrid);
+                    SceneBuilder.Add<Image>(scene, tUi.fontBarRectTrans);
+                    SceneBuilder.Add<Image>(scene, tUi.bgBarRectTrans);
+                    break;
+                case "Painting":
+                    break;
+                case "Vox":
+                    break;
+                case "Storebook":
+                    break;
+            }
+        }
+
+        /// <summary>The same for a prefab template.</summary>
+        static void WirePrefab(string name, GameObject prefab)
+        {
+            switch (name)
+            {
+                default:
+                    break;
             }
         }
 
@@ -118,6 +137,7 @@ namespace Host
             {
                 tTemplate.GetComponent<GameGenericPopupBase>().SetDefaultKey(tKey);
             }
+            WirePrefab(name, tTemplate);
             s_Templates[name] = tTemplate;
             return tTemplate;
         }
