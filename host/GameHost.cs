@@ -91,8 +91,8 @@ namespace Host
 
         /// <summary>Presses a TallenorUINormalButton by key or id: the newest popup's first. Where the
         /// screen holds none of that name, the button is made where a scene file would have it (the
-        /// newest popup, else the scene). A name that is a GameObject with a pointer-click handler is
-        /// clicked as a tap on it.</summary>
+        /// newest popup, else the scene). A name that is a GameObject with a pointer-click handler, or a
+        /// map picture's item name, is clicked as a tap on it.</summary>
         void Click(string name)
         {
             if (string.IsNullOrEmpty(name))
@@ -105,7 +105,9 @@ namespace Host
                 .OrderByDescending(b => tPopup != null && b.transform.IsChildOf(tPopup.transform)).ToList();
             if (tButtons.Count == 0)
             {
-                GameObject tTarget = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(m => m is IPointerClickHandler && m.name == name)
+                // A picture on the map is clicked by its item name, as a user picks what they see.
+                GameObject tTarget = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                    .Where(m => m is IPointerClickHandler && (m.name == name || (m is MapSelectVoxelButton b && b.curItemHolder != null && b.curItemHolder.itemName == name)))
                     .Select(m => m.gameObject).FirstOrDefault();
                 if (tTarget != null)
                 {
