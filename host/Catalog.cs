@@ -28,6 +28,7 @@ namespace Host
             { "prefabs/BoxParticle", new[] { typeof(ParticleSystem) } },
             { "prefabs/PicaVoxelVolume", new[] { typeof(PicaVoxel.Volume) } },
             { "Store_Main", new[] { typeof(GameGenericPopupBase), typeof(StoreMainScreenSize) } },
+            { "MapSelectVoxelCategory", new[] { typeof(MapSelectVoxelCategory), typeof(ScrollRectHorizontalHelper) } },
         };
 
         /// <summary>The key a popup prefab closes with, where it is not the name it is opened by.</summary>
@@ -35,6 +36,20 @@ namespace Host
         {
             { "Store_Main", "MainStore" },
         };
+
+        static Catalog()
+        {
+            // The map sets these when it makes its rows, tiles and banners, or opens a page.
+            SceneBuilder.LeftEmpty.UnionWith(new[]
+            {
+                "MapSelectVoxelCategory.selectUiControl", "MapSelectVoxelCategory.parentVoxelGrid", "MapSelectVoxelButton.curUiHandle",
+                "MapSelectVoxelButton.selectUiControl", "MapSelectVoxelButton.ParentVoxelGrid", "MapSelectVoxelButton.parentCategory",
+                "MapBannerItem.selectVoxelUiControl", "MapCategoryAllPopup.curCategory", "MapCollectionPopup.curVoxelBtn",
+                "UIScrollRectEndless.dragRolerTrans",
+            });
+            // The chunk-quad scene hands its cells to the replay when it opens it.
+            SceneBuilder.LeftEmpty.Add("PixelReplayPopup.cellGenerator");
+        }
 
         public static GameObject Scene(string name)
         {
@@ -56,12 +71,143 @@ namespace Host
                     SceneBuilder.Add<UIScrollRectEndless>(scene, tUi.bannerUiGrid);
                     SceneBuilder.Add<Image>(scene, tUi.fontBarRectTrans);
                     SceneBuilder.Add<Image>(scene, tUi.bgBarRectTrans);
+                    // The anchors and the icon band's limits sit at the canvas's top-left and bottom-right corners.
+                    foreach (GameObject tCorner in new[] { tUi.topLeftAnchor, tUi.limitUi1, tUi.bottomRightAnchor, tUi.limitUi2 })
+                    {
+                        RectTransform tRect = tCorner.AddComponent<RectTransform>();
+                        tRect.SetParent(scene.transform.Find("Canvas"), false);
+                        tRect.anchorMin = tRect.anchorMax = tCorner == tUi.topLeftAnchor || tCorner == tUi.limitUi1 ? new Vector2(0, 1) : new Vector2(1, 0);
+                    }
+                    // The painted grid is a library grid of its own (a grid layout, a vertical helper on its scroll view);
+                    // each grid is the content of its own vertical scroll view.
+                    tUi.paintVoxelGrid = Own<MapSelectVoxelGridLibrary>(scene, tUi.transform, "paintVoxelGrid");
+                    SceneBuilder.Add<GridLayoutGroup>(scene, tUi.paintVoxelGrid);
+                    foreach (MapSelectVoxelGrid tGrid in new[] { tUi.itemPixelGrid, tUi.paintVoxelGrid })
+                    {
+                        tGrid.verScrollRect = Own<ScrollRect>(scene, tUi.transform, tGrid.name + "Scroll");
+                        tGrid.transform.SetParent(tGrid.verScrollRect.transform, false);
+                        tGrid.verScrollRect.content = (RectTransform)tGrid.transform;
+                    }
+                    SceneBuilder.Add<ScrollRectVerticalHelper>(scene, tUi.paintVoxelGrid.verScrollRect);
+                    // The page title and the level bar sit in holders of their own; the level text is its own.
+                    tUi.pageUiTitle.transform.SetParent(Own<Image>(scene, tUi.transform, "TitleBar").transform, false);
+                    tUi.levelText = Own<Text>(scene, tUi.levelUiPanel.transform, "levelText");
+                    tUi.fontBarRectTrans.SetParent(Own<RectTransform>(scene, tUi.levelUiPanel.transform, "Bar"), false);
+                    tUi.bgBarRectTrans.SetParent(tUi.levelUiPanel.transform, false);
+                    // The category page and the collection page each have a title and a grid in the content of their own
+                    // screen-sized scroll view; the view and the grid start at their bottom centre.
+                    MapCategoryAllPopup tAll = tUi.categoryAllPopup;
+                    tAll.titleText = Own<Text>(scene, tAll.transform, "titleText");
+                    tAll.cateGrideGroup.transform.SetParent(tAll.scrollRectHelper.transform, false);
+                    tAll.scrollRectHelper.GetComponent<ScrollRect>().content = (RectTransform)tAll.cateGrideGroup.transform;
+                    MapCollectionPopup tPack = tUi.collectionPopup;
+                    tPack.titleText = Own<Text>(scene, tPack.colletionCateParent.transform, "titleText");
+                    tPack.scrollRectHelper = Own<ScrollRectVerticalHelper>(scene, tPack.colletionCateParent.transform, "scrollRectHelper");
+                    tPack.scrollRectHelper.GetComponent<ScrollRect>().content = tPack.uiContentParent.AddComponent<RectTransform>();
+                    tPack.uiContentParent.transform.SetParent(tPack.scrollRectHelper.transform, false);
+                    tPack.contentGrid = Own<GridLayoutGroup>(scene, tPack.uiContentParent.transform, "contentGrid");
+                    foreach (GridLayoutGroup tPageGrid in new[] { tAll.cateGrideGroup, tPack.contentGrid })
+                    {
+                        ((RectTransform)tPageGrid.transform).pivot = new Vector2(0.5f, 0);
+                        RectTransform tView = (RectTransform)tPageGrid.GetComponentInParent<ScrollRect>(true).transform;
+                        tView.pivot = new Vector2(0.5f, 0);
+                        tView.sizeDelta = new Vector2(Screen.width, Screen.height);
+                    }
+                    // The canvas is seen by the main camera, orthographic and fitting it. The banner strip holds the
+                    // endless banner grid (banners a canvas wide, stepping to the next every few seconds) and its dots.
+                    Canvas tMapCanvas = scene.transform.Find("Canvas").GetComponent<Canvas>();
+                    Camera tMapCamera = scene.transform.Find("Main Camera").GetComponent<Camera>();
+                    tMapCanvas.renderMode = RenderMode.ScreenSpaceCamera;
+                    tMapCanvas.worldCamera = tMapCamera;
+                    tMapCamera.orthographic = true;
+                    tMapCamera.orthographicSize = Screen.height / 2f / tMapCanvas.scaleFactor;
+                    tUi.bannerUiGrid.SetParent(tUi.bannerUiParent.transform, false);
+                    tUi.bannerPointParent.SetParent(tUi.bannerUiParent.transform, false);
+                    UIScrollRectEndless tBanners = tUi.bannerUiGrid.GetComponent<UIScrollRectEndless>();
+                    tBanners.cellSize = new Vector2(1125, 540);
+                    tBanners.autoScrollDir = -1;
                     break;
                 case "Painting":
+                    // The canvas sits under the UI camera (UI layer, so the model is not under the UI); the
+                    // palette strip is a grid in it beside the bucket and eraser buttons; the back and finish
+                    // buttons; the particle fields are the box particle prefab; the default model; the progress
+                    // bar and the finish image are images of their own.
+                    PaintingPaletteControl tPalette = scene.GetComponentInChildren<PaintingPaletteControl>(true);
+                    Camera tPaintUiCamera = (Camera)Field(tPalette, "m_UICamera");
+                    tPaintUiCamera.gameObject.layer = 5;
+                    Transform tPaintCanvas = scene.transform.Find("Canvas");
+                    tPaintCanvas.SetParent(tPaintUiCamera.transform, false);
+                    GameObject tStrip = new GameObject("Palette", typeof(RectTransform), typeof(GridLayoutGroup));
+                    tStrip.transform.SetParent(tPaintCanvas, false);
+                    Field(tPalette, "m_Palette", tStrip.transform);
+                    foreach (string tMode in new[] { "BucketButton", "EraseButton" })
+                    {
+                        GameObject tModeButton = new GameObject(tMode, typeof(RectTransform));
+                        tModeButton.transform.SetParent(tPaintCanvas, false);
+                        PaletteButton tButton = SceneBuilder.Add<PaletteButton>(scene, tModeButton.transform);
+                        tButton.m_IsBucketMode = tMode == "BucketButton";
+                        tButton.m_IsEarseMode = tMode == "EraseButton";
+                    }
+                    PaintingSceneManager tPainting = tPalette.GetComponent<PaintingSceneManager>();
+                    SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_BackButton")).transform).ButtonID = Game.TallenorUIButtonID.Common_Back;
+                    SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_FinishButton")).transform).ButtonID = Game.TallenorUIButtonID.Common_Ok;
+                    Field(tPalette, "boxParicle", Prefab("prefabs/BoxParticle"));
+                    Field(tPainting, "boxParicle", Prefab("prefabs/BoxParticle"));
+                    Field(tPainting, "m_DefaultPath", "voxel/3x3.vox");
+                    foreach (string tImage in new[] { "m_ProcressImage", "finish_ok_image" })
+                    {
+                        GameObject tImageObject = new GameObject(tImage, typeof(RectTransform));
+                        tImageObject.transform.SetParent(tPaintCanvas, false);
+                        Field(tPainting, tImage, tImageObject.AddComponent<Image>());
+                    }
                     break;
                 case "Vox":
+                    // The picture layers are sprites; the main camera field is the scene's camera; the
+                    // canvas sits under the UI camera; the guide particle is not the area particle template.
+                    Painting2dSceneManager tVox = scene.GetComponentInChildren<Painting2dSceneManager>(true);
+                    foreach (GameObject tLayer in new[] { tVox.paintLayer, tVox.grayscaleLayer, tVox.recordPaintLayer })
+                    {
+                        SceneBuilder.Add<SpriteRenderer>(scene, tLayer.transform);
+                    }
+                    Camera tUiCamera = (Camera)Field(tVox, "uiCamera");
+                    Field(tVox, "mainCamera", scene.transform.Find("Main Camera").GetComponent<Camera>());
+                    Field(tVox.cameraControl, "m_UICamera", tUiCamera);
+                    scene.transform.Find("Canvas").SetParent(tUiCamera.transform, false);
+                    tVox.pallete.transform.SetParent(tVox.PaintingUICanvas.transform, false);
+                    tVox.m_UITopRoot.transform.SetParent(tVox.PaintingUICanvas.transform, false);
+                    tVox.m_FinishButtonState.transform.SetParent(tVox.m_UITopRoot.transform, false);
+                    GameObject tGuide = new GameObject("GuideParticle");
+                    tGuide.transform.SetParent(tUiCamera.transform, false);
+                    Field(tVox, "m_GuideParticle", SceneBuilder.Add<ParticleSystem>(scene, tGuide.transform));
+                    // The mystery cover is clear fully zoomed in and opaque fully zoomed out.
+                    tVox.surpriseAlphaCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+                    // The god-mode panel holds the debug buttons: God and the scene's debug keys.
+                    ButtonCall.Add(Own<RectTransform>(scene, tVox.DebugView.transform, "God").gameObject, tVox, "God");
+                    foreach (string tKey in new[] { "hidemesh", "drawarea", "drawarea_random" })
+                    {
+                        ButtonCall.Add(Own<RectTransform>(scene, tVox.DebugView.transform, tKey).gameObject, tVox.DebugView, "OnDebugButtonClick", tKey);
+                    }
                     break;
                 case "Storebook":
+                    // The main camera is orthographic; the canvas sits under the UI camera and holds the palette, the
+                    // finish button and the drag tip; the mystery cover is a sprite of its own, the rights notice a
+                    // sprite, the tip quad a blinking quad, and a few particles sit under the paint particle parent.
+                    scene.transform.Find("Main Camera").GetComponent<Camera>().orthographic = true;
+                    PixelSceneManager tPixel = scene.GetComponentInChildren<PixelSceneManager>(true);
+                    Transform tPixelCanvas = scene.transform.Find("Canvas");
+                    tPixelCanvas.SetParent(tPixel.uiCam.transform, false);
+                    foreach (Component tUiPart in new Component[] { tPixel.paletteUiControl, tPixel.finishBtnState, tPixel.dragPaintTipUi.transform, tPixel.DebugView })
+                    {
+                        tUiPart.transform.SetParent(tPixelCanvas, false);
+                    }
+                    tPixel.surpriseSprite = Own<SpriteRenderer>(scene, tPixel.transform, "surpriseSprite");
+                    SceneBuilder.Add<SpriteRenderer>(scene, tPixel.allrightsTrans);
+                    SceneBuilder.Add<MeshRenderer>(scene, tPixel.completeTipQuad.transform);
+                    SceneBuilder.Add<ColorZPixel.PixelTipQuadEffect>(scene, tPixel.completeTipQuad.transform);
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Own<ParticleSystem>(scene, tPixel.paintParticleParent.transform, "PaintParticle" + i).loop = false;
+                    }
                     break;
             }
         }
@@ -71,9 +217,110 @@ namespace Host
         {
             switch (name)
             {
+                case "VodeoGuidePopup_2D":
+                    // The 2D guide: its key, an image behind it, a player and an image for each of its three videos, a close button.
+                    VideoGuidePopup tGuide = prefab.GetComponent<VideoGuidePopup>();
+                    tGuide.m_GuideKey = VideoGuidePopup.GUIDEKEY_2D;
+                    SceneBuilder.Add<Image>(prefab, tGuide.greyBg.transform);
+                    tGuide._VideoPlayers = new UnityEngine.Video.VideoPlayer[3];
+                    tGuide._RawImages = new RawImage[3];
+                    for (int i = 0; i < 3; i++)
+                    {
+                        GameObject tVideo = new GameObject("Video" + i, typeof(RectTransform));
+                        tVideo.transform.SetParent(tGuide.m_ScaleParent.transform, false);
+                        tGuide._VideoPlayers[i] = tVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
+                        tGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
+                    }
+                    GameObject tClose = new GameObject("TurtorialBtnClose", typeof(RectTransform));
+                    tClose.transform.SetParent(tGuide.m_ScaleParent.transform, false);
+                    tClose.AddComponent<TallenorUINormalButton>().ButtonKey = "TurtorialBtnClose";
+                    break;
+                case "VodeoGuidePopup":
+                    // The 3D guide: its key, a grey image, a player and an image for each of its four videos, a close button.
+                    VideoGuidePopup t3dGuide = prefab.GetComponent<VideoGuidePopup>();
+                    t3dGuide.m_GuideKey = VideoGuidePopup.GUIDEKEY_3D;
+                    SceneBuilder.Add<Image>(prefab, t3dGuide.greyBg.transform);
+                    t3dGuide._VideoPlayers = new UnityEngine.Video.VideoPlayer[4];
+                    t3dGuide._RawImages = new RawImage[4];
+                    for (int i = 0; i < 4; i++)
+                    {
+                        GameObject tVideo = new GameObject("Video" + i, typeof(RectTransform));
+                        tVideo.transform.SetParent(t3dGuide.m_ScaleParent.transform, false);
+                        t3dGuide._VideoPlayers[i] = tVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
+                        t3dGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
+                    }
+                    GameObject t3dClose = new GameObject("TurtorialBtnClose", typeof(RectTransform));
+                    t3dClose.transform.SetParent(t3dGuide.m_ScaleParent.transform, false);
+                    t3dClose.AddComponent<TallenorUINormalButton>().ButtonKey = "TurtorialBtnClose";
+                    break;
+                case "MapSelectVoxelCategory":
+                    // The row scrolls its tile grid sideways, from its top-left corner.
+                    MapSelectVoxelCategory tRow = prefab.GetComponent<MapSelectVoxelCategory>();
+                    ((RectTransform)prefab.transform).pivot = new Vector2(0, 1);
+                    tRow.selfScrollRect.content = (RectTransform)tRow.contentGrid.transform;
+                    ButtonCall.Add(tRow.allPageBtn, tRow, "ClickAllBtn");
+                    break;
+                case "VoxBtnParUiHandleCommon":
+                case "VoxBtnParUiHandleCommonCollection":
+                    // The picture sits in a clipper (image and mask) over its own shadow; the name and the title are
+                    // texts of their own; the delete button and the panel's OK and Cancel call the handle by name.
+                    VoxBtnPartUiHandle tHandle = prefab.GetComponent<VoxBtnPartUiHandle>();
+                    tHandle.shadowImage = Own<RawImage>(prefab, tHandle.contentParent, "shadowImage");
+                    tHandle.contentImage.transform.SetParent(Own<Mask>(prefab, tHandle.contentParent, "Clipper").transform, false);
+                    SceneBuilder.Add<Image>(prefab, tHandle.contentImage.transform.parent);
+                    tHandle.titelText = Own<Text>(prefab, tHandle.contentParent, "titelText");
+                    tHandle.deleteUiBtn.name = "DeleteBtn";
+                    ButtonCall.Add(tHandle.deleteUiBtn, tHandle, "OnChildBtnClicked", "DeleteBtn");
+                    foreach (string tName in new[] { "DeletePanelBtnOK", "DeletePanelBtnCancel" })
+                    {
+                        ButtonCall.Add(Own<RectTransform>(prefab, tHandle.deleteUiPanel.transform, tName).gameObject, tHandle, "OnChildBtnClicked", tName);
+                    }
+                    break;
+                case "PixelReplayPopup":
+                    // The replay's camera is orthographic and rendered by hand only.
+                    Camera tReplayCamera = prefab.GetComponent<ColorZPixel.PixelReplayPopup>().modelCamera;
+                    tReplayCamera.orthographic = true;
+                    tReplayCamera.enabled = false;
+                    break;
+                case "MapSettingPopup":
+                    // The debug button has a label; each toggle's thumb holds its knob.
+                    MapSettingPopup tSetting = prefab.GetComponent<MapSettingPopup>();
+                    Own<Text>(prefab, tSetting.debugBtn.transform, "Text");
+                    foreach (GameObject tThumb in new[] { tSetting.soundsUiThumb, tSetting.musicUiThumb, tSetting.scrollThumb })
+                    {
+                        Own<Image>(prefab, tThumb.transform, "Knob");
+                    }
+                    break;
+                case "prefabs/BoxParticle":
+                    // A burst: the hint's particle sets looping itself.
+                    prefab.GetComponent<ParticleSystem>().loop = false;
+                    break;
+                case "prefabs/PicaVoxelVolume":
+                    // The volume's material.
+                    prefab.GetComponent<PicaVoxel.Volume>().Material = new Material((Shader)null);
+                    break;
                 default:
                     break;
             }
+        }
+
+        /// <summary>A component of its own on a new child of parent, where filling would share one.</summary>
+        static T Own<T>(GameObject root, Transform parent, string name) where T : Component
+        {
+            GameObject tObject = new GameObject(name, typeof(RectTransform));
+            tObject.transform.SetParent(parent, false);
+            return SceneBuilder.Add<T>(root, tObject.transform);
+        }
+
+        /// <summary>Reads a serialized field (a private one too), or links it to value.</summary>
+        static object Field(object target, string field, object value = null)
+        {
+            System.Reflection.FieldInfo tField = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            if (value != null)
+            {
+                tField.SetValue(target, value);
+            }
+            return tField.GetValue(target);
         }
 
         static GameObject BuildScene(string name)

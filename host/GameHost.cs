@@ -68,7 +68,7 @@ namespace Host
                     case "frames": EngineHost.Frames(int.Parse(tArgs[1])); break;
                     case "click": Click(string.Join(" ", tArgs.Skip(1))); break;
                     case "tap": Tap(Number(tArgs[1]), Number(tArgs[2])); break;
-                    case "drag": Drag(new Vector2(Number(tArgs[1]), Number(tArgs[2])), new Vector2(Number(tArgs[3]), Number(tArgs[4]))); break;
+                    case "drag": Drag(new Vector2(Number(tArgs[1]), Number(tArgs[2])), new Vector2(Number(tArgs[3]), Number(tArgs[4])), tArgs.Length > 5 ? Number(tArgs[5]) : 0f); break;
                     case "pinch": Pinch(Number(tArgs[1])); break;
                     case "back": m_Out.AppendLine("back " + (TallenorMainController.Instance.HandleBackButton() ? "handled" : "not handled")); EngineHost.Frame(); break;
                     case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), tArgs[1], true)); EngineHost.Frame(); break;
@@ -150,11 +150,12 @@ namespace Host
             EngineHost.Frames(2);
         }
 
-        void Drag(Vector2 from, Vector2 to)
+        /// <summary>A one-finger drag; the finger is first held still for hold seconds (a long press).</summary>
+        void Drag(Vector2 from, Vector2 to, float hold)
         {
             const int tSteps = 10;
             EngineHost.Fingers.Add(from);
-            EngineHost.Frame();
+            EngineHost.Frames(1 + Mathf.CeilToInt(hold * 30f));
             for (int i = 1; i <= tSteps; i++)
             {
                 EngineHost.Fingers[0] = Vector2.Lerp(from, to, (float)i / tSteps);

@@ -5,7 +5,7 @@ namespace Host
 {
     /// <summary>
     /// The start: dotnet run --project host [-- --data DIR] [--screen WxH] [--log], then one command
-    /// a line on standard input (frames N, click NAME, tap X Y, drag X1 Y1 X2 Y2, pinch F, back,
+    /// a line on standard input (frames N, click NAME, tap X Y, drag X1 Y1 X2 Y2 [S], pinch F, back,
     /// key K, state).
     /// </summary>
     public static class Program

@@ -14,6 +14,9 @@ namespace Host
     /// </summary>
     public static class SceneBuilder
     {
+        /// <summary>Fields ("Type.field") a scene or prefab file leaves empty: the code sets them when it makes the object.</summary>
+        public static readonly HashSet<string> LeftEmpty = new HashSet<string>();
+
         /// <summary>Builds a template (out of the scene) from its root component types.</summary>
         public static GameObject BuildTemplate(string name, params Type[] types)
         {
@@ -128,7 +131,8 @@ namespace Host
         static bool IsSerialized(FieldInfo field)
         {
             if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsDefined(typeof(NonSerializedAttribute))
-                || field.IsDefined(typeof(HideInInspector)) || typeof(Delegate).IsAssignableFrom(field.FieldType))
+                || field.IsDefined(typeof(HideInInspector)) || typeof(Delegate).IsAssignableFrom(field.FieldType)
+                || LeftEmpty.Contains(field.DeclaringType.Name + "." + field.Name))
             {
                 return false;
             }
@@ -143,7 +147,8 @@ namespace Host
             }
             if (type.IsArray)
             {
-                return Array.CreateInstance(type.GetElementType(), 0);
+                // Unity serializes no multi-dimensional array: such a field stays null.
+                return type.GetArrayRank() == 1 ? Array.CreateInstance(type.GetElementType(), 0) : null;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {

@@ -50,6 +50,8 @@ public class MapCollectionPopup : MonoBehaviour
 
         scrollRectHelper.addNewItemEvent = AddChildItemEvent;
         scrollRectHelper.rmNewItemEvent = RmChildItemEvent;
+        // The helper finds the grid among active children only, so the page is active before it is filled.
+        gameObject.SetActive(true);
         scrollRectHelper.InitData(childVoxelItems.Count);
     }
 

@@ -1,0 +1,155 @@
+using System.IO;
+using System.Linq;
+using Game;
+using Host;
+using UnityEngine;
+using Xunit;
+using ZenmeNia;
+
+namespace Tests
+{
+    /// <summary>The map from the start: its start-up popups, rows, pages, category and collection pages, deleting.</summary>
+    public class MapBrowseTests : GameTest
+    {
+        static VoxelPaintStateModel Paint => TallenorRoot.GetInstance<VoxelPaintStateModel>();
+
+        static MapSelectVoxelUiControl Ui => Object.FindObjectsOfType<MapSelectVoxelUiControl>().Single();
+
+        static MapSelectVoxelButton Tile(string item, Component under)
+        {
+            return under.GetComponentsInChildren<MapSelectVoxelButton>().First(b => b.curItemHolder.itemName == item);
+        }
+
+        /// <summary>A first run that paints and finishes items as the painting scenes do at their end (record,
+        /// thumbnail, finish), then a fresh start on what it saved.</summary>
+        void StartAfter(string[] painted, params string[] finished)
+        {
+            Start();
+            foreach (string tItem in painted)
+            {
+                Paint.SaveOperationData(tItem, new Texture2D(8, 8));
+            }
+            foreach (string tItem in finished)
+            {
+                Paint.AddFinishedItem(tItem);
+            }
+            Game = new GameHost(DataDir);
+        }
+
+        /// <summary>Runs past the logo and closes the first-run store.</summary>
+        string Enter()
+        {
+            return Run("frames 200", "click Popup_Close", "frames 30");
+        }
+
+        [Fact]
+        public void StartShowsTheStoreThenLevelUpThenRateUsAndTheStoreOnlyOnce()
+        {
+            StartAfter(new string[0], "heart", "star");
+            string tOut = Run("frames 60");
+            Assert.DoesNotContain("popups:", tOut);
+            Assert.NotEmpty(Ui.itemPixelGrid.childVoxelCates);
+            tOut += Run("frames 140");
+            Assert.Contains("popups: Store_FirstSession_hightScreen", tOut);
+            Assert.DoesNotContain("exception:", tOut);
+            tOut = Run("click Popup_Close", "frames 30");
+            Assert.Contains("popups: MapLevelUpPopup", tOut);
+            Assert.Contains("saved GameRecordState.json", tOut);
+            Assert.DoesNotContain(Object.FindObjectsOfType<GameGenericPopupBase>(), p => p.name.StartsWith("Panel_RateUSPop"));
+            Run("click Popup_Close", "frames 60");
+            Assert.Single(Object.FindObjectsOfType<GameGenericPopupBase>(), p => p.name.StartsWith("Panel_RateUSPop"));
+
+            Game = new GameHost(DataDir);
+            Assert.DoesNotContain("Store_FirstSession", Run("frames 200"));
+        }
+
+        [Fact]
+        public void RowsShowBadgesAndIconsAndAFreeTapOpensItsScene()
+        {
+            StartAfter(new[] { "heart", "star" });
+            Enter();
+            Assert.Equal(new[] { "new", "Beginners", "mystery", "3d", "animals", "collection" }, Ui.itemPixelGrid.childVoxelCates.Select(c => c.selfCate));
+            VoxBtnPartUiHandle tNew = Tile("heart_2", Ui.itemPixelGrid).curUiHandle, tIap = Tile("flower", Ui.itemPixelGrid).curUiHandle;
+            VoxBtnPartUiHandle t3d = Tile("3x3", Ui.itemPixelGrid).curUiHandle;
+            Assert.True(tNew.newUI.activeSelf && !tNew.diamondUI.activeSelf && !tNew.modelTagUI.activeSelf);
+            Assert.True(tIap.diamondUI.activeSelf && !tIap.newUI.activeSelf);
+            Assert.True(t3d.modelTagUI.activeSelf && t3d.contentImage.texture.width == 4 && t3d.shadowImage.texture != null);
+            Assert.Equal(8, tNew.contentImage.texture.width);
+            Assert.Equal(new[] { "star", "heart" }, Ui.paintVoxelGrid.childVoxelItems.Select(h => h.itemName));
+            Assert.Contains("scene: Painting2dSceneManager", Run("click heart", "frames 60"));
+
+            Game = new GameHost(DataDir);
+            Run("frames 200");
+            Assert.Contains("scene: PaintingSceneManager", Run("click 3x3", "frames 60"));
+
+            Game = new GameHost(DataDir);
+            Run("frames 200", "click MapSettingBtn", "frames 20", "click SettingBtnChange2d", "click Popup_Close", "frames 30");
+            Assert.Contains("scene: PixelSceneManager", Run("click heart", "frames 60"));
+        }
+
+        [Fact]
+        public void PagesSwitchTitleAndSavedGridAndTheLevelBarShowsProgress()
+        {
+            StartAfter(new string[0], "heart", "star", "flower");
+            Enter();
+            Assert.Equal(0, Ui.CurPage);
+            Assert.False(Ui.levelUiPanel.activeInHierarchy);
+            Assert.Contains("saved GameRecordState.json", Run("click MapPageBtn2"));
+            Assert.Equal(2, Ui.CurPage);
+            Assert.Equal("My Art", Ui.pageUiTitle.text);
+            Assert.Equal("LV.2 - 3/6", Ui.levelText.text);
+            Assert.True(Ui.levelUiPanel.activeInHierarchy && Ui.paintVoxelGrid.gameObject.activeSelf && !Ui.itemPixelGrid.gameObject.activeSelf);
+            Assert.Equal(1080 * 0.25f + 10, Ui.fontBarRectTrans.sizeDelta.x, 1);
+            Assert.Contains("\"curGridType\":\"2\"", File.ReadAllText(Path.Combine(DataDir, "GameRecordState.json")));
+            Assert.Contains("grid: AllPixel", Run("click MapSelectPixel", "state"));
+            Assert.Equal("2D", Ui.pageUiTitle.text);
+            Assert.Contains("grid: Painted", Run("click MapSelectLibrary", "state"));
+            Assert.Contains("grid: AllPixel", Run("click MapPageBtn0", "state"));
+            Assert.True(Ui.itemPixelGrid.gameObject.activeSelf && !Ui.paintVoxelGrid.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void CategoryAndCollectionPagesOpenFromRowsAndBackClosesCollectionFirst()
+        {
+            Start();
+            Enter();
+            Run("click allPageBtn", "frames 5");
+            MapCategoryAllPopup tAll = Ui.categoryAllPopup;
+            Assert.True(tAll.popupShowed && tAll.gameObject.activeInHierarchy);
+            Assert.Equal("Beginners", tAll.titleText.text);
+            Assert.Equal(7, tAll.GetComponentsInChildren<MapSelectVoxelButton>().Length);
+            Run("click 2d_royalwedding", "frames 5");
+            MapCollectionPopup tPack = Ui.collectionPopup;
+            Assert.True(tPack.popupShowed);
+            Assert.Equal("royal_crown", Tile("royal_crown", tPack).curItemHolder.itemName);
+            Assert.Contains("back handled", Run("back"));
+            Assert.True(!tPack.popupShowed && tAll.popupShowed);
+            Assert.Contains("back handled", Run("back"));
+            Assert.False(tAll.popupShowed || tAll.gameObject.activeSelf);
+            Assert.True(Ui.itemPixelGrid.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void DeleteRemovesRecordAndThumbnailAndUpdatesTheLevelBarAndCancelKeepsIt()
+        {
+            StartAfter(new[] { "heart" }, "heart");
+            string tShot = Paint.GetScreenShotPath("heart");
+            Enter();
+            Run("click MapPageBtn2", "frames 5");
+            Assert.Equal("LV.1 - 1/2", Ui.levelText.text);
+            VoxBtnPartUiHandle tHandle = Tile("heart", Ui.paintVoxelGrid).curUiHandle;
+            Run("click DeleteBtn");
+            Assert.True(tHandle.deleteUiPanel.activeSelf && !tHandle.deleteUiBtn.activeSelf);
+            Run("click DeletePanelBtnCancel");
+            Assert.True(tHandle.deleteUiBtn.activeSelf && File.Exists(tShot));
+            Assert.Contains("painted: heart", Run("state"));
+
+            string tOut = Run("click DeleteBtn", "click DeletePanelBtnOK", "state");
+            Assert.Contains("saved VoxelPaintState.json", tOut);
+            Assert.Contains("painted: \n", tOut);
+            Assert.Contains("finished: \n", tOut);
+            Assert.False(File.Exists(tShot));
+            Assert.Equal("LV.1 - 0/2", Ui.levelText.text);
+        }
+    }
+}
