@@ -29,6 +29,7 @@ namespace Host
             { "prefabs/PicaVoxelVolume", new[] { typeof(PicaVoxel.Volume) } },
             { "Store_Main", new[] { typeof(GameGenericPopupBase), typeof(StoreMainScreenSize) } },
             { "MapSelectVoxelCategory", new[] { typeof(MapSelectVoxelCategory), typeof(ScrollRectHorizontalHelper) } },
+            { "SpriteChangeAnimation", new[] { typeof(Image), typeof(SpriteChangeAnimation) } },
         };
 
         /// <summary>The key a popup prefab closes with, where it is not the name it is opened by.</summary>
@@ -126,6 +127,25 @@ namespace Host
                     UIScrollRectEndless tBanners = tUi.bannerUiGrid.GetComponent<UIScrollRectEndless>();
                     tBanners.cellSize = new Vector2(1125, 540);
                     tBanners.autoScrollDir = -1;
+                    // The 2D grid stacks its banner cell and rows from its top, below the banner's slot (twice the strip's
+                    // offset); the icon band reaches just past the screen's sides, so rows flush with them count as on screen.
+                    VerticalLayoutGroup tStack = SceneBuilder.Add<VerticalLayoutGroup>(scene, tUi.itemPixelGrid.transform);
+                    tStack.childAlignment = TextAnchor.UpperCenter;
+                    tStack.padding.top = (int)(tUi.bannerOffsetVec.y * 2);
+                    ((RectTransform)tUi.limitUi1.transform).anchoredPosition = new Vector2(-10, 0);
+                    ((RectTransform)tUi.limitUi2.transform).anchoredPosition = new Vector2(10, 0);
+                    // The painted grid's view stands on the canvas bottom, below the header (its helper's window is measured
+                    // from the view's bottom).
+                    RectTransform tPaintView = (RectTransform)tUi.paintVoxelGrid.verScrollRect.transform;
+                    tPaintView.pivot = new Vector2(0.5f, 0);
+                    tPaintView.localPosition = new Vector3(0, -Screen.height / 2f / tMapCanvas.scaleFactor, 0);
+                    // On a wide screen the map's UI is shown at 90%.
+                    tUi.GetComponent<MapScreenUiAdjustor>().wideScale = new Vector3(0.9f, 0.9f, 1);
+                    // The grids' scroll views sit in the items holder that the video guide hides.
+                    RectTransform tItems = ((GameObject)Field(scene.GetComponentInChildren<MapSceneManager>(true), "_VoxelItemsParent")).AddComponent<RectTransform>();
+                    tItems.SetParent(tUi.transform, false);
+                    tUi.itemPixelGrid.verScrollRect.transform.SetParent(tItems, false);
+                    tUi.paintVoxelGrid.verScrollRect.transform.SetParent(tItems, false);
                     break;
                 case "Painting":
                     // The canvas sits under the UI camera (UI layer, so the model is not under the UI); the
@@ -137,6 +157,10 @@ namespace Host
                     tPaintUiCamera.gameObject.layer = 5;
                     Transform tPaintCanvas = scene.transform.Find("Canvas");
                     tPaintCanvas.SetParent(tPaintUiCamera.transform, false);
+                    // The banners manager measures the canvas and pushes down the top bar in it.
+                    BannersManager tBannerAds = tPalette.GetComponent<BannersManager>();
+                    tBannerAds.uiCanvasRT = (RectTransform)tPaintCanvas;
+                    tBannerAds.topTrans.SetParent(tPaintCanvas, false);
                     GameObject tStrip = new GameObject("Palette", typeof(RectTransform), typeof(GridLayoutGroup));
                     tStrip.transform.SetParent(tPaintCanvas, false);
                     Field(tPalette, "m_Palette", tStrip.transform);
@@ -172,6 +196,9 @@ namespace Host
                     Camera tUiCamera = (Camera)Field(tVox, "uiCamera");
                     Field(tVox, "mainCamera", scene.transform.Find("Main Camera").GetComponent<Camera>());
                     Field(tVox.cameraControl, "m_UICamera", tUiCamera);
+                    // The UI camera is orthographic, fitting the canvas (the banner band is measured through it).
+                    tUiCamera.orthographic = true;
+                    tUiCamera.orthographicSize = Screen.height / 2f / scene.transform.Find("Canvas").GetComponent<Canvas>().scaleFactor;
                     scene.transform.Find("Canvas").SetParent(tUiCamera.transform, false);
                     tVox.pallete.transform.SetParent(tVox.PaintingUICanvas.transform, false);
                     tVox.m_UITopRoot.transform.SetParent(tVox.PaintingUICanvas.transform, false);
@@ -218,16 +245,18 @@ namespace Host
             switch (name)
             {
                 case "VodeoGuidePopup_2D":
-                    // The 2D guide: its key, an image behind it, a player and an image for each of its three videos, a close button.
+                    // The 2D guide: its key, an image behind it, a player and an image for each of its three videos (the scroll snap's pages), a close button.
                     VideoGuidePopup tGuide = prefab.GetComponent<VideoGuidePopup>();
                     tGuide.m_GuideKey = VideoGuidePopup.GUIDEKEY_2D;
                     SceneBuilder.Add<Image>(prefab, tGuide.greyBg.transform);
+                    Transform tGuidePages = ((ScrollSnap)Field(tGuide, "_scrollSnap")).transform;
+                    tGuidePages.SetParent(tGuide.m_ScaleParent.transform, false);
                     tGuide._VideoPlayers = new UnityEngine.Video.VideoPlayer[3];
                     tGuide._RawImages = new RawImage[3];
                     for (int i = 0; i < 3; i++)
                     {
                         GameObject tVideo = new GameObject("Video" + i, typeof(RectTransform));
-                        tVideo.transform.SetParent(tGuide.m_ScaleParent.transform, false);
+                        tVideo.transform.SetParent(tGuidePages, false);
                         tGuide._VideoPlayers[i] = tVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
                         tGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
                     }
@@ -236,16 +265,18 @@ namespace Host
                     tClose.AddComponent<TallenorUINormalButton>().ButtonKey = "TurtorialBtnClose";
                     break;
                 case "VodeoGuidePopup":
-                    // The 3D guide: its key, a grey image, a player and an image for each of its four videos, a close button.
+                    // The 3D guide: its key, a grey image, a player and an image for each of its four videos (the scroll snap's pages), a close button.
                     VideoGuidePopup t3dGuide = prefab.GetComponent<VideoGuidePopup>();
                     t3dGuide.m_GuideKey = VideoGuidePopup.GUIDEKEY_3D;
                     SceneBuilder.Add<Image>(prefab, t3dGuide.greyBg.transform);
+                    Transform t3dGuidePages = ((ScrollSnap)Field(t3dGuide, "_scrollSnap")).transform;
+                    t3dGuidePages.SetParent(t3dGuide.m_ScaleParent.transform, false);
                     t3dGuide._VideoPlayers = new UnityEngine.Video.VideoPlayer[4];
                     t3dGuide._RawImages = new RawImage[4];
                     for (int i = 0; i < 4; i++)
                     {
                         GameObject tVideo = new GameObject("Video" + i, typeof(RectTransform));
-                        tVideo.transform.SetParent(t3dGuide.m_ScaleParent.transform, false);
+                        tVideo.transform.SetParent(t3dGuidePages, false);
                         t3dGuide._VideoPlayers[i] = tVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
                         t3dGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
                     }
@@ -290,6 +321,25 @@ namespace Host
                     {
                         Own<Image>(prefab, tThumb.transform, "Knob");
                     }
+                    break;
+                case "ShmupBulletManager":
+                case "InvadersBulletManager":
+                    // The pool's bullet prefab.
+                    if (name == "ShmupBulletManager")
+                    {
+                        prefab.GetComponent<ShmupBulletManager>().BulletPrefab = Prefab("ShmupBullet");
+                    }
+                    else
+                    {
+                        prefab.GetComponent<InvadersBulletManager>().BulletPrefab = Prefab("InvadersBullet");
+                    }
+                    break;
+                case "SpriteChangeAnimation":
+                    // A three-frame loading animation at ten frames a second.
+                    SpriteChangeAnimation tFrames = prefab.GetComponent<SpriteChangeAnimation>();
+                    tFrames.mPrefix = "map_loading_";
+                    tFrames.maxIndex = 2;
+                    tFrames.framesPerSecond = 10;
                     break;
                 case "prefabs/BoxParticle":
                     // A burst: the hint's particle sets looping itself.

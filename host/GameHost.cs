@@ -80,6 +80,11 @@ namespace Host
             {
                 return "error: " + line + ": " + e.Message + "\n";
             }
+            catch (Exception e)
+            {
+                // A handler the command called directly threw: logged as the engine logs a script's, and play goes on.
+                m_Out.AppendLine("exception: " + e.GetType().Name + ": " + e.Message);
+            }
             Changes();
             return m_Out.ToString();
         }
@@ -150,19 +155,115 @@ namespace Host
             EngineHost.Frames(2);
         }
 
-        /// <summary>A one-finger drag; the finger is first held still for hold seconds (a long press).</summary>
+        /// <summary>A one-finger drag; the finger is first held still for hold seconds (a long press). As Unity's event
+        /// system, the UI object under the finger gets pointer down, begin drag, a drag each move, pointer up and end drag,
+        /// each at the first object up its parents that takes it.</summary>
         void Drag(Vector2 from, Vector2 to, float hold)
         {
             const int tSteps = 10;
+            GameObject tHit = UiHit(from);
+            PointerEventData tData = new PointerEventData(null) { position = from };
+            GameObject tPress = Send<IPointerDownHandler>(tHit, h => h.OnPointerDown(tData)), tDrag = null;
             EngineHost.Fingers.Add(from);
             EngineHost.Frames(1 + Mathf.CeilToInt(hold * 30f));
             for (int i = 1; i <= tSteps; i++)
             {
                 EngineHost.Fingers[0] = Vector2.Lerp(from, to, (float)i / tSteps);
+                tData.delta = EngineHost.Fingers[0] - tData.position;
+                tData.position = EngineHost.Fingers[0];
+                if (i == 1)
+                {
+                    tDrag = Send<IBeginDragHandler>(tHit, h => h.OnBeginDrag(tData));
+                    if (tPress != null && tPress != tDrag)
+                    {
+                        Send<IPointerUpHandler>(tPress, h => h.OnPointerUp(tData));
+                        tPress = null;
+                    }
+                }
+                Send<IDragHandler>(tDrag, h => h.OnDrag(tData));
                 EngineHost.Frame();
             }
             EngineHost.Fingers.Clear();
+            Send<IPointerUpHandler>(tPress, h => h.OnPointerUp(tData));
+            Send<IEndDragHandler>(tDrag, h => h.OnEndDrag(tData));
             EngineHost.Frames(2);
+        }
+
+        /// <summary>The topmost UI object under a screen point that takes pointer or drag events (the newest popup's first).</summary>
+        static GameObject UiHit(Vector2 screen)
+        {
+            GameObject tPopup = UnityEngine.Object.FindObjectsOfType<GameGenericPopupBase>().Select(p => p.gameObject).LastOrDefault();
+            List<Transform> tRoots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList();
+            return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(m => m is IEventSystemHandler && m.isActiveAndEnabled && m.transform is RectTransform && Under((RectTransform)m.transform, screen))
+                .OrderBy(m => tPopup != null && m.transform.IsChildOf(tPopup.transform))
+                .ThenBy(m => DrawOrder(m.transform, tRoots), StringComparer.Ordinal)
+                .Select(m => m.gameObject).LastOrDefault();
+        }
+
+        static bool Under(RectTransform rect, Vector2 screen)
+        {
+            Canvas tCanvas = null;
+            for (Transform t = rect; t != null; t = t.parent)
+            {
+                tCanvas = t.GetComponent<Canvas>() ?? tCanvas;
+            }
+            if (tCanvas == null)
+            {
+                return false;
+            }
+            Vector3 tWorld;
+            Camera tCamera = tCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : tCanvas.worldCamera;
+            if (tCamera != null)
+            {
+                tWorld = tCamera.ScreenToWorldPoint(new Vector3(screen.x, screen.y, Vector3.Dot(tCanvas.transform.position - tCamera.transform.position, tCamera.transform.forward)));
+            }
+            else
+            {
+                tWorld = tCanvas.transform.TransformPoint((screen - new Vector2(Screen.width, Screen.height) / 2) / tCanvas.scaleFactor);
+            }
+            Vector3 tLocal = rect.InverseTransformPoint(tWorld);
+            Rect tRect = rect.rect;
+            return tLocal.x >= tRect.xMin && tLocal.x <= tRect.xMax && tLocal.y >= tRect.yMin && tLocal.y <= tRect.yMax;
+        }
+
+        /// <summary>Later in the hierarchy is drawn on top: the root's place, then each sibling index.</summary>
+        static string DrawOrder(Transform t, List<Transform> roots)
+        {
+            string tOrder = string.Empty;
+            for (; t.parent != null; t = t.parent)
+            {
+                tOrder = "/" + t.GetSiblingIndex().ToString("D6") + tOrder;
+            }
+            return roots.IndexOf(t).ToString("D6") + tOrder;
+        }
+
+        /// <summary>Calls the handlers of the first object from go up its parents that has one; returns that object.
+        /// A handler's exception is logged and caught, as the event system does.</summary>
+        static GameObject Send<T>(GameObject go, Action<T> call) where T : class
+        {
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+            {
+                T[] tHandlers = t.gameObject.GetComponents<MonoBehaviour>().Where(m => m.isActiveAndEnabled).OfType<T>().ToArray();
+                if (tHandlers.Length == 0)
+                {
+                    continue;
+                }
+                foreach (T tHandler in tHandlers)
+                {
+                    try
+                    {
+                        call(tHandler);
+                    }
+                    catch (Exception e)
+                    {
+                        EngineHost.CaughtExceptions.Add(e);
+                        Debug.LogException(e);
+                    }
+                }
+                return t.gameObject;
+            }
+            return null;
         }
 
         /// <summary>Two fingers about the screen centre, their gap multiplied by factor.</summary>

@@ -69,12 +69,13 @@ namespace Tests
             StartAfter(new[] { "heart", "star" });
             Enter();
             Assert.Equal(new[] { "new", "Beginners", "mystery", "3d", "animals", "collection" }, Ui.itemPixelGrid.childVoxelCates.Select(c => c.selfCate));
-            VoxBtnPartUiHandle tNew = Tile("heart_2", Ui.itemPixelGrid).curUiHandle, tIap = Tile("flower", Ui.itemPixelGrid).curUiHandle;
+            Assert.All(Ui.itemPixelGrid.childVoxelCates[0].childVoxelBtns, b => Assert.True(b.curUiHandle.newUI.activeSelf));
+            VoxBtnPartUiHandle tFree = Tile("heart", Ui.itemPixelGrid).curUiHandle, tIap = Tile("flower", Ui.itemPixelGrid).curUiHandle;
             VoxBtnPartUiHandle t3d = Tile("3x3", Ui.itemPixelGrid).curUiHandle;
-            Assert.True(tNew.newUI.activeSelf && !tNew.diamondUI.activeSelf && !tNew.modelTagUI.activeSelf);
+            Assert.True(!tFree.newUI.activeSelf && !tFree.diamondUI.activeSelf && !tFree.modelTagUI.activeSelf);
             Assert.True(tIap.diamondUI.activeSelf && !tIap.newUI.activeSelf);
             Assert.True(t3d.modelTagUI.activeSelf && t3d.contentImage.texture.width == 4 && t3d.shadowImage.texture != null);
-            Assert.Equal(8, tNew.contentImage.texture.width);
+            Assert.Equal(8, tFree.contentImage.texture.width);
             Assert.Equal(new[] { "star", "heart" }, Ui.paintVoxelGrid.childVoxelItems.Select(h => h.itemName));
             Assert.Contains("scene: Painting2dSceneManager", Run("click heart", "frames 60"));
 

@@ -1,88 +1,149 @@
-using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using Game;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using ZenmeNia;
 
 namespace Tests
 {
+    /// <summary>The 2D sprite (Vox) scene, opened from the map; "heart" and "mystery_cat" are 8x8, two colours.</summary>
     public class Vox2dTests : GameTest
     {
-        readonly ITestOutputHelper m_Out;
+        static Painting2dSceneManager Vox => (Painting2dSceneManager)GameGenericSceneBase.Current;
 
-        public Vox2dTests(ITestOutputHelper output)
-        {
-            m_Out = output;
-        }
-
-        string Open(string item)
+        /// <summary>Starts, closes the first-session store and clicks the picture on the map.</summary>
+        string Open(string item, params string[] before)
         {
             Start();
-            EngineHost.LogEnabled = true;
-            string tOut = Run("frames 150");
-            GameGlobalData tGlobal = TallenorRoot.GetInstance<GameGlobalData>();
-            tGlobal.curVoxelItem = VoxelAssetControl.Instance.pixelItemsList.First(h => h.itemName == item);
-            TallenorMainController.EnterScene(TallenorSceneID.Vox);
-            return tOut + Run("frames 60", "state");
+            return Run(new[] { "frames 150", "click Popup_Close", "frames 30" }.Concat(before).Concat(new[] { "click " + item, "frames 60" }).ToArray());
         }
 
-        static string Tap(int x, int y)
+        static string Screen(int x, int y)
         {
             Vector3 tPoint = Camera.main.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0));
-            return "tap " + tPoint.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + tPoint.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return string.Format(CultureInfo.InvariantCulture, "{0} {1}", tPoint.x, tPoint.y);
+        }
+
+        /// <summary>Taps the cells one by one, aiming at each as the camera stands then.</summary>
+        string Tap(params (int x, int y)[] cells)
+        {
+            return string.Concat(cells.Select(c => Run("tap " + Screen(c.x, c.y), "frames 30")));
+        }
+
+        static float Alpha(int x, int y) => (float)System.Math.Round(Vox.paintLayer.GetComponent<SpriteRenderer>().sprite.texture.GetPixel(x, y).a, 1);
+
+        static int Left(string key) => Object.FindObjectsOfType<PalettePixelButton>().Single(b => b.name == key).remainingPixels;
+
+        [Fact]
+        public void SpritePaintingTapDragWrongColourPinchAndClear()
+        {
+            Open("heart");
+            Run("click TurtorialBtnClose", "frames 20");
+            Assert.False(Vox.DebugView.gameObject.activeSelf);
+            Assert.Equal(8, Vox.grayscaleLayer.GetComponent<SpriteRenderer>().sprite.texture.width);
+            Assert.Equal(32, Left("Palette_1"));
+            Tap((3, 1), (0, 0));
+            Run("drag " + Screen(2, 2) + " " + Screen(5, 2) + " 0.6", "frames 5");
+            Assert.Equal(new[] { 1f, 0.5f, 1f, 1f, 1f, 1f }, new[] { Alpha(3, 1), Alpha(0, 0), Alpha(2, 2), Alpha(3, 2), Alpha(4, 2), Alpha(5, 2) });
+            Assert.Equal(27, Left("Palette_1"));
+            float tSize = Camera.main.orthographicSize;
+            Run("pinch 2", "frames 5");
+            Assert.True(Camera.main.orthographicSize < tSize);
+            Run("click Palette_Clear");
+            Tap((0, 0), (3, 1));
+            Assert.Equal(new[] { 0f, 1f }, new[] { Alpha(0, 0), Alpha(3, 1) });
         }
 
         [Fact]
-        public void Scratch()
+        public void BucketFillsTheRegionWithOneBucketAndWithoutBucketsOpensThePopup()
         {
+            Open("heart");
+            Run("click TurtorialBtnClose", "frames 20", "click Palette_Pot");
+            Tap((0, 7));
+            Assert.Contains("buckets: 2", Run("state"));
+            Assert.Equal(20, Left("Palette_2"));
+            Assert.Equal(new[] { 1f, 1f, 0f, 0f }, new[] { Alpha(0, 7), Alpha(0, 6), Alpha(1, 6), Alpha(0, 0) });
+            TallenorRoot.GetInstance<GameRecordStateModel>().NumberOfRemainingBucket = 0;
+            Assert.Contains("popups: BucketAdPopup", Tap((0, 0)));
+            Assert.Equal(0f, Alpha(0, 0));
+            Assert.Equal(20, Left("Palette_2"));
+        }
+
+        [Fact]
+        public void LeavingSavesTheMapShowsItPaintedAndReopeningRestores()
+        {
+            Open("heart");
+            Run("click TurtorialBtnClose", "frames 20");
+            Tap((3, 1), (0, 0));
+            string tOut = Run("back", "frames 60", "state");
+            Assert.Contains("saved heart_shot.png", tOut);
+            Assert.Contains("grid: Painted", tOut);
+            Assert.Equal("heart", Object.FindObjectsOfType<MapSelectVoxelUiControl>().Single().paintVoxelGrid.childVoxelBtns[0].curItemHolder.itemName);
+            Assert.Contains("scene: Painting2dSceneManager", Run("click heart", "frames 60"));
+            Assert.Equal(new[] { 1f, 0.5f, 0f }, new[] { Alpha(3, 1), Alpha(0, 0), Alpha(4, 1) });
+            Assert.Equal(31, Left("Palette_1"));
+        }
+
+        [Fact]
+        public void FinishingRecordsOnceReplaysAndEndsWithAVideo()
+        {
+            Open("heart");
+            Run("click TurtorialBtnClose", "frames 20", "click Palette_Pot");
+            Tap((0, 7), (0, 0), (3, 3));
+            Assert.True(Vox.m_FinishButtonState.finished);
+            Run("frames 300");
+            Assert.Single(TallenorRoot.GetInstance<VoxelPaintStateModel>().finishedItemList, "heart");
+            string tVideo = Vox.replayManager.videoPath;
+            Assert.StartsWith(EngineHost.PersistentDataPath, tVideo);
+            Assert.True(Directory.GetFiles(tVideo, "*.png").Length > 30);
+            Assert.Contains("scene: MapSceneManager", Run("click ReplayHome", "frames 30"));
+        }
+
+        [Fact]
+        public void FirstEntryOpensTheVideoGuideUntilClosedAndSendsTheBannerSignals()
+        {
+            List<bool> tBanner = new List<bool>();
             Start();
-            EngineHost.LogEnabled = true;
-            m_Out.WriteLine(Run("frames 150", "back", "click MapSettingBtn", "frames 10", "click DebugToggle", "frames 10", "back", "frames 30", "state"));
-            TallenorDebugSettingsData.Instance.IsGodModeEnabled = true;
-            GameGlobalData tGlobal = TallenorRoot.GetInstance<GameGlobalData>();
-            tGlobal.curVoxelItem = VoxelAssetControl.Instance.pixelItemsList.First(h => h.itemName == "mystery_cat");
-            TallenorMainController.EnterScene(TallenorSceneID.Vox);
-            string tOut = Run("frames 90", "click TurtorialBtnClose", "frames 30");
-            var tVox = (Painting2dSceneManager)GameGenericSceneBase.Current;
-            Log(tOut + " size " + Camera.main.orthographicSize + " cover " + tVox.surpriseSprite.gameObject.activeInHierarchy + " a=" + tVox.surpriseSprite.color.a + " dbg " + tVox.DebugView.gameObject.activeInHierarchy);
-            tOut = Run(Tap(1, 1));
-            Log(tOut + " size " + Camera.main.orthographicSize + " cover " + tVox.surpriseSprite.gameObject.activeInHierarchy + " a=" + tVox.surpriseSprite.color.a);
-            tOut = Run("pinch 3", "frames 5");
-            Log(tOut + " size " + Camera.main.orthographicSize + " cover " + tVox.surpriseSprite.gameObject.activeInHierarchy + " a=" + tVox.surpriseSprite.color.a);
-            tOut = Run("key R", "frames 100");
-            Log(tOut + " size " + Camera.main.orthographicSize + " cover " + tVox.surpriseSprite.gameObject.activeInHierarchy + " a=" + tVox.surpriseSprite.color.a);
-            bool tMesh = UnityEngine.Object.FindObjectsOfType<Painting2DMeshGenerator>().Length > 0;
-            tOut = Run("click hidemesh");
-            Log(tOut + " mesh " + tMesh + " -> " + (UnityEngine.Object.FindObjectsOfType<Painting2DMeshGenerator>().Length > 0));
-            tOut = Run("click God", "frames 60", "state");
-            Log(tOut + " finishbtn " + tVox.m_FinishButtonState.gameObject.activeInHierarchy + " cover " + tVox.surpriseSprite.gameObject.activeInHierarchy);
+            TallenorRoot.GetInstance<GameGlobalData>().showBannerAdsSignal.AddListener(tBanner.Add);
+            Run("frames 150", "click Popup_Close", "frames 30", "click heart", "frames 60");
+            Assert.Single(Object.FindObjectsOfType<VideoGuidePopup>());
+            Assert.Equal(new[] { true }, tBanner);
+            Run("click TurtorialBtnClose", "frames 20", "back", "frames 30", "click heart", "frames 60");
+            Assert.Empty(Object.FindObjectsOfType<VideoGuidePopup>());
+            Assert.Equal(new[] { true, false, true }, tBanner);
         }
 
-        void Log(string text)
+        [Fact]
+        public void MysteryCoverShowsUntilZoomedInAndTheFinishButtonOnlyAtFull()
         {
-            m_Out.WriteLine(text);
-            m_Out.WriteLine(string.Join(",", UnityEngine.Object.FindObjectsOfType<PalettePixelButton>().Select(b => b.name + ":" + b.remainingPixels)));
-            Texture2D tTex = ((Painting2dSceneManager)GameGenericSceneBase.Current).paintLayer.GetComponent<SpriteRenderer>().sprite.texture;
-            string tRows = "";
-            for (int y = 7; y >= 0; y--)
-            {
-                for (int x = 0; x < 8; x++)
-                {
-                    Color c = tTex.GetPixel(x, y);
-                    tRows += c.a == 0 ? "." : c.a < 1 ? "h" : c.r > 0.9f && c.g > 0.9f ? "W" : "R";
-                }
-                tRows += "\n";
-            }
-            m_Out.WriteLine(tRows);
+            Open("mystery_cat");
+            Run("click TurtorialBtnClose", "frames 60");
+            Assert.True(Vox.surpriseSprite.gameObject.activeSelf);
+            Assert.Equal(1f, Vox.surpriseSprite.color.a);
+            Run("pinch 1.5", "frames 5");
+            Assert.True(Vox.surpriseSprite.color.a < 1f);
+            Run("click Palette_Pot");
+            Tap((0, 1), (0, 0), (0, 6));
+            Run("click Palette_2");
+            Tap((0, 2), (0, 3), (1, 3), (0, 4), (7, 2), (6, 3), (7, 3), (7, 4), (5, 6), (6, 6), (7, 6), (5, 7), (6, 7));
+            Assert.False(Vox.m_FinishButtonState.gameObject.activeSelf);
+            Tap((7, 7));
+            Assert.True(Vox.m_FinishButtonState.gameObject.activeSelf);
+            Assert.False(Vox.surpriseSprite.gameObject.activeSelf);
         }
 
-        static string Drag(int x1, int y1, int x2, int y2, float hold)
+        [Fact]
+        public void DebugToolsShowOnlyInGodModeAndCompleteOrHide()
         {
-            Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(x1 + 0.5f, y1 + 0.5f, 0));
-            Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(x2 + 0.5f, y2 + 0.5f, 0));
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} {4}", a.x, a.y, b.x, b.y, hold);
+            Open("heart", "click MapSettingBtn", "frames 30", "click DebugToggle", "click Popup_Close", "frames 30");
+            Run("click TurtorialBtnClose", "frames 20", "click hidemesh");
+            Assert.Empty(Object.FindObjectsOfType<Painting2DMeshGenerator>());
+            Assert.Contains("finished: heart", Run("click drawarea", "frames 90", "state"));
+            Run("back", "frames 30", "click MapPageBtn0", "frames 10", "click mystery_cat", "frames 90", "click God", "frames 5");
+            Assert.Contains("finished: heart, mystery_cat", Run("state"));
         }
     }
 }

@@ -18,7 +18,7 @@ public enum LeanTweenType
 public class LeanTween : MonoBehaviour
 {
     private static LeanTween s_Runner;
-    private static readonly List<LTDescr> s_Tweens = new List<LTDescr>();
+    internal static readonly List<LTDescr> s_Tweens = new List<LTDescr>();
 
     private static LTDescr Add(GameObject target, float time, Func<LTDescr, Action<float>> start)
     {
@@ -226,6 +226,8 @@ public class LTDescr
         {
             return false;
         }
+        // Dropped before the callback, so a callback that throws is not called again next frame.
+        LeanTween.s_Tweens.Remove(this);
         onComplete?.Invoke();
         return true;
     }

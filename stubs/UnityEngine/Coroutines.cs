@@ -46,6 +46,7 @@ namespace UnityEngine
     internal static class Coroutines
     {
         static readonly List<Coroutine> s_All = new List<Coroutine>();
+        static int s_Pass;
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
@@ -65,13 +66,14 @@ namespace UnityEngine
         /// <summary>After Update (endOfFrame false) or after LateUpdate (true): resumes the coroutines whose wait is over.</summary>
         internal static void Resume(bool endOfFrame)
         {
+            if (!endOfFrame) s_Pass++;
             foreach (var co in s_All.ToArray())
             {
                 if (co.m_Done) continue;
                 if (co.m_Owner.m_Destroyed) { co.m_Done = true; continue; }
                 bool eof = co.m_Wait is WaitForEndOfFrame;
                 if (eof != endOfFrame) continue;
-                if (!eof && co.m_YieldFrame >= Time.frameCount) continue;
+                if (co.m_Wait is CustomYieldInstruction custom ? co.m_YieldFrame >= s_Pass || custom.keepWaiting : !eof && co.m_YieldFrame >= Time.frameCount) continue;
                 if (co.m_Wait is WaitForSeconds && Time.time + 1e-4f < co.m_ResumeTime) continue;
                 if (co.m_Wait is Coroutine other && !other.m_Done) continue;
                 Step(co);
@@ -98,6 +100,8 @@ namespace UnityEngine
                     continue;
                 }
                 object y = top.Current;
+                // As in Unity, a custom yield (WWW, WaitUntil) is asked after Update: never at once.
+                if (y is CustomYieldInstruction) { co.m_Wait = y; co.m_YieldFrame = s_Pass; return; }
                 if (y is IEnumerator nested) { co.m_Stack.Push(nested); continue; }
                 if (y is Coroutine started && started.m_Done) continue;
                 co.m_Wait = y;

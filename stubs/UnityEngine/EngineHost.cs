@@ -106,8 +106,10 @@ namespace UnityEngine
         /// <summary>Destroys everything and clears time, input, hooks and caches.</summary>
         public static void Reset()
         {
-            foreach (var g in World.Objects.ToArray())
-                if (g.transform.m_Parent is null) World.DestroyNow(g);
+            // An object made by an OnDestroy of one pass (a singleton looked up again) goes in the next.
+            for (int pass = 0; pass < 4; pass++)
+                foreach (var g in World.Objects.ToArray())
+                    if (g.transform.m_Parent is null) World.DestroyNow(g);
             World.Objects.Clear();
             World.Behaviours.Clear();
             World.Pending.Clear();

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine (UnityEngine.UI: graphics keep their values, no layout pass; ScrollRect moves its content).
+// Stands in for the Unity engine (UnityEngine.UI: graphics keep their values, no layout pass but a vertical group's; ScrollRect moves its content).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -92,6 +92,25 @@ namespace UnityEngine.UI
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; } = Vector2.zero;
         public int constraintCount { get; set; } = 2;
+    }
+
+    /// <summary>Each frame stacks its active children from its top down (their own sizes), placed across by childAlignment,
+    /// as Unity's layout pass does; it sizes neither them nor itself.</summary>
+    public class VerticalLayoutGroup : LayoutGroup
+    {
+        void LateUpdate()
+        {
+            Rect r = ((RectTransform)transform).rect;
+            float across = (int)childAlignment % 3 * 0.5f, y = r.yMax - padding.top;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                if (!(transform.GetChild(i) is RectTransform c) || !c.gameObject.activeSelf) continue;
+                Rect cr = c.rect;
+                float x = r.xMin + padding.left + (r.width - padding.left - padding.right - cr.width) * across;
+                c.localPosition = new Vector3(x - cr.xMin, y - cr.yMax, c.localPosition.z);
+                y -= cr.height;
+            }
+        }
     }
 
     public class CanvasScaler : UIBehaviour
