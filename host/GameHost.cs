@@ -116,6 +116,7 @@ namespace Host
                     .Select(m => m.gameObject).FirstOrDefault();
                 if (tTarget != null)
                 {
+                    m_Out.AppendLine("click " + name);
                     foreach (IPointerClickHandler tHandler in tTarget.GetComponents<IPointerClickHandler>())
                     {
                         tHandler.OnPointerClick(new PointerEventData(null));
