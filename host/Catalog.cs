@@ -157,6 +157,8 @@ namespace Host
                     tPaintUiCamera.gameObject.layer = 5;
                     Transform tPaintCanvas = scene.transform.Find("Canvas");
                     tPaintCanvas.SetParent(tPaintUiCamera.transform, false);
+                    tPaintUiCamera.orthographic = true;
+                    tPaintUiCamera.orthographicSize = Screen.height / 2f / tPaintCanvas.GetComponent<Canvas>().scaleFactor;
                     // The banners manager measures the canvas and pushes down the top bar in it.
                     BannersManager tBannerAds = tPalette.GetComponent<BannersManager>();
                     tBannerAds.uiCanvasRT = (RectTransform)tPaintCanvas;
@@ -223,6 +225,8 @@ namespace Host
                     PixelSceneManager tPixel = scene.GetComponentInChildren<PixelSceneManager>(true);
                     Transform tPixelCanvas = scene.transform.Find("Canvas");
                     tPixelCanvas.SetParent(tPixel.uiCam.transform, false);
+                    tPixel.uiCam.orthographic = true;
+                    tPixel.uiCam.orthographicSize = Screen.height / 2f / tPixelCanvas.GetComponent<Canvas>().scaleFactor;
                     foreach (Component tUiPart in new Component[] { tPixel.paletteUiControl, tPixel.finishBtnState, tPixel.dragPaintTipUi.transform, tPixel.DebugView })
                     {
                         tUiPart.transform.SetParent(tPixelCanvas, false);
