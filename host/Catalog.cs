@@ -38,6 +38,19 @@ namespace Host
             { "Store_Main", "MainStore" },
         };
 
+        /// <summary>The buttons a popup prefab holds in its panel (an id of TallenorUIButtonID, else a key), where they
+        /// are not the default close button alone; a field name first puts the button on that object.</summary>
+        static readonly Dictionary<string, string[]> s_PopupButtons = new Dictionary<string, string[]>
+        {
+            { "MapSettingPopup", new[] { "Popup_Close", "SettingBtnSounds", "SettingBtnMusic", "SettingBtnScroll", "SettingBtnRateus", "SettingBtnGP",
+                "SettingBtnMoreapps", "SettingBtnPrivacy", "SettingBtnTerms", "debugBtn:DebugToggle", "debugPanel/MapDebugBtnAll", "debugPanel/SettingBtnChange2d" } },
+            { "MapSelectTutorialVideoPopup", new[] { "Popup_Close", "Select2dVideo", "Select3dVideo" } },
+            { "MapSelectPaintTypePopup", new[] { "SelectType2D", "SelectType3D" } },
+            { "SelectRVOrStoreModel", new[] { "Popup_Close", "m_RvButton:PaintAfterRV", "ToMainStore" } },
+            { "BucketAdPopup", new[] { "Popup_StoreClose", "Popup_StoreDetail", "m_RvButton:GetBuckets", "GetFullVersion" } },
+            { "SpecialOffer", new[] { "Popup_Close", "SpecialOfferBuy" } },
+        };
+
         static Catalog()
         {
             // The map sets these when it makes its rows, tiles and banners, or opens a page.
@@ -80,14 +93,16 @@ namespace Host
                         tRect.anchorMin = tRect.anchorMax = tCorner == tUi.topLeftAnchor || tCorner == tUi.limitUi1 ? new Vector2(0, 1) : new Vector2(1, 0);
                     }
                     // The painted grid is a library grid of its own (a grid layout, a vertical helper on its scroll view);
-                    // each grid is the content of its own vertical scroll view.
+                    // each grid is the content of its own vertical scroll view, hanging from its top.
                     tUi.paintVoxelGrid = Own<MapSelectVoxelGridLibrary>(scene, tUi.transform, "paintVoxelGrid");
                     SceneBuilder.Add<GridLayoutGroup>(scene, tUi.paintVoxelGrid);
                     foreach (MapSelectVoxelGrid tGrid in new[] { tUi.itemPixelGrid, tUi.paintVoxelGrid })
                     {
                         tGrid.verScrollRect = Own<ScrollRect>(scene, tUi.transform, tGrid.name + "Scroll");
+                        tGrid.verScrollRect.horizontal = false;
                         tGrid.transform.SetParent(tGrid.verScrollRect.transform, false);
                         tGrid.verScrollRect.content = (RectTransform)tGrid.transform;
+                        tGrid.verScrollRect.content.pivot = new Vector2(0.5f, 1);
                     }
                     SceneBuilder.Add<ScrollRectVerticalHelper>(scene, tUi.paintVoxelGrid.verScrollRect);
                     // The page title and the level bar sit in holders of their own; the level text is its own.
@@ -131,6 +146,8 @@ namespace Host
                     // offset); the icon band reaches just past the screen's sides, so rows flush with them count as on screen.
                     VerticalLayoutGroup tStack = SceneBuilder.Add<VerticalLayoutGroup>(scene, tUi.itemPixelGrid.transform);
                     tStack.childAlignment = TextAnchor.UpperCenter;
+                    SceneBuilder.Add<LayoutElement>(scene, tStack);
+                    SceneBuilder.Add<ContentSizeFitter>(scene, tStack).verticalFit = ContentSizeFitter.FitMode.PreferredSize;
                     tStack.padding.top = (int)(tUi.bannerOffsetVec.y * 2);
                     ((RectTransform)tUi.limitUi1.transform).anchoredPosition = new Vector2(-10, 0);
                     ((RectTransform)tUi.limitUi2.transform).anchoredPosition = new Vector2(10, 0);
@@ -146,12 +163,19 @@ namespace Host
                     tItems.SetParent(tUi.transform, false);
                     tUi.itemPixelGrid.verScrollRect.transform.SetParent(tItems, false);
                     tUi.paintVoxelGrid.verScrollRect.transform.SetParent(tItems, false);
+                    // The page tabs are the tab backgrounds; the top bar, which the video guide hides, holds the settings, page,
+                    // import and special-offer buttons and the debug buttons; the name debug button is the scene's own.
+                    MapSceneManager tMap = scene.GetComponentInChildren<MapSceneManager>(true);
+                    Buttons(tUi, null, "bgImage0:MapPageBtn0", "bgImage1:MapPageBtn1", "bgImage2:MapPageBtn2");
+                    Buttons(tMap, null, "nameDebugBtn:MapDebugBtnName");
+                    Buttons(tMap, (GameObject)Field(tMap, "_topUICanvas"), "MapSettingBtn", "MapSelectPixel", "MapSelectVoxel", "MapSelectImport", "MapSelectLibrary", "SpecialOffer",
+                        "MapDebugBtn", "HideMapUi", "SettingBtnShare", "SettingBtnShare2", "TestDDNABtn", "TestGetCrossBtn");
                     break;
                 case "Painting":
                     // The canvas sits under the UI camera (UI layer, so the model is not under the UI); the
                     // palette strip is a grid in it beside the bucket and eraser buttons; the back and finish
                     // buttons; the particle fields are the box particle prefab; the default model; the progress
-                    // bar and the finish image are images of their own.
+                    // bar and the finish image sit in the canvas.
                     PaintingPaletteControl tPalette = scene.GetComponentInChildren<PaintingPaletteControl>(true);
                     Camera tPaintUiCamera = (Camera)Field(tPalette, "m_UICamera");
                     tPaintUiCamera.gameObject.layer = 5;
@@ -182,14 +206,13 @@ namespace Host
                     Field(tPainting, "m_DefaultPath", "voxel/3x3.vox");
                     foreach (string tImage in new[] { "m_ProcressImage", "finish_ok_image" })
                     {
-                        GameObject tImageObject = new GameObject(tImage, typeof(RectTransform));
-                        tImageObject.transform.SetParent(tPaintCanvas, false);
-                        Field(tPainting, tImage, tImageObject.AddComponent<Image>());
+                        ((Image)Field(tPainting, tImage)).transform.SetParent(tPaintCanvas, false);
                     }
                     break;
                 case "Vox":
                     // The picture layers are sprites; the main camera field is the scene's camera; the
-                    // canvas sits under the UI camera; the guide particle is not the area particle template.
+                    // canvas sits under the UI camera, its top bar holding the finish and back buttons; the guide particle is
+                    // not the area particle template.
                     Painting2dSceneManager tVox = scene.GetComponentInChildren<Painting2dSceneManager>(true);
                     foreach (GameObject tLayer in new[] { tVox.paintLayer, tVox.grayscaleLayer, tVox.recordPaintLayer })
                     {
@@ -205,6 +228,7 @@ namespace Host
                     tVox.pallete.transform.SetParent(tVox.PaintingUICanvas.transform, false);
                     tVox.m_UITopRoot.transform.SetParent(tVox.PaintingUICanvas.transform, false);
                     tVox.m_FinishButtonState.transform.SetParent(tVox.m_UITopRoot.transform, false);
+                    Buttons(tVox, tVox.m_UITopRoot, "Common_Back");
                     GameObject tGuide = new GameObject("GuideParticle");
                     tGuide.transform.SetParent(tUiCamera.transform, false);
                     Field(tVox, "m_GuideParticle", SceneBuilder.Add<ParticleSystem>(scene, tGuide.transform));
@@ -219,7 +243,7 @@ namespace Host
                     break;
                 case "Storebook":
                     // The main camera is orthographic; the canvas sits under the UI camera and holds the palette, the
-                    // finish button and the drag tip; the mystery cover is a sprite of its own, the rights notice a
+                    // finish and back buttons and the drag tip; the mystery cover is a sprite of its own, the rights notice a
                     // sprite, the tip quad a blinking quad, and a few particles sit under the paint particle parent.
                     scene.transform.Find("Main Camera").GetComponent<Camera>().orthographic = true;
                     PixelSceneManager tPixel = scene.GetComponentInChildren<PixelSceneManager>(true);
@@ -231,6 +255,7 @@ namespace Host
                     {
                         tUiPart.transform.SetParent(tPixelCanvas, false);
                     }
+                    Buttons(tPixel, tPixelCanvas.gameObject, "Common_Back");
                     tPixel.surpriseSprite = Own<SpriteRenderer>(scene, tPixel.transform, "surpriseSprite");
                     SceneBuilder.Add<SpriteRenderer>(scene, tPixel.allrightsTrans);
                     SceneBuilder.Add<MeshRenderer>(scene, tPixel.completeTipQuad.transform);
@@ -311,6 +336,9 @@ namespace Host
                         ButtonCall.Add(Own<RectTransform>(prefab, tHandle.deleteUiPanel.transform, tName).gameObject, tHandle, "OnChildBtnClicked", tName);
                     }
                     break;
+                case "VoxelReplayPopup":
+                    Buttons(prefab.transform, prefab, "Popup_Close");
+                    break;
                 case "PixelReplayPopup":
                     // The replay's camera is orthographic and rendered by hand only.
                     Camera tReplayCamera = prefab.GetComponent<ColorZPixel.PixelReplayPopup>().modelCamera;
@@ -318,9 +346,13 @@ namespace Host
                     tReplayCamera.enabled = false;
                     break;
                 case "MapSettingPopup":
-                    // The debug button has a label; each toggle's thumb holds its knob.
+                    // The debug button has a label; each toggle's thumb holds its knob; the debug clocks are in the debug panel.
                     MapSettingPopup tSetting = prefab.GetComponent<MapSettingPopup>();
                     Own<Text>(prefab, tSetting.debugBtn.transform, "Text");
+                    foreach (Text tClock in new[] { tSetting.testTimeText1, tSetting.testTimeText2, tSetting.testTimeText3, tSetting.testTimeText4 })
+                    {
+                        tClock.transform.SetParent(tSetting.debugPanel.transform, false);
+                    }
                     foreach (GameObject tThumb in new[] { tSetting.soundsUiThumb, tSetting.musicUiThumb, tSetting.scrollThumb })
                     {
                         Own<Image>(prefab, tThumb.transform, "Knob");
@@ -355,6 +387,35 @@ namespace Host
                     break;
                 default:
                     break;
+            }
+        }
+
+        /// <summary>Buttons on new children of parent: each name an id of TallenorUIButtonID, else a key. "field:Name" puts
+        /// the button on the object of owner's field, "field/Name" on a new child of it.</summary>
+        static void Buttons(Component owner, GameObject parent, params string[] names)
+        {
+            foreach (string tEntry in names)
+            {
+                string[] tParts = tEntry.Split(':', '/');
+                string tName = tParts[tParts.Length - 1];
+                object tField = tParts.Length > 1 ? Field(owner, tParts[0]) : null;
+                GameObject tObject = tField as GameObject ?? (tField as Component)?.gameObject;
+                if (tObject == null || tEntry.Contains('/'))
+                {
+                    GameObject tChild = new GameObject(tName, typeof(RectTransform));
+                    tChild.transform.SetParent((tObject ?? parent).transform, false);
+                    tObject = tChild;
+                }
+                TallenorUINormalButton tButton = tObject.AddComponent<TallenorUINormalButton>();
+                Game.TallenorUIButtonID tId;
+                if (Enum.TryParse(tName, out tId))
+                {
+                    tButton.ButtonID = tId;
+                }
+                else
+                {
+                    tButton.ButtonKey = tName;
+                }
             }
         }
 
@@ -439,6 +500,12 @@ namespace Host
                 tTemplate.GetComponent<GameGenericPopupBase>().SetDefaultKey(tKey);
             }
             WirePrefab(name, tTemplate);
+            GameGenericPopupBase tPopup = tTemplate.GetComponent<GameGenericPopupBase>();
+            if (tPopup != null)
+            {
+                string[] tButtons;
+                Buttons(tPopup, (GameObject)Field(tPopup, "m_ScaleParent"), s_PopupButtons.TryGetValue(name, out tButtons) ? tButtons : new[] { "Popup_Close" });
+            }
             s_Templates[name] = tTemplate;
             return tTemplate;
         }

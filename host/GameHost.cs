@@ -94,58 +94,52 @@ namespace Host
             return float.Parse(text, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Presses a TallenorUINormalButton by key or id: the newest popup's first. Where the
-        /// screen holds none of that name, the button is made where a scene file would have it (the
-        /// newest popup, else the scene). A name that is a GameObject with a pointer-click handler, or a
-        /// map picture's item name, is clicked as a tap on it.</summary>
+        /// <summary>Presses a shown TallenorUINormalButton by key or id: active, and in the newest popup while one is
+        /// open. Else clicks a shown object of that name with a pointer-click handler, or a shown map picture by its
+        /// item name, as a tap on it. Any other name is an error.</summary>
         void Click(string name)
         {
             if (string.IsNullOrEmpty(name))
             {
                 throw new ArgumentException("click needs a name");
             }
-            GameObject tPopup = UnityEngine.Object.FindObjectsOfType<GameGenericPopupBase>().Select(p => p.gameObject).LastOrDefault();
-            var tButtons = UnityEngine.Object.FindObjectsOfType<TallenorUINormalButton>()
-                .Where(b => b.ButtonKey == name || (b.ButtonID != TallenorUIButtonID.None && b.ButtonID.ToString() == name))
-                .OrderByDescending(b => tPopup != null && b.transform.IsChildOf(tPopup.transform)).ToList();
-            if (tButtons.Count == 0)
+            TallenorUINormalButton tButton = UnityEngine.Object.FindObjectsOfType<TallenorUINormalButton>()
+                .FirstOrDefault(b => (b.ButtonKey == name || (b.ButtonID != TallenorUIButtonID.None && b.ButtonID.ToString() == name)) && OnScreen(b));
+            if (tButton != null)
             {
-                // A picture on the map is clicked by its item name, as a user picks what they see.
-                GameObject tTarget = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-                    .Where(m => m is IPointerClickHandler && (m.name == name || (m is MapSelectVoxelButton b && b.curItemHolder != null && b.curItemHolder.itemName == name)))
-                    .Select(m => m.gameObject).FirstOrDefault();
-                if (tTarget != null)
-                {
-                    m_Out.AppendLine("click " + name);
-                    foreach (IPointerClickHandler tHandler in tTarget.GetComponents<IPointerClickHandler>())
-                    {
-                        tHandler.OnPointerClick(new PointerEventData(null));
-                    }
-                    EngineHost.Frame();
-                    return;
-                }
-                Transform tParent = tPopup != null ? tPopup.transform : GameGenericSceneBase.Current != null ? GameGenericSceneBase.Current.transform : null;
-                if (tParent == null)
-                {
-                    throw new ArgumentException("nothing on screen to hold button " + name);
-                }
-                GameObject tObject = new GameObject(name);
-                tObject.transform.SetParent(tParent, false);
-                TallenorUINormalButton tButton = tObject.AddComponent<TallenorUINormalButton>();
-                TallenorUIButtonID tId;
-                if (Enum.TryParse(name, out tId) && !char.IsDigit(name[0]))
-                {
-                    tButton.ButtonID = tId;
-                }
-                else
-                {
-                    tButton.ButtonKey = name;
-                }
-                tButtons.Add(tButton);
+                m_Out.AppendLine("click " + name);
+                tButton.OnClick();
+                EngineHost.Frame();
+                return;
+            }
+            GameObject tTarget = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(m => m is IPointerClickHandler && m.isActiveAndEnabled && OnScreen(m) && (m.name == name || (m is MapSelectVoxelButton b && b.curItemHolder != null && b.curItemHolder.itemName == name)))
+                .Select(m => m.gameObject).FirstOrDefault();
+            if (tTarget == null)
+            {
+                throw new ArgumentException("no " + name + " on screen");
             }
             m_Out.AppendLine("click " + name);
-            tButtons[0].OnClick();
+            foreach (IPointerClickHandler tHandler in tTarget.GetComponents<IPointerClickHandler>())
+            {
+                tHandler.OnPointerClick(new PointerEventData(null));
+            }
             EngineHost.Frame();
+        }
+
+        /// <summary>The newest open popup: a popup of the game's, the video guide or a replay.</summary>
+        static GameObject TopPopup()
+        {
+            return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(m => m.isActiveAndEnabled && (m is GameGenericPopupBase || m is VideoGuidePopup || m is VoxelReplayPopup || m is ColorZPixel.PixelReplayPopup))
+                .Select(m => m.gameObject).LastOrDefault();
+        }
+
+        /// <summary>Active, and in the newest popup while one is open.</summary>
+        static bool OnScreen(Component c)
+        {
+            GameObject tPopup = TopPopup();
+            return c.gameObject.activeInHierarchy && (tPopup == null || c.transform.IsChildOf(tPopup.transform));
         }
 
         void Tap(float x, float y)
@@ -193,7 +187,7 @@ namespace Host
         /// <summary>The topmost UI object under a screen point that takes pointer or drag events (the newest popup's first).</summary>
         static GameObject UiHit(Vector2 screen)
         {
-            GameObject tPopup = UnityEngine.Object.FindObjectsOfType<GameGenericPopupBase>().Select(p => p.gameObject).LastOrDefault();
+            GameObject tPopup = TopPopup();
             List<Transform> tRoots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList();
             return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
                 .Where(m => m is IEventSystemHandler && m.isActiveAndEnabled && m.transform is RectTransform && Under((RectTransform)m.transform, screen))
@@ -297,6 +291,10 @@ namespace Host
             m_Out.AppendLine("finished: " + string.Join(", ", tPaint.finishedItemList));
             m_Out.AppendLine("buckets: " + tRecord.NumberOfRemainingBucket);
             m_Out.AppendLine("grid: " + tRecord.curGridType);
+            foreach (UnityEngine.UI.Text tText in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text.Length > 0 && OnScreen(t)))
+            {
+                m_Out.AppendLine("text " + tText.name + ": " + tText.text.Replace("\n", " "));
+            }
         }
 
         static string SceneName()

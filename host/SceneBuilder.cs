@@ -10,7 +10,8 @@ namespace Host
     /// <summary>
     /// Builds what a scene or prefab file would hold: an object with its root component types, in
     /// which every serialized reference field left null gets a blank object of its type (an existing
-    /// component of that type in the same tree first), a blank list, or an empty string.
+    /// component of that type in the same tree first, but a UI element of its own), a blank list, or
+    /// an empty string.
     /// </summary>
     public static class SceneBuilder
     {
@@ -180,8 +181,9 @@ namespace Host
                 }
                 foreach (Component tExisting in root.GetComponentsInChildren<Component>(true))
                 {
-                    // Each camera field is a camera of its own: a UI or render camera is not the main one.
-                    if (tConcrete.IsInstanceOfType(tExisting) && tConcrete != typeof(Camera))
+                    // Each camera field is a camera of its own: a UI or render camera is not the main one. Each UI
+                    // element field (a text, an image) is an element of its own, as a prefab holds it.
+                    if (tConcrete.IsInstanceOfType(tExisting) && tConcrete != typeof(Camera) && !typeof(Graphic).IsAssignableFrom(tConcrete))
                     {
                         return tExisting;
                     }

@@ -30,6 +30,14 @@ namespace Tests
             return tOut;
         }
 
+        /// <summary>On the map, turns god mode on in Settings and then, with its debug panel shown, the 2D switch: 2D
+        /// pictures open in the chunk-quad scene.</summary>
+        protected string UseChunkScene()
+        {
+            return Run("click MapSettingBtn", "frames 30", "click DebugToggle", "click Popup_Close", "frames 30",
+                "click MapSettingBtn", "frames 30", "click SettingBtnChange2d", "click Popup_Close", "frames 30");
+        }
+
         public void Dispose()
         {
             UnityEngine.EngineHost.Reset();

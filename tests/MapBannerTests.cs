@@ -106,7 +106,7 @@ namespace Tests
             Game = new Host.GameHost(DataDir);
             Assert.Contains("popups: MapPromotionImagesPopup", Run("frames 200"));
             Assert.False(Listed("promo_flower"));
-            Run("click Popup_Close", "frames 5");
+            Run("click Popup_Close", "frames 30");
             Assert.Contains("popups: MapPromotionImagesPopup", Run("click Banner_map_banner_5"));
             Run("click Popup_Close", "frames 5");
 
@@ -165,7 +165,7 @@ namespace Tests
             Run("click 3x3", "frames 90");
             RectTransform tTop = Object.FindObjectsOfType<BannersManager>().Single().topTrans;
             Assert.Equal(-(150 * 3 + 80f), tTop.offsetMax.y, 1);
-            Run("click Common_Back", "frames 90");
+            Run("click TurtorialBtnClose", "frames 20", "click Common_Back", "frames 90");
             Assert.Equal(0f, tTop.offsetMax.y);
             Assert.Equal((2, 2), (tShown, tHidden));
 

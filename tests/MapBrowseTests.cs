@@ -84,7 +84,8 @@ namespace Tests
             Assert.Contains("scene: PaintingSceneManager", Run("click 3x3", "frames 60"));
 
             Game = new GameHost(DataDir);
-            Run("frames 200", "click MapSettingBtn", "frames 20", "click SettingBtnChange2d", "click Popup_Close", "frames 30");
+            Run("frames 200");
+            UseChunkScene();
             Assert.Contains("scene: PixelSceneManager", Run("click heart", "frames 60"));
         }
 
@@ -110,21 +111,28 @@ namespace Tests
         }
 
         [Fact]
-        public void CategoryAndCollectionPagesOpenFromRowsAndBackClosesCollectionFirst()
+        public void AVerticalDragBringsTheLastRowWhosePackOpensItsPageAndBackClosesEachPage()
         {
             Start();
             Enter();
-            Run("click allPageBtn", "frames 5");
-            MapCategoryAllPopup tAll = Ui.categoryAllPopup;
-            Assert.True(tAll.popupShowed && tAll.gameObject.activeInHierarchy);
-            Assert.Equal("Beginners", tAll.titleText.text);
-            Assert.Equal(7, tAll.GetComponentsInChildren<MapSelectVoxelButton>().Length);
+            MapSelectVoxelCategory tLast = Ui.itemPixelGrid.childVoxelCates.Last();
+            Assert.Equal("collection", tLast.selfCate);
+            Assert.StartsWith("error: click 2d_royalwedding", Run("click 2d_royalwedding"));
+            Run("drag 540 600 540 1500", "frames 30");
+            Assert.True(tLast.contentGrid.gameObject.activeInHierarchy && tLast.childVoxelBtns[0].curUiHandle.contentImage.texture != null);
+            Assert.Equal(0f, Ui.itemPixelGrid.transform.position.x, 1);
             Run("click 2d_royalwedding", "frames 5");
             MapCollectionPopup tPack = Ui.collectionPopup;
             Assert.True(tPack.popupShowed);
             Assert.Equal("royal_crown", Tile("royal_crown", tPack).curItemHolder.itemName);
             Assert.Contains("back handled", Run("back"));
-            Assert.True(!tPack.popupShowed && tAll.popupShowed);
+            Assert.False(tPack.popupShowed);
+
+            Run("click allPageBtn", "frames 5");
+            MapCategoryAllPopup tAll = Ui.categoryAllPopup;
+            Assert.True(tAll.popupShowed && tAll.gameObject.activeInHierarchy);
+            Assert.Equal("Beginners", tAll.titleText.text);
+            Assert.Equal(7, tAll.GetComponentsInChildren<MapSelectVoxelButton>().Length);
             Assert.Contains("back handled", Run("back"));
             Assert.False(tAll.popupShowed || tAll.gameObject.activeSelf);
             Assert.True(Ui.itemPixelGrid.gameObject.activeInHierarchy);

@@ -122,14 +122,19 @@ namespace Tests
             MapSettingPopup tPopup = Open<MapSettingPopup>();
             Assert.True(tPopup.soundsBgOn.activeSelf && tPopup.musicBgOn.activeSelf && tPopup.scrollOff.activeSelf && Record.rateusEnabled);
             string tLog = Logged(() => Run("click SettingBtnSounds", "click SettingBtnMusic", "click SettingBtnScroll", "click SettingBtnRateus",
-                "click SettingBtnPrivacy", "click SettingBtnTerms", "click SettingBtnMoreapps", "click DebugToggle", "click SettingBtnChange2d"));
+                "click SettingBtnPrivacy", "click SettingBtnTerms", "click SettingBtnMoreapps", "click DebugToggle"));
             Assert.True(tPopup.soundsBgOff.activeSelf && tPopup.musicBgOff.activeSelf && tPopup.scrollOn.activeSelf && !Record.rateusEnabled);
             foreach (string tLine in new[] { "RateUs: Rate", "privacy policy", "terms of use", "more apps" })
             {
                 Assert.Contains(tLine, tLog);
             }
-            Assert.True(TallenorDebugSettingsData.Instance.IsGodModeEnabled && TallenorDebugSettingsData.Instance.IsDebugStoreMode);
+            Assert.True(TallenorDebugSettingsData.Instance.IsGodModeEnabled);
             Assert.Equal("Debug On", tPopup.debugBtn.GetComponentInChildren<UnityEngine.UI.Text>().text);
+            // The debug panel, with the 2D switch and the debug clocks, shows from the next opening in god mode.
+            Assert.StartsWith("error: click SettingBtnChange2d", Run("click SettingBtnChange2d"));
+            Assert.DoesNotContain("text testTimeText1", Run("state"));
+            Assert.Contains("text testTimeText1", Run("click Popup_Close", "frames 30", "click MapSettingBtn", "frames 30", "click SettingBtnChange2d", "state"));
+            Assert.True(TallenorDebugSettingsData.Instance.IsDebugStoreMode);
             Assert.Contains("popups: MapSelectTutorialVideoPopup", Run("click SettingBtnGP", "frames 30"));
 
             Game = new Host.GameHost(DataDir);

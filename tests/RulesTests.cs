@@ -93,7 +93,8 @@ namespace Tests
             Run("back", "frames 60", "click heart", "frames 60");
             Assert.Equal(0f, Alpha(1, 0));
 
-            Run("back", "frames 60", "click MapSettingBtn", "click SettingBtnChange2d", "click Popup_Close", "frames 10");
+            Run("back", "frames 60");
+            UseChunkScene();
             Assert.Contains("scene: PixelSceneManager", Run("click heart", "frames 60"));
             Pixel2dCellGenerator tCells = Object.FindObjectsOfType<PixelSceneManager>().Single().cellGenerator;
             Assert.True(tCells.GetPixelQuadNoJudge(3, 1).isFinished);

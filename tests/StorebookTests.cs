@@ -18,7 +18,7 @@ namespace Tests
         string Open()
         {
             Start();
-            return Run("frames 150", "click MapSettingBtn", "click SettingBtnChange2d", "click Popup_Close", "frames 10", "click heart", "frames 60");
+            return Run("frames 150", "click Popup_Close", "frames 30") + UseChunkScene() + Run("click heart", "frames 60");
         }
 
         /// <summary>Screen pixels of cell (x, y) as the camera shows it now.</summary>

@@ -43,6 +43,8 @@ namespace Tests
             Open("heart");
             Run("click TurtorialBtnClose", "frames 20");
             Assert.False(Vox.DebugView.gameObject.activeSelf);
+            // The finish button is hidden below the finish threshold.
+            Assert.StartsWith("error: click Common_Ok", Run("click Common_Ok"));
             Assert.Equal(8, Vox.grayscaleLayer.GetComponent<SpriteRenderer>().sprite.texture.width);
             Assert.Equal(32, Left("Palette_1"));
             Tap((3, 1), (0, 0));

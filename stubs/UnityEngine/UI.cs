@@ -1,4 +1,4 @@
-// Stands in for the Unity engine (UnityEngine.UI: graphics keep their values, no layout pass but a vertical group's; ScrollRect moves its content).
+// Stands in for the Unity engine (UnityEngine.UI: graphics keep their values, no layout pass but a vertical group's and a content size fitter's; ScrollRect moves its content).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -137,9 +137,29 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>Each frame sets its height to its vertical group's preferred height: the padding and its active
+    /// children's heights, at least its layout element's minimum height.</summary>
+    [RequireComponent(typeof(RectTransform))]
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+
+        public FitMode verticalFit { get; set; }
+
+        void LateUpdate()
+        {
+            if (verticalFit == FitMode.Unconstrained || !(GetComponent<VerticalLayoutGroup>() is VerticalLayoutGroup g)) return;
+            float h = g.padding.top + g.padding.bottom;
+            for (int i = 0; i < transform.childCount; i++)
+                if (transform.GetChild(i) is RectTransform c && c.gameObject.activeSelf) h += c.rect.height;
+            RectTransform r = (RectTransform)transform;
+            r.sizeDelta = new Vector2(r.sizeDelta.x, Math.Max(h, GetComponent<LayoutElement>()?.minHeight ?? 0));
+        }
+    }
+
     /// <summary>
     /// Drags move the content (screen pixels over the canvas scale factor), with inertia afterwards; the content
-    /// is held inside the view (no elastic bounce). onValueChanged fires in LateUpdate when the content moved.
+    /// is held inside the view on the axes it scrolls (no elastic bounce). onValueChanged fires in LateUpdate when the content moved.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
@@ -240,6 +260,7 @@ namespace UnityEngine.UI
             Rect cb = ContentBounds, vb = ViewBounds;
             for (int i = 0; i < 2; i++)
             {
+                if (!(i == 0 ? horizontal : vertical)) continue;
                 float cMin = i == 0 ? cb.xMin : cb.yMin, cMax = i == 0 ? cb.xMax : cb.yMax;
                 float vMin = i == 0 ? vb.xMin : vb.yMin, vMax = i == 0 ? vb.xMax : vb.yMax;
                 float off = vMin - cMin < -0.001f ? vMin - cMin : vMax - cMax > 0.001f ? vMax - cMax : 0;
