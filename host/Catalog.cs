@@ -24,6 +24,7 @@ namespace Host
             { "VodeoGuidePopup", new[] { typeof(VideoGuidePopup) } },
             { "VodeoGuidePopup_2D", new[] { typeof(VideoGuidePopup) } },
             { "SelectRVOrStoreModel", new[] { typeof(RVOrStorePop) } },
+            { "Panel_RateUSPop", new[] { typeof(RateUsPop) } },
             { "SpecialOffer", new[] { typeof(GameStoreSpecialOfferPop) } },
             { "prefabs/BoxParticle", new[] { typeof(ParticleSystem) } },
             { "prefabs/PicaVoxelVolume", new[] { typeof(PicaVoxel.Volume) } },
@@ -316,6 +317,17 @@ namespace Host
                     Camera tReplayCamera = prefab.GetComponent<ColorZPixel.PixelReplayPopup>().modelCamera;
                     tReplayCamera.orthographic = true;
                     tReplayCamera.enabled = false;
+                    break;
+                case "MapLevelUpPopup":
+                case "MapCollectionCompletePopup":
+                case "Panel_RateUSPop":
+                    // The sliding panel holds the close button, and the rate-us panel's rate button.
+                    Transform tPanel = ((GameObject)Field(prefab.GetComponent<GameGenericPopupBase>(), "m_ScaleParent")).transform;
+                    Own<TallenorUINormalButton>(prefab, tPanel, "Popup_Close").ButtonID = Game.TallenorUIButtonID.Popup_Close;
+                    if (name == "Panel_RateUSPop")
+                    {
+                        Own<TallenorUINormalButton>(prefab, tPanel, "RateusBtnRate").ButtonKey = "RateusBtnRate";
+                    }
                     break;
                 case "MapSettingPopup":
                     // The debug button has a label; each toggle's thumb holds its knob.

@@ -285,6 +285,7 @@ public class MapSceneManager : GameGenericSceneBase
                 recordStateModel.shouldShowRateUs = true;
                 TallenorMainController.ShowPopup("MapLevelUpPopup", IModalMaskType.NonMasked, TallenorAudioID.None, false);
             }
+            paintStateModel.curFinishedCount = 0;
         }
 
         while (TallenorMainController.isPopupShowing)

@@ -42,6 +42,15 @@ namespace Tests
             return Run("frames 200", "click Popup_Close", "frames 30");
         }
 
+        /// <summary>Leaves for the 2D scene (closing its guide the first time) and comes back to the map.</summary>
+        string Return(bool guide = false)
+        {
+            return Run(guide ? new[] { "click heart", "frames 60", "click TurtorialBtnClose", "frames 20", "back", "frames 200" }
+                : new[] { "click heart", "frames 60", "back", "frames 200" });
+        }
+
+        static int RateUsPanels => Object.FindObjectsOfType<RateUsPop>().Length;
+
         [Fact]
         public void StartShowsTheStoreThenLevelUpThenRateUsAndTheStoreOnlyOnce()
         {
@@ -55,12 +64,44 @@ namespace Tests
             tOut = Run("click Popup_Close", "frames 30");
             Assert.Contains("popups: MapLevelUpPopup", tOut);
             Assert.Contains("saved GameRecordState.json", tOut);
-            Assert.DoesNotContain(Object.FindObjectsOfType<GameGenericPopupBase>(), p => p.name.StartsWith("Panel_RateUSPop"));
+            Assert.Equal(0, RateUsPanels);
             Run("click Popup_Close", "frames 60");
-            Assert.Single(Object.FindObjectsOfType<GameGenericPopupBase>(), p => p.name.StartsWith("Panel_RateUSPop"));
+            Assert.Equal(1, RateUsPanels);
+            Run("click Popup_Close", "frames 30");
+            Assert.Equal(0, RateUsPanels);
 
+            // Neither comes again on a return or a restart until the next level up (6 finished).
+            Assert.DoesNotContain("MapLevelUpPopup", Return(true));
             Game = new GameHost(DataDir);
-            Assert.DoesNotContain("Store_FirstSession", Run("frames 200"));
+            tOut = Run("frames 200");
+            Assert.DoesNotContain("Store_FirstSession", tOut);
+            Assert.DoesNotContain("MapLevelUpPopup", tOut);
+            Assert.Equal(0, RateUsPanels);
+            foreach (string tItem in new[] { "flower", "mystery_cat", "heart_2", "star_2" })
+            {
+                Paint.AddFinishedItem(tItem);
+            }
+            Assert.Contains("popups: MapLevelUpPopup", Return());
+            Run("click Popup_Close", "frames 60");
+            Run("click RateusBtnRate", "frames 30");
+            Assert.Equal(0, RateUsPanels);
+            Assert.True(((TabTale.RateUsService)TallenorRoot.GetInstance<TabTale.IRateUsService>()).NeverShow);
+            Assert.False(TallenorRoot.GetInstance<GameRecordStateModel>().rateusEnabled);
+        }
+
+        [Fact]
+        public void FinishingBothPicturesOfAPackShowsItsCompletionOnceAndUngraysItsTile()
+        {
+            StartAfter(new string[0], "heart", "star", "flower");
+            Enter();
+            Paint.AddFinishedItem("royal_crown");
+            Assert.DoesNotContain("MapCollectionCompletePopup", Return(true));
+            Paint.AddFinishedItem("royal_heart");
+            Assert.Contains("popups: MapCollectionCompletePopup", Return());
+            Assert.Equal(new[] { "2d_royalwedding" }, Paint.finishedCollectionList);
+            Run("click Popup_Close", "frames 30");
+            Assert.True(Ui.itemPixelGrid.childVoxelCates.Single(c => c.selfCate == "collection").childVoxelItems.Single().collectionFinished);
+            Assert.DoesNotContain("MapCollectionCompletePopup", Return());
         }
 
         [Fact]

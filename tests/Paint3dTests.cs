@@ -137,11 +137,11 @@ namespace Tests
             Assert.Single(Object.FindObjectsOfType<VoxelReplayPopup>());
             Assert.Equal(Color.white, Scene.GetComponentsInChildren<UnityEngine.UI.Image>(true).Single(i => i.name == "finish_ok_image").color);
 
-            // Reopening the finished picture does not count it again.
+            // The map spends the count; reopening the finished picture does not count it again.
             Run("click Popup_Close", "frames 5", "click Common_Back", "frames 60", "click 3x3", "frames 60");
             Assert.Equal(0, Rest);
             Assert.Empty(Object.FindObjectsOfType<VoxelReplayPopup>());
-            Assert.Equal(1, TallenorRoot.GetInstance<VoxelPaintStateModel>().curFinishedCount);
+            Assert.Equal(0, TallenorRoot.GetInstance<VoxelPaintStateModel>().curFinishedCount);
             Assert.Single(TallenorRoot.GetInstance<VoxelPaintStateModel>().finishedItemList);
         }
 

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using UnityEngine;
+using ZenmeNia;
 
 namespace Game
 {
@@ -46,7 +48,10 @@ namespace Game
 
         #region State lists
 
-        public int curFinishedCount { get { return m_Data.curFinishedCount; } }
+        /// <summary>
+        /// Pictures finished since the map last checked for a level up; the map clears it there.
+        /// </summary>
+        public int curFinishedCount { get { return m_Data.curFinishedCount; } set { m_Data.curFinishedCount = value; SaveState(); } }
         public int curPaintLevel { get { return m_Data.curPaintLevel; } }
         public List<string> haveOperationFileList { get { return m_Data.haveOperationFileList; } }
         public List<string> paintedEverList { get { return m_Data.paintedEverList; } }
@@ -62,7 +67,8 @@ namespace Game
 
         /// <summary>
         /// The first finish of an item counts once and may raise the level; finishing it again
-        /// changes nothing.
+        /// changes nothing. Finishing the last unfinished picture of a pack (items whose keyword
+        /// names a collection and whose title is the pack's id) has the map celebrate the pack.
         /// </summary>
         public void AddFinishedItem(string pItemName)
         {
@@ -72,6 +78,12 @@ namespace Game
             m_Data.curFinishedCount++;
             m_Data.curPaintLevel = Math.Max(m_Data.curPaintLevel, getLevelByCount(finishedItemList.Count));
             SaveState();
+
+            var pPackItems = VoxelAssetControl.Instance.pixelItemsList.Concat(VoxelAssetControl.Instance.voxelItemsList)
+                .Where(f => f.keyWord.Contains("collection")).ToList();
+            var pItem = pPackItems.Find(f => f.itemName == pItemName);
+            if (pItem != null && pPackItems.Where(f => f.title == pItem.title).All(f => finishedItemList.Contains(f.itemName)))
+                TallenorRoot.GetInstance<GameGlobalData>().collectionCompleteId = pItem.title;
         }
 
         public void AddFinishedCollection(string pCollectionId)
