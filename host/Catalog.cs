@@ -50,6 +50,7 @@ namespace Host
             { "SelectRVOrStoreModel", new[] { "Popup_Close", "m_RvButton:PaintAfterRV", "ToMainStore" } },
             { "BucketAdPopup", new[] { "Popup_StoreClose", "Popup_StoreDetail", "m_RvButton:GetBuckets", "GetFullVersion" } },
             { "SpecialOffer", new[] { "Popup_Close", "SpecialOfferBuy" } },
+            { "Panel_RateUSPop", new[] { "Popup_Close", "RateusBtnRate" } },
         };
 
         static Catalog()
@@ -345,17 +346,6 @@ namespace Host
                     Camera tReplayCamera = prefab.GetComponent<ColorZPixel.PixelReplayPopup>().modelCamera;
                     tReplayCamera.orthographic = true;
                     tReplayCamera.enabled = false;
-                    break;
-                case "MapLevelUpPopup":
-                case "MapCollectionCompletePopup":
-                case "Panel_RateUSPop":
-                    // The sliding panel holds the close button, and the rate-us panel's rate button.
-                    Transform tPanel = ((GameObject)Field(prefab.GetComponent<GameGenericPopupBase>(), "m_ScaleParent")).transform;
-                    Own<TallenorUINormalButton>(prefab, tPanel, "Popup_Close").ButtonID = Game.TallenorUIButtonID.Popup_Close;
-                    if (name == "Panel_RateUSPop")
-                    {
-                        Own<TallenorUINormalButton>(prefab, tPanel, "RateusBtnRate").ButtonKey = "RateusBtnRate";
-                    }
                     break;
                 case "MapSettingPopup":
                     // The debug button has a label; each toggle's thumb holds its knob; the debug clocks are in the debug panel.

@@ -124,7 +124,8 @@ namespace Tests
             Assert.Empty(Object.FindObjectsOfType<PixelReplayPopup>());
             Run("back", "frames 60", "click heart", "frames 60");
             VoxelPaintStateModel tPaint = TallenorRoot.GetInstance<VoxelPaintStateModel>();
-            Assert.Equal(1, tPaint.curFinishedCount);
+            // The map spent the count on its level-up check; reopening the finished picture does not count it again.
+            Assert.Equal(0, tPaint.curFinishedCount);
             Assert.Equal(new[] { "heart" }, tPaint.finishedItemList);
         }
     }
