@@ -433,7 +433,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
             int idx = pictureColorData.dots [0];
             int gridX = idx % m_PixelFileData.columns;
-            int gridY = (idx - gridX) / m_PixelFileData.rows;
+            int gridY = (idx - gridX) / m_PixelFileData.columns;
                
             grayScalColorDict.Add (colorIndex, this.grayscaleTexture.GetPixel (gridX, gridY));
 
@@ -462,7 +462,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
             foreach (int dot in pictureColorData.dots)
             {
                 int tempX = dot % m_PixelFileData.columns;
-                int tempY = (dot - tempX) / m_PixelFileData.rows;
+                int tempY = (dot - tempX) / m_PixelFileData.columns;
 
                 tempHintTexture.SetPixel(tempX, tempY, hintColor);
                 m_StateData.AddItemData(new PixelItemData(dot, tempX, tempY, colorIndex, 0));
@@ -674,7 +674,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
             int dot = kvp.Key;
             int x = dot % columns;
-            int y = (dot - x) / rows;
+            int y = (dot - x) / columns;
 
             curTexture.SetPixel(x, y, paintColor);
         }
@@ -961,7 +961,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
             if (this.cameraControl.ShouldActivateAutoZoomIn() == true)
             {
                 m_PinchPlayed = true;
-                cameraControl.PlayTapZoomIn(rows/2, columns/2, () => 
+                cameraControl.PlayTapZoomIn(columns/2, rows/2, () => 
                         {
                             UpdataLayerAlpha();
                         });
@@ -1464,7 +1464,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
             int dot = kvp.Key;
             int x = dot % columns;
-            int y = (dot - x) / rows;
+            int y = (dot - x) / columns;
 
             paintTexture.SetPixel(x, y, paintColor);
 
@@ -1530,7 +1530,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
                 if (isUpdate)
                 {
                     int x = dot % columns;
-                    int y = (dot - x) / rows;
+                    int y = (dot - x) / columns;
 
                     paintTexture.SetPixel(x, y, paintColor);
 
@@ -1683,7 +1683,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
             int tDot = tKVP.Key;
             int x = tDot % columns;
-            int y = (tDot - x) / rows;
+            int y = (tDot - x) / columns;
 
             recordPaintTexture.SetPixel(x, y, paintColor);
 
@@ -1934,7 +1934,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
         }
             
         int x = dot % columns;
-        int y = (dot - x) / rows;
+        int y = (dot - x) / columns;
 
         m_GuideDot = dot;
 
@@ -2066,7 +2066,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
             int dot = m_RemaingDotsList [0];
             int x = dot % columns;
-            int y = (dot - x) / rows;
+            int y = (dot - x) / columns;
 
             yield return DrawArea (x, y);
         }
@@ -2088,7 +2088,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
             int dot = m_RemaingDotsList.GetRandomItem ();
             int x = dot % columns;
-            int y = (dot - x) / rows;
+            int y = (dot - x) / columns;
 
             yield return DrawArea (x, y);
         }

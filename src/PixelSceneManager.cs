@@ -446,7 +446,7 @@ public class PixelSceneManager : GameGenericSceneBase
 		foreach (PaintRecordData pRecordData in cellGenerator.paintRecordDic.Values)
 		{
 			int pXPos = pRecordData.id % pixelFileData.columns;
-			int pYPos = (pRecordData.id - pXPos) / pixelFileData.rows;
+			int pYPos = (pRecordData.id - pXPos) / pixelFileData.columns;
 			PixelQuad pRecordPixelQuad = cellGenerator.GetPixelQuadNoJudge(pXPos, pYPos);
 			if (pRecordPixelQuad == null) {
 				continue;
@@ -868,7 +868,7 @@ public class PixelSceneManager : GameGenericSceneBase
 			int pCurQuadPosY = pCurQuads [i].chunkY * cellGenerator.maxChunkSize + pCurQuads [i].y;
 			for (int j = 0; j < checkPosArray.Length; j++) {
 				Vector2 pNewPos = new Vector2 (pCurQuadPosX, pCurQuadPosY) + checkPosArray [j];
-				if (pNewPos.x < 0 || pNewPos.x > pixelFileData.rows - 1 || pNewPos.y < 0 || pNewPos.y > pixelFileData.columns - 1) {
+				if (pNewPos.x < 0 || pNewPos.x > pixelFileData.columns - 1 || pNewPos.y < 0 || pNewPos.y > pixelFileData.rows - 1) {
 					continue;
 				}
 				PixelQuad pQuad = cellGenerator.GetPixelQuadNoJudge (Mathf.FloorToInt(pNewPos.x), Mathf.FloorToInt(pNewPos.y));
