@@ -146,6 +146,8 @@ namespace Host
                     tItems.SetParent(tUi.transform, false);
                     tUi.itemPixelGrid.verScrollRect.transform.SetParent(tItems, false);
                     tUi.paintVoxelGrid.verScrollRect.transform.SetParent(tItems, false);
+                    // The import button sits in the top UI that the video guide hides.
+                    Own<TallenorUINormalButton>(scene, ((GameObject)Field(scene.GetComponentInChildren<MapSceneManager>(true), "_topUICanvas")).transform, "MapSelectImport").ButtonKey = "MapSelectImport";
                     break;
                 case "Painting":
                     // The canvas sits under the UI camera (UI layer, so the model is not under the UI); the
@@ -344,6 +346,12 @@ namespace Host
                     tFrames.mPrefix = "map_loading_";
                     tFrames.maxIndex = 2;
                     tFrames.framesPerSecond = 10;
+                    break;
+                case "MapImportTexturePopup":
+                    // The album button and the close button sit in the sliding panel.
+                    Transform tImportPanel = ((GameObject)Field(prefab.GetComponent<MapImportTexturePopup>(), "m_ScaleParent")).transform;
+                    Own<TallenorUINormalButton>(prefab, tImportPanel, "ImportAlbum").ButtonKey = "ImportAlbum";
+                    Own<TallenorUINormalButton>(prefab, tImportPanel, "Popup_Close").ButtonID = Game.TallenorUIButtonID.Popup_Close;
                     break;
                 case "prefabs/BoxParticle":
                     // A burst: the hint's particle sets looping itself.

@@ -73,6 +73,7 @@ namespace Host
                     case "back": m_Out.AppendLine("back " + (TallenorMainController.Instance.HandleBackButton() ? "handled" : "not handled")); EngineHost.Frame(); break;
                     case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), tArgs[1], true)); EngineHost.Frame(); break;
                     case "state": State(); return m_Out.ToString();
+                    case "photo": EtceteraAndroid.albumPhotoPath = Path.GetFullPath(string.Join(" ", tArgs.Skip(1))); break;
                     default: return "error: unknown command '" + tArgs[0] + "'\n";
                 }
             }

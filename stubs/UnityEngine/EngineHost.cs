@@ -103,7 +103,7 @@ namespace UnityEngine
             World.Compact();
         }
 
-        /// <summary>Destroys everything and clears time, input, hooks and caches.</summary>
+        /// <summary>Destroys everything and clears time, input, hooks, caches and the picked photo.</summary>
         public static void Reset()
         {
             // An object made by an OnDestroy of one pass (a singleton looked up again) goes in the next.
@@ -128,6 +128,7 @@ namespace UnityEngine
             Screen.dpi = 480;
             RenderTexture.active = null;
             CaughtExceptions.Clear();
+            EtceteraAndroid.albumPhotoPath = null;
         }
 
         internal static void Report(Exception e)
