@@ -51,6 +51,7 @@ namespace Host
             { "BucketAdPopup", new[] { "Popup_StoreClose", "Popup_StoreDetail", "m_RvButton:GetBuckets", "GetFullVersion" } },
             { "SpecialOffer", new[] { "Popup_Close", "SpecialOfferBuy" } },
             { "Panel_RateUSPop", new[] { "Popup_Close", "RateusBtnRate" } },
+            { "MapImportTexturePopup", new[] { "Popup_Close", "ImportAlbum" } },
         };
 
         static Catalog()
