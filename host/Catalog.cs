@@ -27,7 +27,8 @@ namespace Host
             { "SpecialOffer", new[] { typeof(GameStoreSpecialOfferPop) } },
             { "prefabs/BoxParticle", new[] { typeof(ParticleSystem) } },
             { "prefabs/PicaVoxelVolume", new[] { typeof(PicaVoxel.Volume) } },
-            { "Store_Main", new[] { typeof(GameGenericPopupBase), typeof(StoreMainScreenSize) } },
+            { "Store_Main", new[] { typeof(TallenorStorePop), typeof(StoreMainScreenSize) } },
+            { "Store_Mini", new[] { typeof(TallenorStorePop) } },
             { "MapSelectVoxelCategory", new[] { typeof(MapSelectVoxelCategory), typeof(ScrollRectHorizontalHelper) } },
             { "SpriteChangeAnimation", new[] { typeof(Image), typeof(SpriteChangeAnimation) } },
         };
@@ -345,6 +346,53 @@ namespace Host
                     tFrames.maxIndex = 2;
                     tFrames.framesPerSecond = 10;
                     break;
+                case "Store_Main":
+                    // The buy, restore and legal buttons the layout places, a close button, the detail button and its
+                    // panel (the detail window, hidden until asked for).
+                    StoreMainScreenSize tMain = prefab.GetComponent<StoreMainScreenSize>();
+                    Btn(tMain.buyWeeklyBtn, "BuyWeekly");
+                    Btn(tMain.buyMonthlyBtn, "BuyMonthly");
+                    Btn(tMain.buyYearlyBtn, "BuyYearly");
+                    Btn(tMain.restoreBtn, "Restore");
+                    Btn(tMain.privacyBtn, "Privacy");
+                    Btn(tMain.TermsBtn, "Terms");
+                    Btn(Own<RectTransform>(prefab, prefab.transform, "CloseBtn"), "Popup_StoreClose");
+                    Btn(Own<RectTransform>(prefab, prefab.transform, "DetailBtn"), "Popup_StoreDetail");
+                    Field(prefab.GetComponent<TallenorStorePop>(), "m_DetailPanel", tMain.detailContentParentParent.gameObject);
+                    tMain.detailContentParentParent.gameObject.SetActive(false);
+                    break;
+                case "Store_Mini":
+                    // The one offered item's buy button, restore and close.
+                    foreach (string tKey in new[] { "Buy", "Restore", "Popup_StoreClose" })
+                    {
+                        Btn(Own<RectTransform>(prefab, prefab.transform, tKey), tKey);
+                    }
+                    break;
+                case string tFirst when tFirst.StartsWith("Store_FirstSession"):
+                    // The welcome offer's buy button (the B test's weekly in its variants), restore, the full store, close.
+                    StoreFirstSessionScreen tWelcome = prefab.GetComponent<StoreFirstSessionScreen>();
+                    Btn(tWelcome.buyBtn, tFirst.EndsWith("_BTest") ? "BuyWeeklyBTest" : "BuyWeekly");
+                    Btn(tWelcome.restoreBtn, "Restore");
+                    Btn(tWelcome.fullStorePopBtn, "GetFullVersion");
+                    Btn(tWelcome.closeImg, "Popup_StoreClose");
+                    break;
+                case "SpecialOffer":
+                    Btn(Own<RectTransform>(prefab, prefab.transform, "SpecialOfferBuy"), "SpecialOfferBuy");
+                    Btn(Own<RectTransform>(prefab, prefab.transform, "CloseBtn"), "Popup_Close");
+                    break;
+                case "SelectRVOrStoreModel":
+                    // The ad button is the object the popup shows or hides.
+                    Btn(((GameObject)Field(prefab.GetComponent<RVOrStorePop>(), "m_RvButton")).transform, "PaintAfterRV");
+                    Btn(Own<RectTransform>(prefab, prefab.transform, "ToMainStore"), "ToMainStore");
+                    Btn(Own<RectTransform>(prefab, prefab.transform, "CloseBtn"), "Popup_Close");
+                    break;
+                case "BucketAdPopup":
+                    Btn(((GameObject)Field(prefab.GetComponent<BucketAdPopup>(), "m_RvButton")).transform, "GetBuckets");
+                    foreach (string tKey in new[] { "GetFullVersion", "Popup_StoreDetail", "Popup_StoreClose" })
+                    {
+                        Btn(Own<RectTransform>(prefab, prefab.transform, tKey), tKey);
+                    }
+                    break;
                 case "prefabs/BoxParticle":
                     // A burst: the hint's particle sets looping itself.
                     prefab.GetComponent<ParticleSystem>().loop = false;
@@ -364,6 +412,21 @@ namespace Host
             GameObject tObject = new GameObject(name, typeof(RectTransform));
             tObject.transform.SetParent(parent, false);
             return SceneBuilder.Add<T>(root, tObject.transform);
+        }
+
+        /// <summary>Makes on a button: by id where key names one, else by key.</summary>
+        static void Btn(Component on, string key)
+        {
+            TallenorUINormalButton tButton = on.gameObject.AddComponent<TallenorUINormalButton>();
+            Game.TallenorUIButtonID tId;
+            if (Enum.TryParse(key, out tId))
+            {
+                tButton.ButtonID = tId;
+            }
+            else
+            {
+                tButton.ButtonKey = key;
+            }
         }
 
         /// <summary>Reads a serialized field (a private one too), or links it to value.</summary>
@@ -420,7 +483,7 @@ namespace Host
                 }
                 else if (name.StartsWith("Store_FirstSession"))
                 {
-                    tTypes = new[] { typeof(GameGenericPopupBase), typeof(StoreFirstSessionScreen) };
+                    tTypes = new[] { typeof(TallenorStorePop), typeof(StoreFirstSessionScreen) };
                     s_PopupKeys[name] = "StoreFirstSession";
                 }
                 else if (name.Contains("Pop") || name.StartsWith("Store_"))

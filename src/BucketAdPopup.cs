@@ -165,6 +165,7 @@ public class BucketAdPopup : GameGenericPopupBase
 
     private void FullVersion()
     {
+        TallenorMainController.Instance.ShowMainStorePopup(Vector3.zero, TallenorStoreID.FullVersion);
     }
 
     [Inject]

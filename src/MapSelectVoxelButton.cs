@@ -551,6 +551,7 @@ public class MapSelectVoxelButton : GameView, IPointerClickHandler, IPointerDown
         {
             return;
         }
+        globalData.AddRvTempUnlocked(curItemHolder.itemName);
         selectUiControl.GoPaintSceneByHolder(curItemHolder);
         // Dispatching refreshRvSignal makes every tile re-evaluate its lock, since this item is
         // now temporarily unlocked.

@@ -239,6 +239,7 @@ public class RVOrStorePop : GameGenericPopupBase
 			// again.
 			if (!paintStateModel.rvUnlockList.Contains(globalData.selectStoreHolder.itemName))
 				paintStateModel.rvUnlockList.Add(globalData.selectStoreHolder.itemName);
+			paintStateModel.SaveState();
 				
 			BeginPaintArt();
 		}

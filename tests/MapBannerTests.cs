@@ -29,7 +29,7 @@ namespace Tests
         /// <summary>Runs past the logo and closes the first-run store.</summary>
         string Enter()
         {
-            return Run("frames 200", "click Popup_Close", "frames 30");
+            return Run("frames 200", "click Popup_StoreClose", "frames 30");
         }
 
         /// <summary>Drags by dx, dy pixels from where the object is on screen.</summary>
@@ -89,7 +89,7 @@ namespace Tests
             Assert.Equal(tSecond, Shown());
 
             Assert.Contains("popups: Store_Main", Run("click Banner_map_banner_4"));
-            Run("click Popup_Close", "frames 30", "click Banner_map_banner_3", "frames 5");
+            Run("click Popup_StoreClose", "frames 30", "click Banner_map_banner_3", "frames 5");
             Assert.True(Ui.categoryAllPopup.popupShowed);
             Assert.Equal("3d", Ui.categoryAllPopup.curCategory.selfCate);
         }

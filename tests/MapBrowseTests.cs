@@ -39,7 +39,7 @@ namespace Tests
         /// <summary>Runs past the logo and closes the first-run store.</summary>
         string Enter()
         {
-            return Run("frames 200", "click Popup_Close", "frames 30");
+            return Run("frames 200", "click Popup_StoreClose", "frames 30");
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace Tests
             tOut += Run("frames 140");
             Assert.Contains("popups: Store_FirstSession_hightScreen", tOut);
             Assert.DoesNotContain("exception:", tOut);
-            tOut = Run("click Popup_Close", "frames 30");
+            tOut = Run("click Popup_StoreClose", "frames 30");
             Assert.Contains("popups: MapLevelUpPopup", tOut);
             Assert.Contains("saved GameRecordState.json", tOut);
             Assert.DoesNotContain(Object.FindObjectsOfType<GameGenericPopupBase>(), p => p.name.StartsWith("Panel_RateUSPop"));

@@ -28,7 +28,7 @@ namespace Tests
         void Enter()
         {
             Start();
-            Run("frames 200", "click Popup_Close", "frames 30");
+            Run("frames 200", "click Popup_StoreClose", "frames 30");
         }
 
         /// <summary>What the action prints and the game logs while it runs.</summary>
@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ALockedItemNeedsTheNetworkThenAnAdUnlocksItWhileTheStoreStaysUnpaid()
+        public void ALockedItemNeedsTheNetworkThenAnAdUnlocksItForGoodWhileTheStoreStaysUnpaid()
         {
             Enter();
             Assert.Contains("popups: Popup_NoInternet", Run("click flower", "frames 10"));
@@ -60,11 +60,13 @@ namespace Tests
             {
                 // For the first fourteen days the item opens the store itself, then the ad-or-store choice.
                 Assert.Contains("popups: Store_Main", Run("click flower", "frames 30"));
-                Run("click Popup_Close", "frames 30");
+                Assert.Contains("purchase of com.norsano.voxelcoloring.weekly failed", Logged(() => Run("click BuyWeekly", "frames 5")));
+                Assert.Equal(new[] { "Store_Main" }, TallenorMainController.OpenPopups);
+                Run("click Popup_StoreClose", "frames 30");
                 Record.specialLockClickStore = DateTime.Now.AddDays(-1);
                 Assert.Contains("popups: SelectRVOrStoreModel", Run("click flower", "frames 30"));
                 Assert.Contains("popups: SelectRVOrStoreModel, Store_Main", Run("click ToMainStore", "frames 30"));
-                Run("click Popup_Close", "frames 30");
+                Run("click Popup_StoreClose", "frames 30");
                 Assert.False(Global.IsSubscriptionActive());
                 Assert.Empty(TallenorRoot.GetInstance<VoxelPaintStateModel>().rvUnlockList);
                 Assert.Contains("scene: Painting2dSceneManager", Run("click PaintAfterRV", "frames 60"));
@@ -75,6 +77,38 @@ namespace Tests
             {
                 NetworkCheck.Available = false;
             }
+            // Left without painting, the unlock is still there after a restart.
+            Game = new Host.GameHost(DataDir);
+            Assert.Contains("scene: Painting2dSceneManager", Run("frames 200", "click flower", "frames 60"));
+        }
+
+        [Fact]
+        public void AWatchedAdUnlocksAnRvTileForTheRestOfTheSession()
+        {
+            Enter();
+            Assert.Contains("scene: Painting2dSceneManager", Run("click star", "frames 60"));
+            Run("click TurtorialBtnClose", "frames 20", "back", "frames 60");
+            // Without a ready ad a locked RV tile would ask for the network.
+            ((TabTale.Publishing.RewardedAds)TallenorRoot.GetInstance<TabTale.Publishing.IRewardedAds>()).Ready = false;
+            Assert.Contains("scene: Painting2dSceneManager", Run("click star", "frames 60"));
+        }
+
+        [Fact]
+        public void TheStoresRestoreOpenPagesShowDetailsAndCloseWhenAPurchaseGoesThrough()
+        {
+            Start();
+            Run("frames 200");
+            string tLog = Logged(() => Run("click GetFullVersion", "frames 30", "click Restore", "click Privacy", "click Terms", "click Popup_StoreDetail"));
+            foreach (string tLine in new[] { "restore found nothing", "privacy policy", "terms of use" })
+            {
+                Assert.Contains(tLine, tLog);
+            }
+            Assert.True(Open<StoreMainScreenSize>().detailContentParentParent.gameObject.activeSelf);
+            Assert.Equal(new[] { "Store_FirstSession_hightScreen", "Store_Main" }, TallenorMainController.OpenPopups);
+            PsdkBillingService.Instance.SetOwnedForTest("com.norsano.voxelcoloring.yearly");
+            Run("frames 30");
+            Assert.Empty(TallenorMainController.OpenPopups);
+            Assert.True(Global.IsSubscriptionActive());
         }
 
         [Fact]
@@ -110,6 +144,8 @@ namespace Tests
             Assert.Empty(TallenorMainController.OpenPopups);
             Record.NumberOfRemainingBucket = 0;
             Run("click BucketButton", "frames 30");
+            Assert.Contains("popups: BucketAdPopup, Store_Main", Run("click GetFullVersion", "frames 30"));
+            Run("click Popup_StoreClose", "frames 30");
             Assert.Contains("buckets: 0", Run("click Popup_StoreClose", "frames 30", "state"));
             Assert.Empty(TallenorMainController.OpenPopups);
         }
@@ -190,7 +226,9 @@ namespace Tests
             Run("frames 200");
             Assert.Equal(new[] { firstStore }, TallenorMainController.OpenPopups);
             Assert.Equal(iconScale, Open<StoreFirstSessionScreen>().iconImage.rectTransform.localScale.x);
-            Run("click Popup_Close", "frames 30", "click SpecialOffer", "frames 30", "click SpecialOfferBuy", "frames 30");
+            Run("click Popup_StoreClose", "frames 30", "click SpecialOffer", "frames 30", "click SpecialOfferBuy", "frames 30");
+            // The special offer's store sells the offer in the weekly place.
+            Assert.Contains("purchase of com.norsano.voxelcoloring.weekly1 failed", Logged(() => Run("click BuyWeekly", "frames 5")));
             StoreMainScreenSize tMain = Open<StoreMainScreenSize>();
             Assert.Equal(headerScale, tMain.headerIcon.localScale.x);
             Assert.Equal(weeklyY, tMain.buyWeeklyBtn.localPosition.y);
@@ -213,7 +251,7 @@ namespace Tests
             string tLog = Logged(() =>
             {
                 Game = new Host.GameHost(DataDir, log: true);
-                return Run("frames 200", "click Popup_Close", "frames 30");
+                return Run("frames 200", "click Popup_StoreClose", "frames 30");
             });
             Assert.Contains("subscriptionStatus {status=FREE, type=None}", tLog);
             Assert.False(Global.IsSubscriptionActive());

@@ -23,7 +23,7 @@ namespace Tests
         string Open(bool closeGuide = true)
         {
             Start();
-            string tOut = Run("frames 150", "click Popup_Close", "frames 10", "click 3x3", "frames 60");
+            string tOut = Run("frames 150", "click Popup_StoreClose", "frames 10", "click 3x3", "frames 60");
             return closeGuide ? tOut + Run("click TurtorialBtnClose", "frames 30") : tOut;
         }
 
@@ -166,7 +166,7 @@ namespace Tests
             var tBanners = new List<bool>();
             Start();
             TallenorRoot.GetInstance<GameGlobalData>().showBannerAdsSignal.AddListener(tBanners.Add);
-            Run("frames 150", "click Popup_Close", "frames 10");
+            Run("frames 150", "click Popup_StoreClose", "frames 10");
             Run("click 3x3", "frames 60");
             Assert.Single(Object.FindObjectsOfType<VideoGuidePopup>());
             Run("click TurtorialBtnClose", "frames 30");
@@ -206,7 +206,7 @@ namespace Tests
         public void AVoxUIButtonTapStoresItsItemAndEntersThePaintingScene()
         {
             Start();
-            Run("frames 150", "click Popup_Close", "frames 10");
+            Run("frames 150", "click Popup_StoreClose", "frames 10");
             VoxUIButton tButton = TallenorLoad.Instantiate<VoxUIButton>("VoxUIButton");
             VoxelUIData tData = new VoxelUIData("voxel/3x3.vox", "voxel/3x3");
             tButton.Init(tData);

@@ -34,7 +34,7 @@ namespace Tests
         /// <summary>Runs past the logo, closes the first-run store and opens heart in the 2D sprite scene.</summary>
         void OpenHeart()
         {
-            Run("frames 200", "click Popup_Close", "frames 30", "click heart", "frames 60", "click TurtorialBtnClose", "frames 20");
+            Run("frames 200", "click Popup_StoreClose", "frames 30", "click heart", "frames 60", "click TurtorialBtnClose", "frames 20");
         }
 
         static int Left(string key) => Object.FindObjectsOfType<PalettePixelButton>().Single(b => b.name == key).remainingPixels;

@@ -18,7 +18,7 @@ namespace Tests
         string Open(string item, params string[] before)
         {
             Start();
-            return Run(new[] { "frames 150", "click Popup_Close", "frames 30" }.Concat(before).Concat(new[] { "click " + item, "frames 60" }).ToArray());
+            return Run(new[] { "frames 150", "click Popup_StoreClose", "frames 30" }.Concat(before).Concat(new[] { "click " + item, "frames 60" }).ToArray());
         }
 
         static string Screen(int x, int y)
@@ -108,7 +108,7 @@ namespace Tests
             List<bool> tBanner = new List<bool>();
             Start();
             TallenorRoot.GetInstance<GameGlobalData>().showBannerAdsSignal.AddListener(tBanner.Add);
-            Run("frames 150", "click Popup_Close", "frames 30", "click heart", "frames 60");
+            Run("frames 150", "click Popup_StoreClose", "frames 30", "click heart", "frames 60");
             Assert.Single(Object.FindObjectsOfType<VideoGuidePopup>());
             Assert.Equal(new[] { true }, tBanner);
             Run("click TurtorialBtnClose", "frames 20", "back", "frames 30", "click heart", "frames 60");

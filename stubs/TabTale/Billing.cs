@@ -55,6 +55,7 @@ namespace TabTale
         bool IsInitialised { get; }
         bool IsPurchased(string productId);
         void PurchaseItem(string productId);
+        void RestorePurchases();
     }
 }
 
@@ -96,6 +97,14 @@ namespace TabTale.Plugins.PSDK
         public void PurchaseItem(string productId)
         {
             PsdkSingleton<PsdkEventSystem>.Instance.StartCoroutine(AnswerPurchase(productId));
+        }
+
+        /// <summary>
+        /// There is no store account here, so there is nothing to restore.
+        /// </summary>
+        public void RestorePurchases()
+        {
+            Debug.Log("Billing: restore found nothing (no store here)");
         }
 
         /// <summary>

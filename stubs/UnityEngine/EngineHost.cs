@@ -120,6 +120,8 @@ namespace UnityEngine
             Fingers.Clear();
             PrefabProvider = null;
             SceneProvider = null;
+            // Loaded assets go too, as with a new process: a static that keeps one (a config's instance) loads it anew.
+            foreach (var o in Resources.s_Cache.Values) o.m_Destroyed = true;
             Resources.s_Cache.Clear();
             PlayerPrefs.s_Path = null;
             Random.Seed();
