@@ -28,7 +28,8 @@ namespace Host
             { "SpecialOffer", new[] { typeof(GameStoreSpecialOfferPop) } },
             { "prefabs/BoxParticle", new[] { typeof(ParticleSystem) } },
             { "prefabs/PicaVoxelVolume", new[] { typeof(PicaVoxel.Volume) } },
-            { "Store_Main", new[] { typeof(GameGenericPopupBase), typeof(StoreMainScreenSize) } },
+            { "Store_Main", new[] { typeof(TallenorStorePop), typeof(StoreMainScreenSize) } },
+            { "Store_Mini", new[] { typeof(TallenorStorePop) } },
             { "MapSelectVoxelCategory", new[] { typeof(MapSelectVoxelCategory), typeof(ScrollRectHorizontalHelper) } },
             { "SpriteChangeAnimation", new[] { typeof(Image), typeof(SpriteChangeAnimation) } },
         };
@@ -52,6 +53,12 @@ namespace Host
             { "SpecialOffer", new[] { "Popup_Close", "SpecialOfferBuy" } },
             { "Panel_RateUSPop", new[] { "Popup_Close", "RateusBtnRate" } },
             { "MapImportTexturePopup", new[] { "Popup_Close", "ImportAlbum" } },
+            { "Store_Main", new[] { "buyWeeklyBtn:BuyWeekly", "buyMonthlyBtn:BuyMonthly", "buyYearlyBtn:BuyYearly", "restoreBtn:Restore", "privacyBtn:Privacy",
+                "TermsBtn:Terms", "Popup_StoreClose", "Popup_StoreDetail" } },
+            { "Store_Mini", new[] { "Buy", "Restore", "Popup_StoreClose" } },
+            // The welcome offer's buy button (the B test's weekly in its variants), restore, the full store, close.
+            { "Store_FirstSession", new[] { "buyBtn:BuyWeekly", "restoreBtn:Restore", "fullStorePopBtn:GetFullVersion", "closeImg:Popup_StoreClose" } },
+            { "Store_FirstSession_BTest", new[] { "buyBtn:BuyWeeklyBTest", "restoreBtn:Restore", "fullStorePopBtn:GetFullVersion", "closeImg:Popup_StoreClose" } },
         };
 
         static Catalog()
@@ -169,9 +176,9 @@ namespace Host
                     // The page tabs are the tab backgrounds; the top bar, which the video guide hides, holds the settings, page,
                     // import and special-offer buttons and the debug buttons; the name debug button is the scene's own.
                     MapSceneManager tMap = scene.GetComponentInChildren<MapSceneManager>(true);
-                    Buttons(tUi, null, "bgImage0:MapPageBtn0", "bgImage1:MapPageBtn1", "bgImage2:MapPageBtn2");
-                    Buttons(tMap, null, "nameDebugBtn:MapDebugBtnName");
-                    Buttons(tMap, (GameObject)Field(tMap, "_topUICanvas"), "MapSettingBtn", "MapSelectPixel", "MapSelectVoxel", "MapSelectImport", "MapSelectLibrary", "SpecialOffer",
+                    Buttons(tUi.gameObject, null, "bgImage0:MapPageBtn0", "bgImage1:MapPageBtn1", "bgImage2:MapPageBtn2");
+                    Buttons(tMap.gameObject, null, "nameDebugBtn:MapDebugBtnName");
+                    Buttons(tMap.gameObject, (GameObject)Field(tMap, "_topUICanvas"), "MapSettingBtn", "MapSelectPixel", "MapSelectVoxel", "MapSelectImport", "MapSelectLibrary", "SpecialOffer",
                         "MapDebugBtn", "HideMapUi", "SettingBtnShare", "SettingBtnShare2", "TestDDNABtn", "TestGetCrossBtn");
                     break;
                 case "Painting":
@@ -231,7 +238,7 @@ namespace Host
                     tVox.pallete.transform.SetParent(tVox.PaintingUICanvas.transform, false);
                     tVox.m_UITopRoot.transform.SetParent(tVox.PaintingUICanvas.transform, false);
                     tVox.m_FinishButtonState.transform.SetParent(tVox.m_UITopRoot.transform, false);
-                    Buttons(tVox, tVox.m_UITopRoot, "Common_Back");
+                    Buttons(tVox.gameObject, tVox.m_UITopRoot, "Common_Back");
                     GameObject tGuide = new GameObject("GuideParticle");
                     tGuide.transform.SetParent(tUiCamera.transform, false);
                     Field(tVox, "m_GuideParticle", SceneBuilder.Add<ParticleSystem>(scene, tGuide.transform));
@@ -258,7 +265,7 @@ namespace Host
                     {
                         tUiPart.transform.SetParent(tPixelCanvas, false);
                     }
-                    Buttons(tPixel, tPixelCanvas.gameObject, "Common_Back");
+                    Buttons(tPixel.gameObject, tPixelCanvas.gameObject, "Common_Back");
                     tPixel.surpriseSprite = Own<SpriteRenderer>(scene, tPixel.transform, "surpriseSprite");
                     SceneBuilder.Add<SpriteRenderer>(scene, tPixel.allrightsTrans);
                     SceneBuilder.Add<MeshRenderer>(scene, tPixel.completeTipQuad.transform);
@@ -340,7 +347,7 @@ namespace Host
                     }
                     break;
                 case "VoxelReplayPopup":
-                    Buttons(prefab.transform, prefab, "Popup_Close");
+                    Buttons(prefab, prefab, "Popup_Close");
                     break;
                 case "PixelReplayPopup":
                     // The replay's camera is orthographic and rendered by hand only.
@@ -380,6 +387,12 @@ namespace Host
                     tFrames.maxIndex = 2;
                     tFrames.framesPerSecond = 10;
                     break;
+                case "Store_Main":
+                    // The detail window is hidden until the detail button shows it.
+                    StoreMainScreenSize tMain = prefab.GetComponent<StoreMainScreenSize>();
+                    Field(prefab.GetComponent<TallenorStorePop>(), "m_DetailPanel", tMain.detailContentParentParent.gameObject);
+                    tMain.detailContentParentParent.gameObject.SetActive(false);
+                    break;
                 case "prefabs/BoxParticle":
                     // A burst: the hint's particle sets looping itself.
                     prefab.GetComponent<ParticleSystem>().loop = false;
@@ -394,14 +407,14 @@ namespace Host
         }
 
         /// <summary>Buttons on new children of parent: each name an id of TallenorUIButtonID, else a key. "field:Name" puts
-        /// the button on the object of owner's field, "field/Name" on a new child of it.</summary>
-        static void Buttons(Component owner, GameObject parent, params string[] names)
+        /// the button on the object of that field of a script on holder, "field/Name" on a new child of it.</summary>
+        static void Buttons(GameObject holder, GameObject parent, params string[] names)
         {
             foreach (string tEntry in names)
             {
                 string[] tParts = tEntry.Split(':', '/');
                 string tName = tParts[tParts.Length - 1];
-                object tField = tParts.Length > 1 ? Field(owner, tParts[0]) : null;
+                object tField = tParts.Length > 1 ? holder.GetComponents<MonoBehaviour>().Select(m => Field(m, tParts[0])).FirstOrDefault(v => v != null) : null;
                 GameObject tObject = tField as GameObject ?? (tField as Component)?.gameObject;
                 if (tObject == null || tEntry.Contains('/'))
                 {
@@ -430,10 +443,14 @@ namespace Host
             return SceneBuilder.Add<T>(root, tObject.transform);
         }
 
-        /// <summary>Reads a serialized field (a private one too), or links it to value.</summary>
+        /// <summary>Reads a serialized field (a private one too; null where target has none), or links it to value.</summary>
         static object Field(object target, string field, object value = null)
         {
             System.Reflection.FieldInfo tField = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            if (tField == null)
+            {
+                return null;
+            }
             if (value != null)
             {
                 tField.SetValue(target, value);
@@ -484,7 +501,7 @@ namespace Host
                 }
                 else if (name.StartsWith("Store_FirstSession"))
                 {
-                    tTypes = new[] { typeof(GameGenericPopupBase), typeof(StoreFirstSessionScreen) };
+                    tTypes = new[] { typeof(TallenorStorePop), typeof(StoreFirstSessionScreen) };
                     s_PopupKeys[name] = "StoreFirstSession";
                 }
                 else if (name.Contains("Pop") || name.StartsWith("Store_"))
@@ -507,7 +524,7 @@ namespace Host
             if (tPopup != null)
             {
                 string[] tButtons;
-                Buttons(tPopup, (GameObject)Field(tPopup, "m_ScaleParent"), s_PopupButtons.TryGetValue(name, out tButtons) ? tButtons : new[] { "Popup_Close" });
+                Buttons(tTemplate, (GameObject)Field(tPopup, "m_ScaleParent"), s_PopupButtons.TryGetValue(name.Replace("_hightScreen", ""), out tButtons) ? tButtons : new[] { "Popup_Close" });
             }
             s_Templates[name] = tTemplate;
             return tTemplate;

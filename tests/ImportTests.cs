@@ -31,7 +31,7 @@ namespace Tests
             string tFile = Path.Combine(DataDir, "photo.png");
             Start();
             File.WriteAllBytes(tFile, tPhoto.EncodeToPNG());
-            Run("frames 150", "click Popup_Close", "frames 30");
+            Run("frames 150", "click Popup_StoreClose", "frames 30");
             if (chunks)
             {
                 UseChunkScene();
@@ -49,7 +49,7 @@ namespace Tests
         public void WithoutAPhotoNothingIsImportedAndAnImportPaintsIsListedAndDeletes()
         {
             Start();
-            Run("frames 150", "click Popup_Close", "frames 30", "click MapSelectImport", "frames 20");
+            Run("frames 150", "click Popup_StoreClose", "frames 30", "click MapSelectImport", "frames 20");
             Assert.Contains("popups: \n", Run("click ImportAlbum", "frames 20", "state"));
             Assert.Empty(Global.importItemList);
 
