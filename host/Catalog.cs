@@ -149,8 +149,8 @@ namespace Host
                     break;
                 case "Painting":
                     // The canvas sits under the UI camera (UI layer, so the model is not under the UI); the
-                    // palette strip is a grid in it beside the bucket and eraser buttons; the back and finish
-                    // buttons; the particle fields are the box particle prefab; the default model; the progress
+                    // palette strip is a grid in it beside the bucket and eraser buttons; the back, finish and
+                    // reset buttons; the particle fields are the box particle prefab; the default model; the progress
                     // bar and the finish image are images of their own.
                     PaintingPaletteControl tPalette = scene.GetComponentInChildren<PaintingPaletteControl>(true);
                     Camera tPaintUiCamera = (Camera)Field(tPalette, "m_UICamera");
@@ -177,6 +177,11 @@ namespace Host
                     PaintingSceneManager tPainting = tPalette.GetComponent<PaintingSceneManager>();
                     SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_BackButton")).transform).ButtonID = Game.TallenorUIButtonID.Common_Back;
                     SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_FinishButton")).transform).ButtonID = Game.TallenorUIButtonID.Common_Ok;
+                    SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_ResetButton")).transform).ButtonKey = "PaintReset";
+                    // The god-mode panel holds the debug text and the button that completes the model.
+                    DebugInfoView tPaintDebug = Own<DebugInfoView>(scene, tPaintCanvas, "DebugView");
+                    ((Component)Field(tPainting, "m_DebugNumText")).transform.SetParent(tPaintDebug.transform, false);
+                    ButtonCall.Add(Own<RectTransform>(scene, tPaintDebug.transform, "God").gameObject, tPainting, "ChangeAllColor");
                     Field(tPalette, "boxParicle", Prefab("prefabs/BoxParticle"));
                     Field(tPainting, "boxParicle", Prefab("prefabs/BoxParticle"));
                     Field(tPainting, "m_DefaultPath", "voxel/3x3.vox");
@@ -239,6 +244,8 @@ namespace Host
                     {
                         Own<ParticleSystem>(scene, tPixel.paintParticleParent.transform, "PaintParticle" + i).loop = false;
                     }
+                    // The god-mode panel's button completes the picture.
+                    ButtonCall.Add(Own<RectTransform>(scene, tPixel.DebugView.transform, "God").gameObject, tPixel, "ProcessGodBtn");
                     break;
             }
         }

@@ -8,7 +8,8 @@ using PicaVoxel;
 /// Orbits the main camera around the model on a one-finger drag (it keeps turning a little after
 /// the finger lifts) and zooms on a pinch. A finger held still for half a second before it moves
 /// drag-paints instead: the drag paints the voxels under it and the render camera follows them.
-/// The starting view is the item's camEulr (pitch, yaw) at a distance that holds the whole model.
+/// The starting view is the item's camEulr (pitch, yaw) at a distance that holds the whole model;
+/// the scene's reset button shows while the view is moved away from it.
 /// </summary>
 public class PaintingOperationControl : GameView
 {
@@ -109,6 +110,7 @@ public class PaintingOperationControl : GameView
             mYaw = mStartYaw;
             mPitch = mStartPitch;
             mDistance = mStartDistance;
+            mSceneManager.EnableResetButton(false);
         }
     }
 
@@ -143,6 +145,7 @@ public class PaintingOperationControl : GameView
             mSpin = tMove.x * m_RotateSpeed;
             mYaw += mSpin;
             mPitch = Mathf.Clamp(mPitch - tMove.y * m_RotateSpeed, -80f, 80f);
+            mSceneManager.EnableResetButton(true);
         }
         mLastDragPos = pGesture.Position;
     }
@@ -159,6 +162,7 @@ public class PaintingOperationControl : GameView
         // Spreading the fingers brings the camera closer.
         mDistance = Mathf.Clamp(mDistance - pGesture.Delta * m_ZoomSpeed * mStartDistance,
             mStartDistance * 0.3f, mStartDistance * 2f);
+        mSceneManager.EnableResetButton(true);
     }
 
     void LateUpdate()

@@ -7,7 +7,8 @@ using Voxaria.Painting;
 
 /// <summary>
 /// A colour button of the palette strip, or the bucket or eraser button when m_IsBucketMode or
-/// m_IsEarseMode is set in the scene (those have no data). A click sends paletteButtonClickSignal.
+/// m_IsEarseMode is set in the scene (those have no data). A colour button is named as the 2D palette
+/// names its buttons, "Palette_" + its place (from 1). A click sends paletteButtonClickSignal.
 /// A colour button shows how many voxels of its colour are left; when none is left it shows itself
 /// finished and asks for the next unfinished colour with checkPaleteBtnSignal.
 /// </summary>
@@ -48,6 +49,7 @@ public class PaletteButton : GameView, IPointerClickHandler
     public static PaletteButton Create(Transform pParent, PaletteButtonData pData)
     {
         PaletteButton tButton = TallenorLoad.Instantiate<PaletteButton>("PaletteButton", pParent);
+        tButton.name = "Palette_" + (pData.paletteIndex + 1);
         tButton.data = pData;
         tButton.m_ColorImage.color = pData.color;
         tButton.EnableTextGameobject(false);

@@ -172,7 +172,7 @@ public class PixelSceneManager : GameGenericSceneBase
 						Color32 pColor = curPaletteBtn.mode == PixelDrawMode.Clear ? clearColor : curPaletteBtn.color;
 						PixelQuad pQuad = cellGenerator.GetPixelQuad (pRaycastHit2D.point);
 						if (pQuad != null && pQuad.curColor != pColor) {
-							UpdatePaintHistory(pQuad, pColor);
+							UpdatePaintHistory(pQuad, pColor, curPaletteBtn.mode == PixelDrawMode.Clear);
 							cellGenerator.PaintQuad (pQuad, pColor);
 							if (pQuad.isFinished) {
 								PlayPaintParticle (pQuad.correctColor, pRaycastHit2D.point, Space.World);
@@ -394,8 +394,8 @@ public class PixelSceneManager : GameGenericSceneBase
 	}
 
 	/// <summary>
-	/// Keeps at most one record per cell id. An erase (pRm) only removes the record and does not
-	/// set paintHistoryChanged, while painting always does.
+	/// Keeps at most one record per cell id. An erase (pRm) only removes the record; both set
+	/// paintHistoryChanged.
 	/// </summary>
 	void UpdatePaintHistory(PixelQuad pQuad, Color pColor, bool pRm = false)
 	{
@@ -409,8 +409,8 @@ public class PixelSceneManager : GameGenericSceneBase
 			pRecordData.id = pQuad.id;
 			pRecordData.ci = cellGenerator.GetIndexByColor(pColor);
 			cellGenerator.paintRecordDic.Add (pQuad.id, pRecordData);
-			paintHistoryChanged = true;
 		}
+		paintHistoryChanged = true;
 		paintStateModel.havePaintOperation = true;
 	}
 

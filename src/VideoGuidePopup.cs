@@ -145,6 +145,7 @@ public class VideoGuidePopup : GameView, IBackButtonListener
             _RawImages[i].texture = _VideoPlayers[i].texture;
         }
         yield return new WaitForEndOfFrame();
+        _CurIndex = 0;
         _VideoPlayers[0].Play();
         ShowImageUi(_RawImages[0]);
     }

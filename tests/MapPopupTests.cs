@@ -150,7 +150,7 @@ namespace Tests
             Assert.False(Ui.itemPixelGrid.gameObject.activeInHierarchy);
             Assert.True(tGuide._VideoPlayers[0].isPlaying);
             Run("drag 900 1000 100 1000");
-            Assert.True(tGuide._VideoPlayers[1].isPlaying);
+            Assert.True(tGuide._VideoPlayers[1].isPlaying && !tGuide._VideoPlayers[0].isPlaying);
             Run("drag 100 1000 900 1000");
             Assert.True(tGuide._VideoPlayers[0].isPlaying && !tGuide._VideoPlayers[1].isPlaying);
             Run("click TurtorialBtnClose", "frames 30");

@@ -68,6 +68,9 @@ namespace Tests
             Assert.Equal(27, Model.Frames[0].Voxels.Count(v => v.Active));
             Assert.Equal(new byte[] { 1, 2 }, Object.FindObjectsOfType<PaletteButton>().Where(b => b.data != null).Select(b => b.data.colorIndex).OrderBy(v => v));
             Assert.Equal(18, Colour(1).data.count);
+            Run("click Palette_2");
+            Assert.Equal(2, Scene.mPaletteControl.mCurButton.data.colorIndex);
+            Run("click Palette_1");
 
             Assert.Contains("saved 3x3_ope.txt", Tap(0, 0, 0));
             Assert.Equal(VoxelColorState.Normal, Cube(0, 0, 0).ColorState);
@@ -86,7 +89,7 @@ namespace Tests
             // The 9 top cubes by bucket make 10 done; four more taps 14, a fifth 15.
             Run("click BucketButton");
             Tap(0, 2, 0);
-            Run("frames 5", "click PaletteButton(Clone)"); // the first colour
+            Run("frames 5", "click Palette_1");
             Tap(1, 0, 0);
             Tap(2, 0, 0);
             Tap(0, 1, 0);
@@ -194,12 +197,38 @@ namespace Tests
             Open();
             Tap(0, 0, 0);
             Vector3 tStart = Camera.main.transform.position;
+            Assert.False(Shown("m_ResetButton"));
             Run("drag 300 900 700 700", "pinch 2", "frames 5");
             Assert.True((Camera.main.transform.position - tStart).magnitude > 0.1f);
+            Assert.True(Shown("m_ResetButton"));
             Run("click PaintReset");
             Assert.True((Camera.main.transform.position - tStart).magnitude < 0.001f);
+            Assert.False(Shown("m_ResetButton"));
             Assert.Equal(26, Rest);
             Assert.Equal(VoxelColorState.Normal, Cube(0, 0, 0).ColorState);
+        }
+
+        [Fact]
+        public void ErasingTheOnlyMarkSurvivesARestart()
+        {
+            Open();
+            Tap(0, 2, 0);
+            Run("click EraseButton");
+            Tap(0, 2, 0);
+            Run("click Common_Back", "frames 90");
+            Open(false);
+            Assert.Equal(Cube(0, 2, 0).OriginColor, Cube(0, 2, 0).Color);
+        }
+
+        [Fact]
+        public void TheDebugButtonCompletesTheModelOnlyInGodMode()
+        {
+            Open();
+            Run("click God", "frames 5");
+            Assert.Equal(27, Rest);
+            Run("click Common_Back", "frames 60", "click MapSettingBtn", "frames 30", "click DebugToggle", "click Popup_Close", "frames 30");
+            Assert.Contains("finished: 3x3", Run("click 3x3", "frames 60", "click God", "frames 30", "state"));
+            Assert.Equal(0, Rest);
         }
 
         [Fact]

@@ -54,6 +54,7 @@ namespace Tests
             Assert.False(Cell(2, 1).isFinished);
             Assert.Equal(Red, Scene.cellGenerator.chunkArray[0, 0].texture.GetPixel(2, 1));
             Assert.Equal(27, Left("Palette_1"));
+            Assert.Equal(5f / 64, Scene.finishBtnState.GetComponentInChildren<UnityEngine.UI.Image>(true).fillAmount);
             Run("pinch 0.5");
             Assert.True(Camera.main.orthographicSize > 9f);
             Run("pinch 2");
@@ -64,6 +65,33 @@ namespace Tests
             Assert.Contains("saved heart_ope.txt", Run("back", "frames 30"));
             Assert.Equal(new[] { 27, 34, 35, 36, 37 }.Select(i => "{\"id\":" + i + ",\"ci\":0,\"rm\":false}"),
                 File.ReadAllLines(Path.Combine(DataDir, "heart_ope.txt")));
+        }
+
+        [Fact]
+        public void TapAndDragErasesSurviveARestart()
+        {
+            Open();
+            Tap(3, 3);
+            Run("frames 40");
+            Tap(3, 3);
+            Tap(2, 1);
+            Tap(3, 6);
+            Run("back", "frames 60", "click heart", "frames 60", "click Palette_Clear");
+            Tap(2, 1);
+            Run("pinch 2");
+            Run("drag " + At(3, 6) + " " + At(4, 6) + " 0.6", "back", "frames 60");
+            Open();
+            Assert.Equal(new[] { 0f, 0f }, new[] { Cell(2, 1).curColor.a, Cell(3, 6).curColor.a });
+            Assert.Equal(new[] { "{\"id\":27,\"ci\":0,\"rm\":false}" }, File.ReadAllLines(Path.Combine(DataDir, "heart_ope.txt")));
+        }
+
+        [Fact]
+        public void TheDebugButtonCompletesThePictureOnlyInGodMode()
+        {
+            Open();
+            Assert.DoesNotContain("finished: heart", Run("click God", "frames 60", "state"));
+            Run("back", "frames 30", "click MapSettingBtn", "frames 30", "click DebugToggle", "click Popup_Close", "frames 30");
+            Assert.Contains("finished: heart", Run("click heart", "frames 60", "click God", "frames 60", "state"));
         }
 
         [Fact]

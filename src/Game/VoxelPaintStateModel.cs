@@ -236,9 +236,10 @@ namespace Game
         }
 
         /// <summary>
-        /// Marks the item as painted and most recent, writes the 3D record unless it is empty (the
-        /// 2D scenes keep their own records, and PixelSceneManager writes to GetOpeFilePath just
-        /// before calling this), writes the thumbnail when one is given and saves the state.
+        /// Marks the item as painted and most recent, writes the 3D record when it is not empty or is
+        /// the item SetpFilePath picked (all erased), as the 2D scenes keep their own records (and
+        /// PixelSceneManager writes to GetOpeFilePath just before calling this), writes the
+        /// thumbnail when one is given and saves the state.
         /// </summary>
         public void SaveOperationData(string pItemName, Texture2D pPreview)
         {
@@ -250,7 +251,7 @@ namespace Game
                     pRecord.Add(new int[] { pData.o, pData.ok ? 1 : 0, pData.mColor.r, pData.mColor.g, pData.mColor.b, pData.mColor.a });
                 }
             }
-            if (pRecord.Count > 0)
+            if (pRecord.Count > 0 || GetOpeFilePath(pItemName) == m_OpeFilePath)
             {
                 File.WriteAllText(GetOpeFilePath(pItemName), JsonSerializer.Serialize(pRecord));
             }
