@@ -209,9 +209,7 @@ namespace Host
                         tButton.m_IsEarseMode = tMode == "EraseButton";
                     }
                     PaintingSceneManager tPainting = tPalette.GetComponent<PaintingSceneManager>();
-                    SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_BackButton")).transform).ButtonID = Game.TallenorUIButtonID.Common_Back;
-                    SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_FinishButton")).transform).ButtonID = Game.TallenorUIButtonID.Common_Ok;
-                    SceneBuilder.Add<TallenorUINormalButton>(scene, ((GameObject)Field(tPainting, "m_ResetButton")).transform).ButtonKey = "PaintReset";
+                    Buttons(tPainting.gameObject, null, "m_BackButton:Common_Back", "m_FinishButton:Common_Ok", "m_ResetButton:PaintReset");
                     // The god-mode panel holds the debug text and the button that completes the model.
                     DebugInfoView tPaintDebug = Own<DebugInfoView>(scene, tPaintCanvas, "DebugView");
                     ((Component)Field(tPainting, "m_DebugNumText")).transform.SetParent(tPaintDebug.transform, false);
@@ -306,9 +304,7 @@ namespace Host
                         tGuide._VideoPlayers[i] = tVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
                         tGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
                     }
-                    GameObject tClose = new GameObject("TurtorialBtnClose", typeof(RectTransform));
-                    tClose.transform.SetParent(tGuide.m_ScaleParent.transform, false);
-                    tClose.AddComponent<TallenorUINormalButton>().ButtonKey = "TurtorialBtnClose";
+                    Buttons(prefab, tGuide.m_ScaleParent, "TurtorialBtnClose");
                     break;
                 case "VodeoGuidePopup":
                     // The 3D guide: its key, a grey image, a player and an image for each of its four videos (the scroll snap's pages), a close button.
@@ -326,9 +322,7 @@ namespace Host
                         t3dGuide._VideoPlayers[i] = tVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
                         t3dGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
                     }
-                    GameObject t3dClose = new GameObject("TurtorialBtnClose", typeof(RectTransform));
-                    t3dClose.transform.SetParent(t3dGuide.m_ScaleParent.transform, false);
-                    t3dClose.AddComponent<TallenorUINormalButton>().ButtonKey = "TurtorialBtnClose";
+                    Buttons(prefab, t3dGuide.m_ScaleParent, "TurtorialBtnClose");
                     break;
                 case "MapSelectVoxelCategory":
                     // The row scrolls its tile grid sideways, from its top-left corner.
