@@ -387,10 +387,9 @@ public class PixelSceneManager : GameGenericSceneBase
 			}
 		}
 		// Rewrites the file as one record per painted cell when anything was converted or
-		// compacted. The dictionary is handed over after this call and, as written, the save goes
-		// through cellGenerator.paintRecordDic.
-		SavePaintHistory ();
+		// compacted.
 		cellGenerator.paintRecordDic = paintRecordDic;
+		SavePaintHistory ();
 	}
 
 	/// <summary>
@@ -419,9 +418,8 @@ public class PixelSceneManager : GameGenericSceneBase
 	void SavePaintHistory()
 	{
 		int pCount = cellGenerator.paintRecordDic.Values.Count;
-		// Nothing is written when no cells are recorded or nothing has changed since the last
-		// save.
-		if (pCount < 1 || !paintHistoryChanged) {
+		// Nothing is written when nothing has changed since the last save.
+		if (!paintHistoryChanged) {
 			return;
 		}
 		string[] allOpeString = new string[pCount];

@@ -71,9 +71,6 @@ namespace Tests
         public void TapAndDragErasesSurviveARestart()
         {
             Open();
-            Tap(3, 3);
-            Run("frames 40");
-            Tap(3, 3);
             Tap(2, 1);
             Tap(3, 6);
             Run("back", "frames 60", "click heart", "frames 60", "click Palette_Clear");
@@ -82,7 +79,7 @@ namespace Tests
             Run("drag " + At(3, 6) + " " + At(4, 6) + " 0.6", "back", "frames 60");
             Open();
             Assert.Equal(new[] { 0f, 0f }, new[] { Cell(2, 1).curColor.a, Cell(3, 6).curColor.a });
-            Assert.Equal(new[] { "{\"id\":27,\"ci\":0,\"rm\":false}" }, File.ReadAllLines(Path.Combine(DataDir, "heart_ope.txt")));
+            Assert.Empty(File.ReadAllLines(Path.Combine(DataDir, "heart_ope.txt")));
         }
 
         [Fact]
