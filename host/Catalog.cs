@@ -115,19 +115,19 @@ namespace Host
                         tGrid.verScrollRect.content.pivot = new Vector2(0.5f, 1);
                     }
                     SceneBuilder.Add<ScrollRectVerticalHelper>(scene, tUi.paintVoxelGrid.verScrollRect);
-                    // The page title and the level bar sit in holders of their own; the level text is its own.
+                    // The page title and the level bar sit in holders of their own; the level text is in the level bar.
                     tUi.pageUiTitle.transform.SetParent(Own<Image>(scene, tUi.transform, "TitleBar").transform, false);
-                    tUi.levelText = Own<Text>(scene, tUi.levelUiPanel.transform, "levelText");
+                    tUi.levelText.transform.SetParent(tUi.levelUiPanel.transform, false);
                     tUi.fontBarRectTrans.SetParent(Own<RectTransform>(scene, tUi.levelUiPanel.transform, "Bar"), false);
                     tUi.bgBarRectTrans.SetParent(tUi.levelUiPanel.transform, false);
                     // The category page and the collection page each have a title and a grid in the content of their own
                     // screen-sized scroll view; the view and the grid start at their bottom centre.
                     MapCategoryAllPopup tAll = tUi.categoryAllPopup;
-                    tAll.titleText = Own<Text>(scene, tAll.transform, "titleText");
+                    tAll.titleText.transform.SetParent(tAll.transform, false);
                     tAll.cateGrideGroup.transform.SetParent(tAll.scrollRectHelper.transform, false);
                     tAll.scrollRectHelper.GetComponent<ScrollRect>().content = (RectTransform)tAll.cateGrideGroup.transform;
                     MapCollectionPopup tPack = tUi.collectionPopup;
-                    tPack.titleText = Own<Text>(scene, tPack.colletionCateParent.transform, "titleText");
+                    tPack.titleText.transform.SetParent(tPack.colletionCateParent.transform, false);
                     tPack.scrollRectHelper = Own<ScrollRectVerticalHelper>(scene, tPack.colletionCateParent.transform, "scrollRectHelper");
                     tPack.scrollRectHelper.GetComponent<ScrollRect>().content = tPack.uiContentParent.AddComponent<RectTransform>();
                     tPack.uiContentParent.transform.SetParent(tPack.scrollRectHelper.transform, false);
@@ -333,13 +333,12 @@ namespace Host
                     break;
                 case "VoxBtnParUiHandleCommon":
                 case "VoxBtnParUiHandleCommonCollection":
-                    // The picture sits in a clipper (image and mask) over its own shadow; the name and the title are
-                    // texts of their own; the delete button and the panel's OK and Cancel call the handle by name.
+                    // The picture sits in a clipper (image and mask) over its shadow, beside the title; the delete button and the panel's OK and Cancel call the handle by name.
                     VoxBtnPartUiHandle tHandle = prefab.GetComponent<VoxBtnPartUiHandle>();
-                    tHandle.shadowImage = Own<RawImage>(prefab, tHandle.contentParent, "shadowImage");
+                    tHandle.shadowImage.transform.SetParent(tHandle.contentParent, false);
                     tHandle.contentImage.transform.SetParent(Own<Mask>(prefab, tHandle.contentParent, "Clipper").transform, false);
                     SceneBuilder.Add<Image>(prefab, tHandle.contentImage.transform.parent);
-                    tHandle.titelText = Own<Text>(prefab, tHandle.contentParent, "titelText");
+                    tHandle.titelText.transform.SetParent(tHandle.contentParent, false);
                     tHandle.deleteUiBtn.name = "DeleteBtn";
                     ButtonCall.Add(tHandle.deleteUiBtn, tHandle, "OnChildBtnClicked", "DeleteBtn");
                     foreach (string tName in new[] { "DeletePanelBtnOK", "DeletePanelBtnCancel" })
