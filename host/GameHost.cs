@@ -104,8 +104,9 @@ namespace Host
             {
                 throw new ArgumentException("click needs a name");
             }
+            GameObject tPopup = TopPopup();
             TallenorUINormalButton tButton = UnityEngine.Object.FindObjectsOfType<TallenorUINormalButton>()
-                .FirstOrDefault(b => (b.ButtonKey == name || (b.ButtonID != TallenorUIButtonID.None && b.ButtonID.ToString() == name)) && OnScreen(b));
+                .FirstOrDefault(b => (b.ButtonKey == name || (b.ButtonID != TallenorUIButtonID.None && b.ButtonID.ToString() == name)) && OnScreen(b, tPopup));
             if (tButton != null)
             {
                 m_Out.AppendLine("click " + name);
@@ -114,7 +115,7 @@ namespace Host
                 return;
             }
             GameObject tTarget = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-                .Where(m => m is IPointerClickHandler && m.isActiveAndEnabled && OnScreen(m) && (m.name == name || (m is MapSelectVoxelButton b && b.curItemHolder != null && b.curItemHolder.itemName == name)))
+                .Where(m => m is IPointerClickHandler && m.isActiveAndEnabled && OnScreen(m, tPopup) && (m.name == name || (m is MapSelectVoxelButton b && b.curItemHolder != null && b.curItemHolder.itemName == name)))
                 .Select(m => m.gameObject).FirstOrDefault();
             if (tTarget == null)
             {
@@ -136,11 +137,10 @@ namespace Host
                 .Select(m => m.gameObject).LastOrDefault();
         }
 
-        /// <summary>Active, and in the newest popup while one is open.</summary>
-        static bool OnScreen(Component c)
+        /// <summary>Active, and inside popup, the newest one, while one is open.</summary>
+        static bool OnScreen(Component c, GameObject popup)
         {
-            GameObject tPopup = TopPopup();
-            return c.gameObject.activeInHierarchy && (tPopup == null || c.transform.IsChildOf(tPopup.transform));
+            return c.gameObject.activeInHierarchy && (popup == null || c.transform.IsChildOf(popup.transform));
         }
 
         void Tap(float x, float y)
@@ -292,7 +292,8 @@ namespace Host
             m_Out.AppendLine("finished: " + string.Join(", ", tPaint.finishedItemList));
             m_Out.AppendLine("buckets: " + tRecord.NumberOfRemainingBucket);
             m_Out.AppendLine("grid: " + tRecord.curGridType);
-            foreach (UnityEngine.UI.Text tText in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text.Length > 0 && OnScreen(t)))
+            GameObject tPopup = TopPopup();
+            foreach (UnityEngine.UI.Text tText in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text.Length > 0 && OnScreen(t, tPopup)))
             {
                 m_Out.AppendLine("text " + tText.name + ": " + tText.text.Replace("\n", " "));
             }
