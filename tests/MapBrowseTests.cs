@@ -27,6 +27,7 @@ namespace Tests
             Start();
             foreach (string tItem in painted)
             {
+                Paint.havePaintOperation = true;
                 Paint.SaveOperationData(tItem, new Texture2D(8, 8));
             }
             foreach (string tItem in finished)

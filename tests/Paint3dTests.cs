@@ -209,15 +209,28 @@ namespace Tests
         }
 
         [Fact]
-        public void ErasingTheOnlyMarkSurvivesARestart()
+        public void AVisitThatOnlyErasesTheOnlyMarkIsSavedWithItsThumbnailAndSurvivesARestart()
         {
             Open();
             Tap(0, 2, 0);
-            Run("click EraseButton");
-            Tap(0, 2, 0);
             Run("click Common_Back", "frames 90");
             Open(false);
+            Run("click EraseButton");
+            Tap(0, 2, 0);
+            Assert.Contains("saved 3x3_shot.png", Run("click Common_Back", "frames 90"));
+            Open(false);
             Assert.Equal(Cube(0, 2, 0).OriginColor, Cube(0, 2, 0).Color);
+        }
+
+        [Fact]
+        public void AnUntouchedVisitLeavesTheModelUnpaintedAfterARestart()
+        {
+            Open();
+            string tOut = Run("click Common_Back", "frames 90", "state");
+            Assert.DoesNotContain("3x3_shot.png", tOut);
+            Assert.DoesNotContain("grid: Painted", tOut);
+            Start();
+            Assert.DoesNotContain("3x3", Run("frames 150", "state").Split('\n').Single(l => l.StartsWith("painted:")));
         }
 
         [Fact]

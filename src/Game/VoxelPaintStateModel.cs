@@ -229,13 +229,14 @@ namespace Game
         }
 
         /// <summary>
-        /// Drops the entry of an erased voxel.
+        /// Drops the entry of an erased voxel; an erase is a paint operation too.
         /// </summary>
         public void RemoveOperationData(string pKey, bool pErase)
         {
             lock (m_OpeLock)
             {
                 m_OpeDic.Remove(pKey);
+                havePaintOperation = true;
             }
         }
 
@@ -248,13 +249,15 @@ namespace Game
         }
 
         /// <summary>
-        /// Marks the item as painted and most recent, writes the 3D record when it is not empty or is
+        /// Does nothing when the visit has no paint operation. Else marks the item as painted and most recent, writes the 3D record when it is not empty or is
         /// the item SetpFilePath picked (all erased), as the 2D scenes keep their own records (and
         /// PixelSceneManager writes to GetOpeFilePath just before calling this), writes the
         /// thumbnail when one is given and saves the state.
         /// </summary>
         public void SaveOperationData(string pItemName, Texture2D pPreview)
         {
+            if (!havePaintOperation)
+                return;
             var pRecord = new List<int[]>();
             lock (m_OpeLock)
             {
