@@ -120,8 +120,15 @@ namespace Host
                     tUi.levelText.transform.SetParent(tUi.levelUiPanel.transform, false);
                     tUi.fontBarRectTrans.SetParent(Own<RectTransform>(scene, tUi.levelUiPanel.transform, "Bar"), false);
                     tUi.bgBarRectTrans.SetParent(tUi.levelUiPanel.transform, false);
+                    // The page tabs, the title and level bars and the 3D countdown stay on screen while the UI slides between
+                    // pages: they sit in its holder.
+                    foreach (Component tStill in new Component[] { tUi.bgImage0, tUi.bgImage1, tUi.bgImage2, tUi.pageUiTitle.transform.parent, tUi.levelUiPanel.transform, tUi.timecountTitle })
+                    {
+                        tStill.transform.SetParent(tUi.transform.parent, false);
+                    }
                     // The category page and the collection page each have a title and a grid in the content of their own
-                    // screen-sized scroll view; the view and the grid start at their bottom centre.
+                    // screen-sized scroll view, over the 2D grid (a screen width left); the view and the grid start at their bottom centre.
+                    Canvas tMapCanvas = scene.transform.Find("Canvas").GetComponent<Canvas>();
                     MapCategoryAllPopup tAll = tUi.categoryAllPopup;
                     tAll.titleText.transform.SetParent(tAll.transform, false);
                     tAll.cateGrideGroup.transform.SetParent(tAll.scrollRectHelper.transform, false);
@@ -138,10 +145,10 @@ namespace Host
                         RectTransform tView = (RectTransform)tPageGrid.GetComponentInParent<ScrollRect>(true).transform;
                         tView.pivot = new Vector2(0.5f, 0);
                         tView.sizeDelta = new Vector2(Screen.width, Screen.height);
+                        tPageGrid.GetComponentInParent<MapGridPagePopup>(true).transform.localPosition = new Vector3(-Screen.width / tMapCanvas.scaleFactor, 0, 0);
                     }
                     // The canvas is seen by the main camera, orthographic and fitting it. The banner strip holds the
                     // endless banner grid (banners a canvas wide, stepping to the next every few seconds) and its dots.
-                    Canvas tMapCanvas = scene.transform.Find("Canvas").GetComponent<Canvas>();
                     Camera tMapCamera = scene.transform.Find("Main Camera").GetComponent<Camera>();
                     tMapCanvas.renderMode = RenderMode.ScreenSpaceCamera;
                     tMapCanvas.worldCamera = tMapCamera;
@@ -166,8 +173,8 @@ namespace Host
                     RectTransform tPaintView = (RectTransform)tUi.paintVoxelGrid.verScrollRect.transform;
                     tPaintView.pivot = new Vector2(0.5f, 0);
                     tPaintView.localPosition = new Vector3(0, -Screen.height / 2f / tMapCanvas.scaleFactor, 0);
-                    // On a wide screen the map's UI is shown at 90%.
-                    tUi.GetComponent<MapScreenUiAdjustor>().wideScale = new Vector3(0.9f, 0.9f, 1);
+                    // On a wide screen the map's UI is shown at 90%, by its holder, which stays in place while the UI slides between pages.
+                    tUi.GetComponentInParent<MapScreenUiAdjustor>().wideScale = new Vector3(0.9f, 0.9f, 1);
                     // The grids' scroll views sit in the items holder that the video guide hides.
                     RectTransform tItems = ((GameObject)Field(scene.GetComponentInChildren<MapSceneManager>(true), "_VoxelItemsParent")).AddComponent<RectTransform>();
                     tItems.SetParent(tUi.transform, false);
@@ -329,6 +336,7 @@ namespace Host
                     MapSelectVoxelCategory tRow = prefab.GetComponent<MapSelectVoxelCategory>();
                     ((RectTransform)prefab.transform).pivot = new Vector2(0, 1);
                     tRow.selfScrollRect.content = (RectTransform)tRow.contentGrid.transform;
+                    tRow.selfScrollRect.vertical = false;
                     ButtonCall.Add(tRow.allPageBtn, tRow, "ClickAllBtn");
                     break;
                 case "VoxBtnParUiHandleCommon":
@@ -465,7 +473,8 @@ namespace Host
                 case "Map":
                     return SceneBuilder.BuildScene(name, ("Main Camera", new[] { typeof(Camera) }),
                         ("Canvas", new[] { typeof(Canvas), typeof(CanvasScaler), typeof(GameCanvasBounds) }),
-                        ("Canvas/MapUi", new[] { typeof(MapScreenUiAdjustor), typeof(MapSelectVoxelUiControl) }),
+                        ("Canvas/MapScreen", new[] { typeof(MapScreenUiAdjustor) }),
+                        ("Canvas/MapScreen/MapUi", new[] { typeof(MapSelectVoxelUiControl) }),
                         ("MapScene", new[] { typeof(MapSceneManager), typeof(MapSceneModule), typeof(ZenmeNia.VCSInfo.TallenorVCSInfoDisplayer) }));
                 case "Painting":
                     return SceneBuilder.BuildScene(name, ("Main Camera", new[] { typeof(Camera) }),

@@ -137,10 +137,38 @@ namespace Host
                 .Select(m => m.gameObject).LastOrDefault();
         }
 
-        /// <summary>Active, and inside popup, the newest one, while one is open.</summary>
+        /// <summary>Active, inside popup, the newest one, while one is open, and, in a canvas, at least in part on the screen (by
+        /// its own UI rect or its nearest parent's).</summary>
         static bool OnScreen(Component c, GameObject popup)
         {
-            return c.gameObject.activeInHierarchy && (popup == null || c.transform.IsChildOf(popup.transform));
+            return c.gameObject.activeInHierarchy && (popup == null || c.transform.IsChildOf(popup.transform)) && !OffScreen(c.GetComponentInParent<RectTransform>());
+        }
+
+        /// <summary>Whether a UI object in a canvas lies wholly off the screen.</summary>
+        static bool OffScreen(RectTransform rect)
+        {
+            Canvas tCanvas = rect == null ? null : RootCanvas(rect);
+            if (tCanvas == null)
+            {
+                return false;
+            }
+            Camera tCamera = tCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : tCanvas.worldCamera;
+            var tCorners = new Vector3[4];
+            rect.GetWorldCorners(tCorners);
+            Vector2[] tScreen = tCorners.Select(w => tCamera != null ? (Vector2)tCamera.WorldToScreenPoint(w)
+                : (Vector2)tCanvas.transform.InverseTransformPoint(w) * tCanvas.scaleFactor + new Vector2(Screen.width, Screen.height) / 2).ToArray();
+            return tScreen.Max(p => p.x) < 0 || tScreen.Min(p => p.x) > Screen.width || tScreen.Max(p => p.y) < 0 || tScreen.Min(p => p.y) > Screen.height;
+        }
+
+        /// <summary>The outermost canvas a transform is in, or null.</summary>
+        static Canvas RootCanvas(Transform transform)
+        {
+            Canvas tCanvas = null;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                tCanvas = t.GetComponent<Canvas>() ?? tCanvas;
+            }
+            return tCanvas;
         }
 
         void Tap(float x, float y)
@@ -199,11 +227,7 @@ namespace Host
 
         static bool Under(RectTransform rect, Vector2 screen)
         {
-            Canvas tCanvas = null;
-            for (Transform t = rect; t != null; t = t.parent)
-            {
-                tCanvas = t.GetComponent<Canvas>() ?? tCanvas;
-            }
+            Canvas tCanvas = RootCanvas(rect);
             if (tCanvas == null)
             {
                 return false;

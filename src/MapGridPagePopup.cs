@@ -45,7 +45,8 @@ public abstract class MapGridPagePopup : MonoBehaviour
     }
 
     /// <summary>
-    /// Drops the tiles, then shows the current grid again unless the other page still covers it.
+    /// Drops the tiles, then shows the current grid again unless the other page still covers it, and
+    /// switches on its rows that are on screen, as SetPage does.
     /// </summary>
     public virtual void HidePopup()
     {
@@ -53,7 +54,10 @@ public abstract class MapGridPagePopup : MonoBehaviour
         ClearChildren();
         gameObject.SetActive(false);
         if (!selectUiControl.categoryAllPopup.popupShowed && !selectUiControl.collectionPopup.popupShowed && selectUiControl.curUiGrid != null)
+        {
             selectUiControl.curUiGrid.gameObject.SetActive(true);
+            selectUiControl.curUiGrid.CheckChildItemIcons();
+        }
     }
 
     public void SetStatusByGrid(VoxelGridType pGridType)
@@ -93,6 +97,8 @@ public abstract class MapGridPagePopup : MonoBehaviour
         foreach (var pBtn in childItemDic.Values)
         {
             pBtn.RemoveUis();
+            // Hidden first, so a tile that has not started yet does not start at the top level.
+            pBtn.gameObject.SetActive(false);
             pBtn.transform.SetParent(null);
             Destroy(pBtn.gameObject);
         }

@@ -77,6 +77,8 @@ namespace Tests
             Transform tGrid = Ui.bannerUiGrid;
             Assert.Equal(new[] { "Banner_map_banner_6", "Banner_map_banner_1", "Banner_map_banner_4", "Banner_map_banner_3" },
                 Enumerable.Range(0, tGrid.childCount).Select(i => tGrid.GetChild(i).name));
+            Assert.Contains("popups: Store_Main", Run("click Banner_map_banner_4"));
+            Run("click Popup_StoreClose", "frames 30");
             string tFirst = Shown();
             Assert.DoesNotContain("exception", Drag(Ui.bannerUiParent.transform, -300, 0));
             string tSecond = Shown();
@@ -88,8 +90,9 @@ namespace Tests
             Run("frames 150");
             Assert.Equal(tSecond, Shown());
 
-            Assert.Contains("popups: Store_Main", Run("click Banner_map_banner_4"));
-            Run("click Popup_StoreClose", "frames 30", "click Banner_map_banner_3", "frames 5");
+            // Only the banner on screen is taken.
+            Assert.StartsWith("error: click " + tFirst, Run("click " + tFirst));
+            Run("click " + tSecond, "frames 5");
             Assert.True(Ui.categoryAllPopup.popupShowed);
             Assert.Equal("3d", Ui.categoryAllPopup.curCategory.selfCate);
         }
@@ -107,7 +110,8 @@ namespace Tests
             Assert.Contains("popups: MapPromotionImagesPopup", Run("frames 200"));
             Assert.False(Listed("promo_flower"));
             Run("click Popup_Close", "frames 30");
-            Assert.Contains("popups: MapPromotionImagesPopup", Run("click Banner_map_banner_5"));
+            // The carousel steps twice to the promotion banner, last in the strip.
+            Assert.Contains("popups: MapPromotionImagesPopup", Run("frames 300", "click Banner_map_banner_5"));
             Run("click Popup_Close", "frames 5");
 
             Record.promotionImagesTime = DateTime.Now.AddSeconds(-1);
@@ -180,7 +184,7 @@ namespace Tests
         {
             Start(1536, 2048);
             Enter();
-            Assert.Equal(new Vector3(0.9f, 0.9f, 1), Ui.transform.localScale);
+            Assert.Equal(new Vector3(0.9f, 0.9f, 1), Ui.transform.parent.localScale);
             // Thirty imported pictures; an update whose promotion window is over puts the eleven promotion pictures in the new row.
             Import(30);
             Record.AppVersion = "0.0.5";
@@ -189,8 +193,10 @@ namespace Tests
             Run("frames 200");
             MapSelectVoxelCategory tNew = Ui.itemPixelGrid.childVoxelCates.Single(c => c.selfCate == "new");
             Assert.Equal(Enumerable.Range(1, 10), Tiles(tNew));
+            float tRowY = tNew.contentGrid.transform.localPosition.y;
             Assert.DoesNotContain("exception", Drag(tNew.childVoxelBtns[0], -700, 0));
             Assert.Equal(Enumerable.Range(5, 7), Tiles(tNew));
+            Assert.Equal(tRowY, tNew.contentGrid.transform.localPosition.y);
 
             Run("click MapPageBtn2", "frames 5");
             Assert.Equal(Enumerable.Range(0, 24), Tiles(Ui.paintVoxelGrid));

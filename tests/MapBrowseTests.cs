@@ -52,6 +52,11 @@ namespace Tests
 
         static int RateUsPanels => Object.FindObjectsOfType<RateUsPop>().Length;
 
+        static float ScreenX(Component c)
+        {
+            return Camera.main.WorldToScreenPoint(c.transform.position).x;
+        }
+
         [Fact]
         public void StartShowsTheStoreThenLevelUpThenRateUsAndTheStoreOnlyOnce()
         {
@@ -132,6 +137,36 @@ namespace Tests
         }
 
         [Fact]
+        public void TheRowsOnScreenShowFromTheStartAndOnAWideScreenTheGridAndItsBannerAreCentred()
+        {
+            Start();
+            Enter();
+            Assert.Equal(new[] { "new", "Beginners", "mystery", "3d" }, Ui.itemPixelGrid.childVoxelCates.Where(c => c.iconImage.gameObject.activeSelf).Select(c => c.selfCate));
+
+            Game = new GameHost(DataDir, 1536, 2048);
+            Run("frames 200");
+            Assert.Equal(768f, ScreenX(Ui.itemPixelGrid), 1);
+            Assert.Equal(768f, ScreenX(Ui.bannerUiParent.transform), 1);
+            Assert.Contains("scene: Painting2dSceneManager", Run("click heart", "frames 60"));
+        }
+
+        [Fact]
+        public void TheGridShowsItsRowsAgainWhenAPageClosesAndAPageFilledWhileHiddenClosesCleanly()
+        {
+            Start();
+            Enter();
+            Run("click allPageBtn", "frames 5", "click MapPageBtn2", "frames 5", "click MapPageBtn0", "frames 5", "back", "frames 5");
+            Assert.Contains("scene: Painting2dSceneManager", Run("click heart", "frames 60"));
+
+            // Left from the pack page for a finish (back on My Art): the page comes back hidden, then closes.
+            Run("click TurtorialBtnClose", "frames 20", "back", "frames 200", "drag 540 600 540 1500", "frames 30", "click 2d_royalwedding", "frames 5", "click royal_crown", "frames 60");
+            TallenorRoot.GetInstance<GameRecordStateModel>().curGridType = VoxelGridType.Painted;
+            Run("back", "frames 200");
+            Assert.Equal(2, Ui.CurPage);
+            Assert.DoesNotContain("exception", Run("back", "frames 5"));
+        }
+
+        [Fact]
         public void PagesSwitchTitleAndSavedGridAndTheLevelBarShowsProgress()
         {
             StartAfter(new string[0], "heart", "star", "flower");
@@ -166,7 +201,7 @@ namespace Tests
             Run("click 2d_royalwedding", "frames 5");
             MapCollectionPopup tPack = Ui.collectionPopup;
             Assert.True(tPack.popupShowed);
-            Assert.Equal("royal_crown", Tile("royal_crown", tPack).curItemHolder.itemName);
+            Assert.InRange(ScreenX(Tile("royal_crown", tPack)), 0, 1080);
             Assert.Contains("back handled", Run("back"));
             Assert.False(tPack.popupShowed);
 
@@ -175,6 +210,7 @@ namespace Tests
             Assert.True(tAll.popupShowed && tAll.gameObject.activeInHierarchy);
             Assert.Equal("Beginners", tAll.titleText.text);
             Assert.Equal(7, tAll.GetComponentsInChildren<MapSelectVoxelButton>().Length);
+            Assert.InRange(ScreenX(Tile("heart", tAll)), 0, 1080);
             Assert.Contains("back handled", Run("back"));
             Assert.False(tAll.popupShowed || tAll.gameObject.activeSelf);
             Assert.True(Ui.itemPixelGrid.gameObject.activeInHierarchy);

@@ -98,7 +98,9 @@ namespace UnityEngine.UI
     /// as Unity's layout pass does; it sizes neither them nor itself.</summary>
     public class VerticalLayoutGroup : LayoutGroup
     {
-        void LateUpdate()
+        void LateUpdate() => SetLayout();
+
+        internal void SetLayout()
         {
             Rect r = ((RectTransform)transform).rect;
             float across = (int)childAlignment % 3 * 0.5f, y = r.yMax - padding.top;
@@ -146,7 +148,9 @@ namespace UnityEngine.UI
 
         public FitMode verticalFit { get; set; }
 
-        void LateUpdate()
+        void LateUpdate() => SetLayout();
+
+        internal void SetLayout()
         {
             if (verticalFit == FitMode.Unconstrained || !(GetComponent<VerticalLayoutGroup>() is VerticalLayoutGroup g)) return;
             float h = g.padding.top + g.padding.bottom;
@@ -159,7 +163,9 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// Drags move the content (screen pixels over the canvas scale factor), with inertia afterwards; the content
-    /// is held inside the view on the axes it scrolls (no elastic bounce). onValueChanged fires in LateUpdate when the content moved.
+    /// is held inside the view on the axes it scrolls (no elastic bounce). LateUpdate first lays the content out (its
+    /// size, then its children's places), as Unity rebuilds the layout before it, then fires onValueChanged when the
+    /// content moved.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
@@ -273,6 +279,8 @@ namespace UnityEngine.UI
         void LateUpdate()
         {
             if (content is null) return;
+            content.GetComponent<ContentSizeFitter>()?.SetLayout();
+            content.GetComponent<VerticalLayoutGroup>()?.SetLayout();
             float dt = Time.unscaledDeltaTime;
             Vector3 pos = content.localPosition;
             if (m_Dragging && inertia)
