@@ -92,6 +92,9 @@ namespace Host
             {
                 case "Map":
                     MapSelectVoxelUiControl tUi = scene.GetComponentInChildren<MapSelectVoxelUiControl>(true);
+                    // The icon queue takes every tile that starts in one frame: at start each row fills its window (up to 28
+                    // tiles on 1080x1920, 10 on 1536x2048), and the painted grid its own.
+                    tUi.maxRequestCount = 200;
                     SceneBuilder.Add<UIScrollRectEndless>(scene, tUi.bannerUiGrid);
                     SceneBuilder.Add<Image>(scene, tUi.fontBarRectTrans);
                     SceneBuilder.Add<Image>(scene, tUi.bgBarRectTrans);

@@ -50,6 +50,10 @@ namespace Tests
                 : new[] { "click heart", "frames 60", "back", "frames 200" });
         }
 
+        /// <summary>The 2D grid's shown tiles that hold a handle but have no icon.</summary>
+        static string[] Blank => Ui.itemPixelGrid.GetComponentsInChildren<MapSelectVoxelButton>()
+            .Where(b => b.curUiHandle != null && b.curUiHandle.contentImage.texture == null).Select(b => b.curItemHolder.itemName).ToArray();
+
         static int RateUsPanels => Object.FindObjectsOfType<RateUsPop>().Length;
 
         static float ScreenX(Component c)
@@ -102,11 +106,15 @@ namespace Tests
             Enter();
             Paint.AddFinishedItem("royal_crown");
             Assert.DoesNotContain("MapCollectionCompletePopup", Return(true));
+            // The last picture is finished from the pack page; when the page closes, the pack's tile shows its full icon.
+            Run("drag 540 600 540 1500", "frames 30", "click 2d_royalwedding", "frames 5", "click royal_heart", "frames 60");
             Paint.AddFinishedItem("royal_heart");
-            Assert.Contains("popups: MapCollectionCompletePopup", Return());
+            Assert.Contains("popups: MapCollectionCompletePopup", Run("back", "frames 200"));
             Assert.Equal(new[] { "2d_royalwedding" }, Paint.finishedCollectionList);
-            Run("click Popup_Close", "frames 30");
-            Assert.True(Ui.itemPixelGrid.childVoxelCates.Single(c => c.selfCate == "collection").childVoxelItems.Single().collectionFinished);
+            Run("click Popup_Close", "frames 30", "back", "frames 30");
+            MapSelectVoxelButton tPackTile = Tile("2d_royalwedding", Ui.itemPixelGrid);
+            Assert.True(tPackTile.curItemHolder.collectionFinished);
+            Assert.Equal(Path.GetFileName(tPackTile.curItemHolder.iconLocalPath), tPackTile.curUiHandle.contentImage.texture.name);
             Assert.DoesNotContain("MapCollectionCompletePopup", Return());
         }
 
@@ -197,6 +205,7 @@ namespace Tests
             Assert.StartsWith("error: click 2d_royalwedding", Run("click 2d_royalwedding"));
             Run("drag 540 600 540 1500", "frames 30");
             Assert.True(tLast.contentGrid.gameObject.activeInHierarchy && tLast.childVoxelBtns[0].curUiHandle.contentImage.texture != null);
+            Assert.Empty(Blank);
             Assert.Equal(0f, Ui.itemPixelGrid.transform.position.x, 1);
             Run("click 2d_royalwedding", "frames 5");
             MapCollectionPopup tPack = Ui.collectionPopup;
