@@ -299,15 +299,18 @@ namespace Host
             switch (name)
             {
                 case "VodeoGuidePopup_2D":
-                    // The 2D guide: its key, an image behind it, a player and an image for each of its three videos (the scroll snap's pages), a close button.
+                case "VodeoGuidePopup":
+                    // A guide: its key, an image behind it, a player and an image for each of its videos (the scroll snap's pages;
+                    // three in 2D, four in 3D), a close button.
                     VideoGuidePopup tGuide = prefab.GetComponent<VideoGuidePopup>();
-                    tGuide.m_GuideKey = VideoGuidePopup.GUIDEKEY_2D;
+                    bool tGuide2d = name == "VodeoGuidePopup_2D";
+                    tGuide.m_GuideKey = tGuide2d ? VideoGuidePopup.GUIDEKEY_2D : VideoGuidePopup.GUIDEKEY_3D;
                     SceneBuilder.Add<Image>(prefab, tGuide.greyBg.transform);
                     Transform tGuidePages = ((ScrollSnap)Field(tGuide, "_scrollSnap")).transform;
                     tGuidePages.SetParent(tGuide.m_ScaleParent.transform, false);
-                    tGuide._VideoPlayers = new UnityEngine.Video.VideoPlayer[3];
-                    tGuide._RawImages = new RawImage[3];
-                    for (int i = 0; i < 3; i++)
+                    tGuide._VideoPlayers = new UnityEngine.Video.VideoPlayer[tGuide2d ? 3 : 4];
+                    tGuide._RawImages = new RawImage[tGuide._VideoPlayers.Length];
+                    for (int i = 0; i < tGuide._VideoPlayers.Length; i++)
                     {
                         GameObject tVideo = new GameObject("Video" + i, typeof(RectTransform));
                         tVideo.transform.SetParent(tGuidePages, false);
@@ -315,24 +318,6 @@ namespace Host
                         tGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
                     }
                     Buttons(prefab, tGuide.m_ScaleParent, "TurtorialBtnClose");
-                    break;
-                case "VodeoGuidePopup":
-                    // The 3D guide: its key, a grey image, a player and an image for each of its four videos (the scroll snap's pages), a close button.
-                    VideoGuidePopup t3dGuide = prefab.GetComponent<VideoGuidePopup>();
-                    t3dGuide.m_GuideKey = VideoGuidePopup.GUIDEKEY_3D;
-                    SceneBuilder.Add<Image>(prefab, t3dGuide.greyBg.transform);
-                    Transform t3dGuidePages = ((ScrollSnap)Field(t3dGuide, "_scrollSnap")).transform;
-                    t3dGuidePages.SetParent(t3dGuide.m_ScaleParent.transform, false);
-                    t3dGuide._VideoPlayers = new UnityEngine.Video.VideoPlayer[4];
-                    t3dGuide._RawImages = new RawImage[4];
-                    for (int i = 0; i < 4; i++)
-                    {
-                        GameObject tVideo = new GameObject("Video" + i, typeof(RectTransform));
-                        tVideo.transform.SetParent(t3dGuidePages, false);
-                        t3dGuide._VideoPlayers[i] = tVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
-                        t3dGuide._RawImages[i] = tVideo.AddComponent<RawImage>();
-                    }
-                    Buttons(prefab, t3dGuide.m_ScaleParent, "TurtorialBtnClose");
                     break;
                 case "MapSelectVoxelCategory":
                     // The row scrolls its tile grid sideways, from its top-left corner.
