@@ -329,7 +329,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
     {
         base.Start();
 
-        m_loading.SetActive(false);
+        m_loading.SetActive(true);
 
         // 本地开发测试使用
         if(GlobalData.curVoxelItem == null)
@@ -1019,11 +1019,10 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
         Vector3 touchPoint = GetPointForTouch (screenPosition);
 
-        int x = (int)touchPoint.x;
-        int y = (int)touchPoint.y;
+        int x = Mathf.FloorToInt(touchPoint.x);
+        int y = Mathf.FloorToInt(touchPoint.y);
 
-        // A touch outside the grid is ignored. Casting to int floors only non-negative values, so
-        // slightly negative points become 0 and still pass this check.
+        // A touch outside the grid is ignored.
         if (x < 0 || x >= columns || y < 0 || y >= rows)
         {
             return;
@@ -1227,7 +1226,10 @@ public class Painting2dSceneManager : GameGenericSceneBase
                 if (childList.Count > 0)
                 {
                     drawCount += childList.Count;
-                    drawList.Add(childList);
+                    lock (drawList)
+                    {
+                        drawList.Add(childList);
+                    }
                 }
                 searchingList = m_StateData.GetAroundList (searchingList);
             }
@@ -1256,7 +1258,11 @@ public class Painting2dSceneManager : GameGenericSceneBase
                 continue;
             }
 
-            List<PixelItemData> childList = drawList [m_DrawIndex];
+            List<PixelItemData> childList;
+            lock (drawList)
+            {
+                childList = drawList [m_DrawIndex];
+            }
 
             foreach (PixelItemData c in childList)
             {

@@ -401,7 +401,7 @@ public class PaintingSceneManager : GameGenericSceneBase
             string tName = GlobalData.curVoxelItem.itemName;
             int tColorCount = GameData.instance.getVoxelCubesData.mColorAllCount.Count;
 
-            if (tRestCount == 0)
+            if (tRestCount == 0 && !tFinished)
             {
                 var totalTime = Mathf.FloorToInt(Mathf.Abs(this.timeCounter - Time.time));
                 GameDDNA.DeltaDNA_MissionCompleted(tName, tAllCount, tColorCount, StageDetailLevel.IMAGE_LEVEL, GlobalData.curVoxelItem.isNew, GlobalData.curVoxelItem.keyWord, totalTime);

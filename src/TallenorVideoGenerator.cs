@@ -54,6 +54,7 @@ public class TallenorVideoGenerator : MonoBehaviour
 		if(curRenderTex != null)
 		{
 			curRenderTex.Release();
+			GameObject.Destroy(curRenderTex);
 			curRenderTex = null;
 		}
 	}
@@ -105,8 +106,8 @@ public class TallenorVideoGenerator : MonoBehaviour
 			imageHeight = (int)(rt.rect.height * 0.4f);
 		}
 
-        // These new textures replace the ones made in InitVideoConverter without releasing them
-        // first.
+        // These new textures replace the ones made in InitVideoConverter, which are released first.
+        ClearAsset();
         recordTex = new Texture2D (imageWidth, imageHeight, TextureFormat.RGB24, false);
         curRenderTex = new RenderTexture (imageWidth, imageHeight, 24);
         curRenderTex.antiAliasing = 4;
