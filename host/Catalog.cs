@@ -169,6 +169,11 @@ namespace Host
                     SceneBuilder.Add<LayoutElement>(scene, tStack);
                     SceneBuilder.Add<ContentSizeFitter>(scene, tStack).verticalFit = ContentSizeFitter.FitMode.PreferredSize;
                     tStack.padding.top = (int)(tUi.bannerOffsetVec.y * 2);
+                    // The banner's limit is where its cell rests, at the top of the 2D grid's view below the banner's slot.
+                    RectTransform tBannerLimit = Own<RectTransform>(scene, tUi.itemPixelGrid.verScrollRect.transform, "BannerLimit");
+                    tBannerLimit.anchorMin = tBannerLimit.anchorMax = new Vector2(0.5f, 1);
+                    tBannerLimit.anchoredPosition = new Vector2(-Screen.width / tMapCanvas.scaleFactor, -tStack.padding.top);
+                    tUi.bannerLimitTrans = tBannerLimit;
                     ((RectTransform)tUi.limitUi1.transform).anchoredPosition = new Vector2(-10, 0);
                     ((RectTransform)tUi.limitUi2.transform).anchoredPosition = new Vector2(10, 0);
                     // The painted grid's view stands on the canvas bottom, below the header (its helper's window is measured
@@ -499,7 +504,6 @@ namespace Host
                 else if (name.StartsWith("Store_FirstSession"))
                 {
                     tTypes = new[] { typeof(TallenorStorePop), typeof(StoreFirstSessionScreen) };
-                    s_PopupKeys[name] = "StoreFirstSession";
                 }
                 else if (name.Contains("Pop") || name.StartsWith("Store_"))
                 {

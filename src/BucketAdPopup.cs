@@ -59,6 +59,7 @@ public class BucketAdPopup : GameGenericPopupBase
         // Mirrors AddListeners, removing this class's listeners before the base ones.
         updateRvStatusSignal.RemoveListener(UpdateRvButton);
         purchaseDoneSignal.RemoveListener(OnPurchaseDoneEvent);
+        rewardAdResultSignal.RemoveListener(RewardResultEvent);
 		base.RemoveListeners();
 	}
 
@@ -174,7 +175,8 @@ public class BucketAdPopup : GameGenericPopupBase
     private void ShowAd()
     {
         GameDDNA.DeltaDNA_rvClicked(GlobalData.curVoxelItem.itemName, rewardedAds.IsAdReady());
-        // The listener is attached per request and removed when the result arrives.
+        // The listener is attached per request and removed when the result arrives or the popup
+        // closes.
         rewardAdResultSignal.AddListener(RewardResultEvent);
         requestRvSignal.Dispatch(new GameElementData(GameElementType.State, "Bucket", 0));
     }

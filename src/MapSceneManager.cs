@@ -382,6 +382,10 @@ public class MapSceneManager : GameGenericSceneBase
                 break;
             // Closing the first-run store records the current version so it is not shown again.
             case "StoreFirstSession":
+            case "Store_FirstSession":
+            case "Store_FirstSession_hightScreen":
+            case "Store_FirstSession_BTest":
+            case "Store_FirstSession_hightScreen_BTest":
                 recordStateModel.SetData(showStorePopupFirst, UpdateVersion);
                 TallenorGlobalData.m_GamePlayIsStarted = true;
                 break;

@@ -327,15 +327,9 @@ public class MapSelectVoxelCategory : GameView, IBeginDragHandler, IDragHandler,
     public void OnEndDrag(PointerEventData eventData)
     {
         isDragged = false;
-        // A drag that never picked a direction ends on the horizontal rect.
-        if (dragDir == 1)
-        {
-            parentVoxelGrid.verScrollRect.OnEndDrag(eventData);
-        }
-        else
-        {
-            selfScrollRect.OnEndDrag(eventData);
-        }
+        // Both rects got the begin-drag call, so both get the end.
+        parentVoxelGrid.verScrollRect.OnEndDrag(eventData);
+        selfScrollRect.OnEndDrag(eventData);
     }
     public void ClickAllBtn()
     {

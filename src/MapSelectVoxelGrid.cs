@@ -172,7 +172,8 @@ public class MapSelectVoxelGrid : GameView
             // The seen-key is prefixed with the grid type, so the same pack is tracked separately
             // per grid.
             var tCheckNewPackKey = this.curGridType.ToString() + tPackKey;
-            var tCheckIsNew = true;
+            // A pack already recorded has lost its new mark.
+            var tCheckIsNew = !paintStateModel.paintedCollectionList.Contains(tCheckNewPackKey);
             // A pack that was never recorded but has any member in paintedEverList is recorded now
             // and loses its new mark. This writes to the shared paint state as a side effect of
             // building the UI.

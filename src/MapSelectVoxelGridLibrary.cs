@@ -252,10 +252,8 @@ public class MapSelectVoxelGridLibrary : MapSelectVoxelGrid, IBeginDragHandler, 
     public void OnEndDrag(PointerEventData eventData)
     {
         isDragged = false;
-        if (dragDir == 1)
-        {
-            verScrollRect.OnEndDrag(eventData);
-        }
+        // The scroll view got the begin-drag whatever the direction, so it gets the end too.
+        verScrollRect.OnEndDrag(eventData);
     }
 
 #endregion

@@ -791,7 +791,7 @@ public class MapSelectVoxelUiControl : GameView
 		if (bannerFollowTrans != null) {
 			// The banner strip follows the grid's banner cell until that cell rises above the
 			// limit marker, then it stays pinned at the marker.
-			var pTrans = bannerFollowTrans.position.y > bannerLimitTrans.position.y ? bannerFollowTrans : bannerLimitTrans;
+			var pTrans = bannerFollowTrans.position.y < bannerLimitTrans.position.y ? bannerFollowTrans : bannerLimitTrans;
 			bannerUiParent.transform.position = pTrans.position;
 			bannerUiParent.transform.localPosition = bannerUiParent.transform.localPosition + bannerOffsetVec;
 		}
@@ -1176,6 +1176,7 @@ public class MapSelectVoxelUiControl : GameView
 		if (selfItemHolder.keyWord == "collection" && selfItemHolder.colorNum < 0) {
 			var pCutString = selfItemHolder.collectionFinished ? selfItemHolder.iconLocalPath : selfItemHolder.iconLocalPath + "_gray";
 			pCurUiHandle.contentImage.texture = Resources.Load<Texture2D> (pCutString);
+			if (pShadowWww != null) pShadowWww.Dispose ();
 
 			RemoveBtnFormProcessList (curVoxelBtn);
 			yield break;
@@ -1184,6 +1185,7 @@ public class MapSelectVoxelUiControl : GameView
 		// has mystery
         if (selfItemHolder.keyWord.Contains ("mystery") && !paintStateModel.finishedItemList.Contains(selfItemHolder.itemName)) {
             pCurUiHandle.contentImage.texture = Resources.Load<Texture2D> ("map_cover_surprise");
+			if (pShadowWww != null) pShadowWww.Dispose ();
 			RemoveBtnFormProcessList (curVoxelBtn);
 			yield break;
 		}
@@ -1214,6 +1216,7 @@ public class MapSelectVoxelUiControl : GameView
 					if (string.IsNullOrEmpty(pShadowWww.error) && pCurUiHandle.shadowImage != null)
 					{
 						pCurUiHandle.shadowImage.texture = pShadowWww.texture;
+						pCurUiHandle.shadowImage.gameObject.SetActive(true);
 					}
 
 					pShadowWww.Dispose();
@@ -1239,6 +1242,7 @@ public class MapSelectVoxelUiControl : GameView
 
             pNewTex.LoadImage(pBytes);
 			pCurUiHandle.contentImage.texture = pNewTex;
+			if (pShadowWww != null) pShadowWww.Dispose ();
 			RemoveBtnFormProcessList (curVoxelBtn);
 			yield break;
 		}
@@ -1264,6 +1268,8 @@ public class MapSelectVoxelUiControl : GameView
 		// A failed request leaves the content texture unset, and the button is still removed from
 		// both lists, so it is not retried until something adds it again.
 		if (iconWWW == null || !string.IsNullOrEmpty (iconWWW.error)) {
+			if (iconWWW != null) iconWWW.Dispose ();
+			if (pShadowWww != null) pShadowWww.Dispose ();
 			RemoveBtnFormProcessList (curVoxelBtn);
 			yield break;
 		}
@@ -1298,7 +1304,7 @@ public class MapSelectVoxelUiControl : GameView
 			break;
 		}
 
-		if (pCurUiHandle.shadowImage != null) {
+		if (pCurUiHandle.contentImage != null) {
 			var pNewTex = new Texture2D(2, 2, pFormat, false);
 			pNewTex.LoadImage(iconWWW.bytes, true);
 			pNewTex.wrapMode = TextureWrapMode.Clamp;

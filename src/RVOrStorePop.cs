@@ -119,6 +119,7 @@ public class RVOrStorePop : GameGenericPopupBase
 		// On a failed or missing request the header keeps its prefab texture rather than showing a
 		// broken image.
 		if (iconWWW == null || !string.IsNullOrEmpty (iconWWW.error)) {
+			if (iconWWW != null) iconWWW.Dispose ();
 			yield break;
 		}
 

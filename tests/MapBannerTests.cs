@@ -194,7 +194,10 @@ namespace Tests
             MapSelectVoxelCategory tNew = Ui.itemPixelGrid.childVoxelCates.Single(c => c.selfCate == "new");
             Assert.Equal(Enumerable.Range(1, 10), Tiles(tNew));
             float tRowY = tNew.contentGrid.transform.localPosition.y;
-            Assert.DoesNotContain("exception", Drag(tNew.childVoxelBtns[0], -700, 0));
+            // A window whose left edge falls in the first half of a column leaves out that whole column.
+            Assert.DoesNotContain("exception", Drag(tNew.childVoxelBtns[0], -300, 0));
+            Assert.Equal(Enumerable.Range(3, 9), Tiles(tNew));
+            Drag(tNew.childVoxelBtns[0], -400, 0);
             Assert.Equal(Enumerable.Range(5, 7), Tiles(tNew));
             Assert.Equal(tRowY, tNew.contentGrid.transform.localPosition.y);
 

@@ -102,10 +102,14 @@ namespace Tests
         [Fact]
         public void FinishingBothPicturesOfAPackShowsItsCompletionOnceAndUngraysItsTile()
         {
-            StartAfter(new string[0], "heart", "star", "flower");
+            StartAfter(new[] { "royal_crown" }, "heart", "star", "flower");
+            // A new pack that holds a painted picture shows no new mark, on any visit.
+            TallenorRoot.GetInstance<GameGlobalData>().GetCollectionData("2d_royalwedding").isNew = true;
             Enter();
+            Assert.False(Tile("2d_royalwedding", Ui.itemPixelGrid).curUiHandle.newUI.activeSelf);
             Paint.AddFinishedItem("royal_crown");
             Assert.DoesNotContain("MapCollectionCompletePopup", Return(true));
+            Assert.False(Tile("2d_royalwedding", Ui.itemPixelGrid).curUiHandle.newUI.activeSelf);
             // The last picture is finished from the pack page; when the page closes, the pack's tile shows its full icon.
             Run("drag 540 600 540 1500", "frames 30", "click 2d_royalwedding", "frames 5", "click royal_heart", "frames 60");
             Paint.AddFinishedItem("royal_heart");
@@ -203,7 +207,11 @@ namespace Tests
             MapSelectVoxelCategory tLast = Ui.itemPixelGrid.childVoxelCates.Last();
             Assert.Equal("collection", tLast.selfCate);
             Assert.StartsWith("error: click 2d_royalwedding", Run("click 2d_royalwedding"));
+            float tBannerY = Ui.bannerUiParent.transform.position.y, tCellY = Ui.itemPixelGrid.bannerCellTrans.position.y;
             Run("drag 540 600 540 1500", "frames 30");
+            // The banner stays at its place while the grid scrolls up under it.
+            Assert.True(Ui.itemPixelGrid.bannerCellTrans.position.y > tCellY + 500);
+            Assert.Equal(tBannerY, Ui.bannerUiParent.transform.position.y, 1);
             Assert.True(tLast.contentGrid.gameObject.activeInHierarchy && tLast.childVoxelBtns[0].curUiHandle.contentImage.texture != null);
             Assert.Empty(Blank);
             Assert.Equal(0f, Ui.itemPixelGrid.transform.position.x, 1);

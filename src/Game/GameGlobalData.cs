@@ -592,6 +592,7 @@ namespace Game
             for (int i = 0; i < pFileArray.Length; i++)
             {
                 if (string.IsNullOrEmpty(pFileArray[i])) { continue; }
+                if (fileWWW != null) { fileWWW.Dispose(); }
 
                 fileWWW = new WWW(pFileArray[i]);
                 yield return fileWWW;
@@ -603,6 +604,7 @@ namespace Game
             {
                 pFileByte = fileWWW.bytes;
             }
+            if (fileWWW != null) { fileWWW.Dispose(); }
 
             if (pAction != null)
             {
@@ -643,6 +645,7 @@ namespace Game
             for (int i = 0; i < pFileArray.Length; i++)
             {
                 if (string.IsNullOrEmpty(pFileArray[i])) { continue; }
+                if (fileWWW != null) { fileWWW.Dispose(); }
 
                 fileWWW = new WWW(pFileArray[i]);
                 yield return fileWWW; 
@@ -654,6 +657,7 @@ namespace Game
             {
                 pPixelData = JsonMapper.ToObject<PixelFileData>(fileWWW.text,false);
             }
+            if (fileWWW != null) { fileWWW.Dispose(); }
 
             if (pAction != null)
             {
@@ -712,6 +716,7 @@ namespace Game
 
             if (iconWWW == null || !string.IsNullOrEmpty(iconWWW.error))
             {
+                if (iconWWW != null) { iconWWW.Dispose(); }
                 if (pAction != null)
                 {
                     pGrayTex = Texture2D.whiteTexture;
@@ -761,6 +766,7 @@ namespace Game
             for (int i = 0; i < pFileArray.Length; i++)
             {
                 if (string.IsNullOrEmpty(pFileArray[i])) { continue; }
+                if (fileWWW != null) { fileWWW.Dispose(); }
 
                 fileWWW = new WWW(pFileArray[i]);
                 yield return fileWWW;
@@ -776,13 +782,14 @@ namespace Game
             {
                 pFileByte = fileWWW.bytes;
             }
+            if (fileWWW != null) { fileWWW.Dispose(); }
 
             if (pFileName.Contains("interval"))
             {
                 int tLastL = pFileName.LastIndexOf("l")+1;
                 pFileName=pFileName.Substring(tLastL, pFileName.Length - 4 - tLastL);
                 pFileName = pFileName.Insert(1, ".");
-                float.TryParse(pFileName,out pFrameRate);
+                float.TryParse(pFileName, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out pFrameRate);
             }
 
             if (pAction != null)
