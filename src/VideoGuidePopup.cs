@@ -145,9 +145,10 @@ public class VideoGuidePopup : GameView, IBackButtonListener
             _RawImages[i].texture = _VideoPlayers[i].texture;
         }
         yield return new WaitForEndOfFrame();
-        _CurIndex = 0;
-        _VideoPlayers[0].Play();
-        ShowImageUi(_RawImages[0]);
+        // A page reached by a swipe before the videos were ready keeps its video.
+        if (_CurIndex == -1) _CurIndex = 0;
+        _VideoPlayers[_CurIndex].Play();
+        ShowImageUi(_RawImages[_CurIndex]);
     }
 
     protected void ShowPopup()
