@@ -177,7 +177,7 @@ public class MapSelectVoxelGrid : GameView
             // A pack that was never recorded but has any member in paintedEverList is recorded now
             // and loses its new mark. This writes to the shared paint state as a side effect of
             // building the UI.
-            if (!paintStateModel.paintedCollectionList.Contains(tCheckNewPackKey))
+            if (tCheckIsNew)
             {
                 // 以前没有出现过这个分类
                 // 检测合辑内itemName是否出现过
