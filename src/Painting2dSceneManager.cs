@@ -558,17 +558,17 @@ public class Painting2dSceneManager : GameGenericSceneBase
         PlayGuideParicle();
 
         var picName = m_VoxelItemHolder.itemName;
-        int m_PictureChunkNum = m_VoxelItemHolder.chunkNum;
-        var progress = (int)((m_PictureChunkNum - this.totalRemainingPixels));
+        int pictureChunkNum = m_VoxelItemHolder.chunkNum;
+        var progress = pictureChunkNum - this.totalRemainingPixels;
         var picColorNum = m_VoxelItemHolder.colorNum;
 
         if(GlobalData.curVoxelItem.isImport)
         {
             GameDDNA.DeltaDNA_MissionStarted(picName,
                                     			 progress,
-                                    			 m_PictureChunkNum,
+                                    			 pictureChunkNum,
                                     			 picColorNum,
-                                    			 0,
+                                    			 StageDetailLevel.IMAGE_LEVEL,
                                     			 GlobalData.curVoxelItem.isNew,
                                     			 "importImage");
         }
@@ -576,9 +576,9 @@ public class Painting2dSceneManager : GameGenericSceneBase
         {
             GameDDNA.DeltaDNA_MissionStarted(picName,
                                              progress,
-                                             m_PictureChunkNum,
+                                             pictureChunkNum,
                                              picColorNum,
-                                             0,
+                                             StageDetailLevel.IMAGE_LEVEL,
                                              GlobalData.curVoxelItem.isNew,
                                              GlobalData.curVoxelItem.keyWord);
         }
@@ -617,8 +617,8 @@ public class Painting2dSceneManager : GameGenericSceneBase
         }
 
         var picName = m_VoxelItemHolder.itemName;
-        var m_PictureChunkNum = m_VoxelItemHolder.chunkNum;
-        var progress = (int)((m_PictureChunkNum - this.totalRemainingPixels));
+        var pictureChunkNum = m_VoxelItemHolder.chunkNum;
+        var progress = pictureChunkNum - this.totalRemainingPixels;
         var picColorNum = m_VoxelItemHolder.colorNum;
 
         if (totalRemainingPixels > 0)
@@ -628,9 +628,9 @@ public class Painting2dSceneManager : GameGenericSceneBase
 			GameDDNA.DeltaDNA_MissionAbandoned (
                                                 picName,
                                                 progress,
-                                                m_PictureChunkNum, 
+                                                pictureChunkNum, 
                                                 picColorNum, 
-                                                0,
+                                                StageDetailLevel.IMAGE_LEVEL,
 				                                GlobalData.curVoxelItem.isNew,
 				                                PlayerPrefs.HasKey (VideoGuidePopup.GUIDEKEY_2D),
                                                 timePlayed);
@@ -1091,7 +1091,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
 
         if (m_SelectedButtonData.mode == PixelDrawMode.Draw)
         {
-            bool isCorrect = itemData.colorIndex == (currentColorIndex);
+            bool isCorrect = itemData.colorIndex == currentColorIndex;
 
             if (isCorrect)
             {
@@ -1177,7 +1177,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
         List<List<PixelItemData>> drawList = new List<List<PixelItemData>>();
 
         int drawCount = 0;
-        int m_DrawIndex = 0;
+        int drawIndex = 0;
    
         bool inSaveFile = false;
 
@@ -1240,18 +1240,18 @@ public class Painting2dSceneManager : GameGenericSceneBase
         // ring has been drawn.
         while (true)
         {
-            if (!inSearch && m_DrawIndex >= drawList.Count)
+            if (!inSearch && drawIndex >= drawList.Count)
             {
                 break;
             }
 
 
-            if (inSearch && m_DrawIndex >= drawList.Count)
+            if (inSearch && drawIndex >= drawList.Count)
             {
                 yield return new WaitForEndOfFrame ();
                 continue;
             }
-            else if (m_DrawIndex >= drawList.Count)
+            else if (drawIndex >= drawList.Count)
             {
                 Debug.LogError ("************************ DrawArea ************************\ndrawList.Count == 0");
                 yield return new WaitForEndOfFrame ();
@@ -1261,7 +1261,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
             List<PixelItemData> childList;
             lock (drawList)
             {
-                childList = drawList [m_DrawIndex];
+                childList = drawList [drawIndex];
             }
 
             foreach (PixelItemData c in childList)
@@ -1274,7 +1274,7 @@ public class Painting2dSceneManager : GameGenericSceneBase
                 ShowAreaParicle(c.x, c.y, paintColor);
             }
 
-            m_DrawIndex++;
+            drawIndex++;
 
             paintTexture.Apply (false, false);
             UpdateSprite ();
@@ -1359,13 +1359,13 @@ public class Painting2dSceneManager : GameGenericSceneBase
             if (totalRemainingPixels == 0)
             {
                 var picName = m_VoxelItemHolder.itemName;
-                var m_PictureChunkNum = m_VoxelItemHolder.chunkNum;
+                var pictureChunkNum = m_VoxelItemHolder.chunkNum;
                 var picColorNum = m_VoxelItemHolder.colorNum;
                 var timePlayed = Mathf.FloorToInt(Mathf.Abs(timeCounter - Time.time));
                 GameDDNA.DeltaDNA_MissionCompleted (picName,
-                                                    m_PictureChunkNum,
+                                                    pictureChunkNum,
                                                     picColorNum, 
-                                                    0,
+                                                    StageDetailLevel.IMAGE_LEVEL,
                                                     GlobalData.curVoxelItem.isNew,
                                                     m_VoxelItemHolder.keyWord,
                                                     timePlayed);
@@ -1379,10 +1379,8 @@ public class Painting2dSceneManager : GameGenericSceneBase
             Color tTempColor = emptyGridColor;
             tTempColor.a = 0;
 
-            Color tTempColor2 = emptyGridColor;
-            tTempColor2.a = 0;
             this.m_MeshGenerator.SetGridColor (tTempColor);
-            this.m_MeshGenerator.SetNumberColor (tTempColor2);
+            this.m_MeshGenerator.SetNumberColor (tTempColor);
 
             // At load time (pInit) an already finished picture shows the finish state but does not
             // start the replay or the sound.

@@ -320,7 +320,7 @@ public class PixelSceneManager : GameGenericSceneBase
 		// move the camera.
 		assetIsReady = true;
 		string pCate = GlobalData.curVoxelItem.isImport ? "importImage" : GlobalData.curVoxelItem.keyWord;
-		GameDDNA.DeltaDNA_MissionStarted (GlobalData.curVoxelItem.itemName, (int)totalPixelNum - remainingPixelNum, (int)totalPixelNum, GlobalData.curVoxelItem.colorNum, 0, GlobalData.curVoxelItem.isNew, pCate);
+		GameDDNA.DeltaDNA_MissionStarted (GlobalData.curVoxelItem.itemName, (int)totalPixelNum - remainingPixelNum, (int)totalPixelNum, GlobalData.curVoxelItem.colorNum, StageDetailLevel.IMAGE_LEVEL, GlobalData.curVoxelItem.isNew, pCate);
 	}
 
 	string opeFilePath
@@ -716,7 +716,7 @@ public class PixelSceneManager : GameGenericSceneBase
 			paintStateModel.AddFinishedItem (GlobalData.curVoxelItem.itemName);
 			finishBtnState.PlayFinishAnimation ();
 			int pTime = Mathf.FloorToInt(Mathf.Abs (timeCounter - Time.time));
-			GameDDNA.DeltaDNA_MissionCompleted (GlobalData.curVoxelItem.itemName, GlobalData.curVoxelItem.chunkNum, GlobalData.curVoxelItem.colorNum, 0, GlobalData.curVoxelItem.isNew, GlobalData.curVoxelItem.keyWord, pTime);
+			GameDDNA.DeltaDNA_MissionCompleted (GlobalData.curVoxelItem.itemName, GlobalData.curVoxelItem.chunkNum, GlobalData.curVoxelItem.colorNum, StageDetailLevel.IMAGE_LEVEL, GlobalData.curVoxelItem.isNew, GlobalData.curVoxelItem.keyWord, pTime);
 			if (!pInit) {
 				TallenorMainController.Instance.TouchEnable = false;
 				LeanTween.value (this.gameObject, mainCam.orthographicSize, maxCamSize, 0.5f).setOnUpdate ((float f) => {
@@ -918,7 +918,7 @@ public class PixelSceneManager : GameGenericSceneBase
 		if (remainingPixelNum > 0) {
 			int pTime = Mathf.FloorToInt(Mathf.Abs (timeCounter - Time.time));
 			string pCate = GlobalData.curVoxelItem.isImport ? "importImage" : GlobalData.curVoxelItem.keyWord;
-			GameDDNA.DeltaDNA_MissionAbandoned (GlobalData.curVoxelItem.itemName, (int)totalPixelNum - remainingPixelNum, (int)totalPixelNum, GlobalData.curVoxelItem.colorNum, 0, GlobalData.curVoxelItem.isNew, PlayerPrefs.HasKey(VideoGuidePopup.GUIDEKEY_2D), pTime);
+			GameDDNA.DeltaDNA_MissionAbandoned (GlobalData.curVoxelItem.itemName, (int)totalPixelNum - remainingPixelNum, (int)totalPixelNum, GlobalData.curVoxelItem.colorNum, StageDetailLevel.IMAGE_LEVEL, GlobalData.curVoxelItem.isNew, PlayerPrefs.HasKey(VideoGuidePopup.GUIDEKEY_2D), pTime);
 		}
 		base.PlayEnd ();
 	}

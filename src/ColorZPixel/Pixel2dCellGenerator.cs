@@ -123,9 +123,9 @@ namespace ColorZPixel
         /// <summary>
         /// The unfinished cell under a world point, or null.
         /// </summary>
-        public PixelQuad GetPixelQuad(Vector2 localPoint)
+        public PixelQuad GetPixelQuad(Vector2 worldPoint)
         {
-            Vector3 tLocal = transform.InverseTransformPoint(localPoint);
+            Vector3 tLocal = transform.InverseTransformPoint(worldPoint);
             PixelQuad tQuad = GetPixelQuadNoJudge(Mathf.FloorToInt(tLocal.x), Mathf.FloorToInt(tLocal.y));
             return tQuad != null && !tQuad.isFinished ? tQuad : null;
         }

@@ -8,7 +8,7 @@ namespace ColorZPixel
     /// </summary>
     public class Pixel2dGridGenerator : MonoBehaviour
     {
-        private Color           m_LineColor = new Color(0.92f, 0.92f, 0.92f, 1f);
+        private Color           m_CheckerColor = new Color(0.92f, 0.92f, 0.92f, 1f);
 
         private SpriteRenderer  m_Board;
 
@@ -20,7 +20,7 @@ namespace ColorZPixel
             {
                 for (int y = 0; y < rows; y++)
                 {
-                    tTexture.SetPixel(x, y, (x + y) % 2 == 0 ? Color.white : m_LineColor);
+                    tTexture.SetPixel(x, y, (x + y) % 2 == 0 ? Color.white : m_CheckerColor);
                 }
             }
             tTexture.Apply();
