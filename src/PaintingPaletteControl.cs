@@ -147,12 +147,10 @@ public class PaintingPaletteControl : GameView
 		// The ray origin is pulled 1000 units back along its direction so the cast starts behind
 		// anything near the camera; the 2000 range then reaches as far past the camera as before
 		// it.
-		var temp = ray.GetPoint(-1000f);
-		ray = new Ray(temp, ray.direction);
+		ray = new Ray(ray.GetPoint(-1000f), ray.direction);
 		RaycastHit hit;
 		if (Physics.Raycast (ray, out hit, 2000f)) {
 			ray = new Ray(hit.point, ray.direction);
-			bool ifModified = false;
 			// Steps through the volume in half-voxel increments from the surface hit, so no voxel
 			// along the ray is skipped. The first active voxel found ends the walk, and a hidden
 			// voxel on the way cancels the tap.
@@ -199,7 +197,6 @@ public class PaintingPaletteControl : GameView
 						if (m_PaintingOperationControl.dragPainting) {
 							m_PaintingOperationControl.mRenderCameraTargetPos = resoult1;
 							m_PaintingOperationControl.mRenderCameraTargetLookAt = resoult;
-							ifModified = true;
 						}
 						if (!mCurButton.m_IsEarseMode) {
 							
@@ -230,7 +227,7 @@ public class PaintingPaletteControl : GameView
 								// ChangeChunkColor looks for when highlighting. A voxel turned
 								// from Normal back to Gray is counted as remaining again.
 								tVoxelTry.Color = mCurButton.data.color;
-								tVoxelTry.Color.a = 77;
+								tVoxelTry.Color.a = (byte)TransPacity.Trans77;
 								if (tVoxelTry.ColorState == VoxelColorState.Normal) {
 									tVoxelTry.ColorState = VoxelColorState.Gray;
 									GameData.instance.getVoxelCubesData.AddRestData (tVoxelTry.Value);
@@ -243,7 +240,7 @@ public class PaintingPaletteControl : GameView
 						} else {
 							// Erasing a voxel already at its origin colour changes nothing, and
 							// nothing is saved.
-							if (tVoxelTry.Color.Equals ((Color32)tVoxelTry.OriginColor))
+							if (tVoxelTry.Color.Equals (tVoxelTry.OriginColor))
 								break;
 							tVoxelTry.Color = tVoxelTry.OriginColor;
 							// Alpha 255 restores the unpainted look; the stored undo entry for
@@ -347,12 +344,12 @@ public class PaintingPaletteControl : GameView
 	}
 
 
+	bool mPaletteButtonInited;
 	/// <summary>
 	/// Alpha codes used for highlighting: 128 is an unpainted voxel of the selected colour, and 110
 	/// is a wrongly painted voxel of the selected colour, which was 77 before. Leaving that colour
 	/// turns them back into 255 and 77.
 	/// </summary>
-	bool mPaletteButtonInited;
 	public void ChangeChunkColor(bool pReset = false)
 	{
 		if (mCurButton == null) {
@@ -384,7 +381,7 @@ public class PaintingPaletteControl : GameView
 							tVoxel.Color = mLastButton.data.color;
 							tVoxel.Color.a = 255;
 						} else if (tVoxel.Color.a == (byte)TransPacity.Trans110) {
-							tVoxel.Color.a = 77;
+							tVoxel.Color.a = (byte)TransPacity.Trans77;
 						}
 					}
 				} else {
@@ -392,9 +389,9 @@ public class PaintingPaletteControl : GameView
 					if (tVoxel.Value.Equals (mCurButton.data.colorIndex)) { 
 						if (tVoxel.Color.a != (byte)TransPacity.Trans77) {
 							tVoxel.Color = mCurButton.data.color;
-							tVoxel.Color.a = 128;
+							tVoxel.Color.a = (byte)TransPacity.Trans128;
 						} else {
-							tVoxel.Color.a = 110;
+							tVoxel.Color.a = (byte)TransPacity.Trans110;
 						}
 					} else if (mLastButton != null && !mLastButton.m_IsBucketMode && !mLastButton.m_IsEarseMode
 						   && tVoxel.Value.Equals (mLastButton.data.colorIndex)) {
@@ -402,7 +399,7 @@ public class PaintingPaletteControl : GameView
 							tVoxel.Color = mLastButton.data.color;
 							tVoxel.Color.a = 255;
 						} else if (tVoxel.Color.a == (byte)TransPacity.Trans110) {
-							tVoxel.Color.a = 77;
+							tVoxel.Color.a = (byte)TransPacity.Trans77;
 						}
 					}
 				}

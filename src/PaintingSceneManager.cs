@@ -244,7 +244,7 @@ public class PaintingSceneManager : GameGenericSceneBase
         for (int i = 0; i < tLength; i++)
         {
             PicaVoxel.Voxel tVoxel = tVoxels[i];
-            if (!tVoxel.Active || tVoxel.ColorState != default(PicaVoxel.VoxelColorState))
+            if (!tVoxel.Active || tVoxel.ColorState != PicaVoxel.VoxelColorState.Gray)
                 continue;
 
             tVoxel.Color = tVoxel.OriginColor;
@@ -325,8 +325,8 @@ public class PaintingSceneManager : GameGenericSceneBase
         tDebugText += GameData.instance.getVoxelCubesData.DebugString();
         m_DebugNumText.text = tDebugText;
 
-        var m_DebugRectTrans = m_DebugNumText.GetComponent<RectTransform>();
-        m_DebugRectTrans.SetHeight(m_DebugNumText.preferredHeight);
+        var tDebugRectTrans = m_DebugNumText.GetComponent<RectTransform>();
+        tDebugRectTrans.SetHeight(m_DebugNumText.preferredHeight);
     }
 
     public bool isReplaying
@@ -518,7 +518,7 @@ public class PaintingSceneManager : GameGenericSceneBase
             if (!tVoxels[i].Active)
                 continue;
 
-            if (tVoxels[i].ColorState != default(PicaVoxel.VoxelColorState))
+            if (tVoxels[i].ColorState != PicaVoxel.VoxelColorState.Gray)
                 continue;
 
             tVoxel = tVoxels[i];
@@ -532,7 +532,7 @@ public class PaintingSceneManager : GameGenericSceneBase
         ShowBoxParicle(tVoxel);
 
         _lastVoxel = tVoxel;
-        tVoxel.Color.a = 179;
+        tVoxel.Color.a = (byte)Voxaria.Painting.TransPacity.Trans179;
         var tX = tVoxel.ArrayIndex.X;
         var tY = tVoxel.ArrayIndex.Y;
         var tZ = tVoxel.ArrayIndex.Z;
@@ -546,7 +546,7 @@ public class PaintingSceneManager : GameGenericSceneBase
         {
             mParticle = TallenorLoad.Instantiate<ParticleSystem>(boxParicle, volume.transform.parent);
             var tRenderer = mParticle.GetComponent<Renderer>();
-            mParticleMat = Instantiate(tRenderer.material) as Material;
+            mParticleMat = Instantiate(tRenderer.material);
             tRenderer.material = mParticleMat;
             mParticle.loop = true;
         }
@@ -556,7 +556,6 @@ public class PaintingSceneManager : GameGenericSceneBase
         var tZ = pVoxel.ArrayIndex.Z;
         mParticle.transform.position = volume.GetVoxelWorldPosition(tX, tY, tZ);
 
-        Color32 tc = pVoxel.OriginColor;
         mParticle.Play();
     }
 
@@ -657,7 +656,7 @@ public class PaintingSceneManager : GameGenericSceneBase
         var tY = pVoxel.ArrayIndex.Y;
         var tZ = pVoxel.ArrayIndex.Z;
         var tIndex = tX + volume.Frames[0].XSize * (tY + volume.Frames[0].YSize * tZ);
-        if (pVoxel.ColorState == default(PicaVoxel.VoxelColorState))
+        if (pVoxel.ColorState == PicaVoxel.VoxelColorState.Gray)
         {
             pVoxel.Color = pVoxel.OriginColor;
             pVoxel.Color.a = 0;
@@ -720,7 +719,7 @@ public class PaintingSceneManager : GameGenericSceneBase
                     var t = tFV.Value;
                     pVoxels.Add(t);
 
-                    if (tFV.Value.ColorState == default(PicaVoxel.VoxelColorState))
+                    if (tFV.Value.ColorState == PicaVoxel.VoxelColorState.Gray)
                     {
                         t.Color = t.OriginColor;
                         t.Color.a = 0;

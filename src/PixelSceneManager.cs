@@ -234,12 +234,11 @@ public class PixelSceneManager : GameGenericSceneBase
 			return;
 		}
 		zoomInPlayed = true;
-		Vector3 endPos = pPos;
 		LeanTween.value (this.gameObject, mainCam.orthographicSize, pSize, 1f).setEase (LeanTweenType.easeOutQuad).setOnUpdate ((float f) => {
 			mainCam.orthographicSize = f;
 			SetTextureColors ();
 		});
-		LeanTween.move (mainCam.gameObject, endPos, 1f).setEase (LeanTweenType.easeOutQuad);
+		LeanTween.move (mainCam.gameObject, pPos, 1f).setEase (LeanTweenType.easeOutQuad);
 	}
 
 	Vector3 GetLimitedPosInEdge(Vector3 pCurPos)
@@ -290,8 +289,8 @@ public class PixelSceneManager : GameGenericSceneBase
 		cellGenerator.CreateCells (pixelFileData);
 
 		Action<Texture2D> getGrayTexAc = (Texture2D f) => {
-			Sprite pMaterial0 = Sprite.Create (f, new Rect (0, 0, f.width, f.height), new Vector2 (0.5f, 0.5f), 1f);
-			grayScaleTex.sprite = pMaterial0;
+			Sprite pSprite = Sprite.Create (f, new Rect (0, 0, f.width, f.height), new Vector2 (0.5f, 0.5f), 1f);
+			grayScaleTex.sprite = pSprite;
 		};
 		yield return StartCoroutine (GlobalData.StartDownloadPixelGrayTex (GlobalData.curVoxelItem, getGrayTexAc));
 
@@ -573,7 +572,7 @@ public class PixelSceneManager : GameGenericSceneBase
 	void CheckPaleteBtn(int pIndex)
 	{
 		PalettePixelButton[] pButtons = paletteUiControl.GetComponentsInChildren<PalettePixelButton> ();
-		// If the index is at or past the second-to-last button, the search starts over from the
+		// If the index is at or past the last button, the search starts over from the
 		// first button.
 		if (pIndex >= pButtons.Length - 1) {
 			pIndex = 0;

@@ -678,7 +678,6 @@ namespace Game
                 yield break;
             }
 
-            PixelFileData pPixelData = new PixelFileData();
             if (pItemHolder.isImport)
             {
                 var tPath = Application.persistentDataPath + pItemHolder.iconLocalPath;
@@ -1066,8 +1065,7 @@ namespace Game
         bool rateusShowed = false;
         public bool ShowRateusPopup()
         {
-            IRateUsService tServer = TallenorRoot.GetInstance<IRateUsService>();
-            RateUsService tService = (RateUsService)tServer;
+            RateUsService tService = (RateUsService)TallenorRoot.GetInstance<IRateUsService>();
             if (rateusShowed || tService.NeverShow || !recordStateModel.rateusEnabled)
             {
                 return false;
