@@ -56,7 +56,8 @@ public class BucketAdPopup : GameGenericPopupBase
     }
 
 	protected override void RemoveListeners() {
-        // Mirrors AddListeners, removing this class's listeners before the base ones.
+        // Removes this class's listeners, and the ad result listener of a request still waiting,
+        // before the base ones.
         updateRvStatusSignal.RemoveListener(UpdateRvButton);
         purchaseDoneSignal.RemoveListener(OnPurchaseDoneEvent);
         rewardAdResultSignal.RemoveListener(RewardResultEvent);

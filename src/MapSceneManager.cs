@@ -16,7 +16,7 @@ using UnityEngine.UI;
 /// </summary>
 public class MapSceneManager : GameGenericSceneBase
 {
-    [HeaderAttribute("UI控制")] public MapSelectVoxelUiControl selectVoxelUiControl;
+    [Header("UI控制")] public MapSelectVoxelUiControl selectVoxelUiControl;
     public GameObject nameDebugBtn;
     public CanvasGroup logoCanvas;
     bool recordMultiTouch;
@@ -416,7 +416,7 @@ public class MapSceneManager : GameGenericSceneBase
             
             case "MapDebugBtn":
                 TallenorMainController.ShowPopup("VoxelDebugPopup", IModalMaskType.Masked, TallenorAudioID.None, false);
-                // Pushes the daily bonus time one hour ahead.
+                // Sets the daily bonus time to one hour from now.
                 recordStateModel.dailyBonusTime = UnbiasedTime.Instance.Now().AddHours(1);
                 break;
             case "MapDebugBtnName":

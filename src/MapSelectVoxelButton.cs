@@ -17,7 +17,7 @@ using System;
 public class MapSelectVoxelButton : GameView, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler
 {
     #region inner
-    [UnityEngine.HeaderAttribute("UI内容")]
+    [Header("UI内容")]
     public VoxBtnPartUiHandle curUiHandle;
     public MapSelectVoxelUiControl selectUiControl;
     public MapSelectVoxelGrid ParentVoxelGrid;

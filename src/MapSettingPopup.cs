@@ -94,7 +94,7 @@ public class MapSettingPopup : GameGenericPopupBase
 			break;
 		case "SettingBtnScroll":
 			// Same order as the sound toggles: flip the stored flag, then redraw from it.
-			InitAutoScrollStatus ();
+			ToggleAutoScroll ();
 			InitScrollUiStatus ();
 			break;
 		case "SettingBtnRateus":
@@ -212,9 +212,8 @@ public class MapSettingPopup : GameGenericPopupBase
         }
     }
 
-    private void InitAutoScrollStatus()
+    private void ToggleAutoScroll()
     {
-        // Despite the name, this toggles the stored auto-scroll flag rather than initializing it.
         recordStateModel.enableAutoScroll = ! recordStateModel.enableAutoScroll;
 
     }

@@ -62,8 +62,8 @@ public class RVOrStorePop : GameGenericPopupBase
 		StartCoroutine (InitHeaderImg());
 	}
 	/// <summary>
-	/// Runs as a coroutine so the icon and shadow can be fetched over WWW without blocking; every
-	/// early exit leaves the header as the prefab set it.
+	/// Runs as a coroutine so the icon and shadow can be fetched over WWW without blocking; a
+	/// failed or missing request leaves the header as the prefab set it.
 	/// </summary>
 	private IEnumerator InitHeaderImg() {
 		if (shadowImg != null) {

@@ -67,8 +67,8 @@ public class SpriteChangeAnimation : MonoBehaviour
         {
             // Frame numbers are one-based: i = 0 loads mPrefix + "001", i = 12 loads mPrefix +
             // "013".
-            Sprite alwaysThe = Resources.Load<Sprite>(mPrefix + string.Format("{0:D3}", (i + 1)));
-            mList.Add(alwaysThe);
+            Sprite sprite = Resources.Load<Sprite>(mPrefix + string.Format("{0:D3}", (i + 1)));
+            mList.Add(sprite);
         }
     }
 }

@@ -101,9 +101,8 @@ public class VideoGuidePopup : GameView, IBackButtonListener
         base.Awake();
 
         string[] videoName = _videoName;
-        // This literal equals GUIDEKEY_2D. The 2D list has three names, so _VideoPlayers must not
-        // outnumber the names chosen here.
-        if(m_GuideKey == "ShowFirstVideoTip_2D")
+        // The 2D list has three names, so _VideoPlayers must not outnumber the names chosen here.
+        if(m_GuideKey == GUIDEKEY_2D)
         {
             videoName = _videoName_2d;
         }
