@@ -78,9 +78,9 @@ public class MapSelectVoxelCategory : GameView, IBeginDragHandler, IDragHandler,
 
         // Wide screens and narrow screens widen the visible band by different margins. These
         // margins are added to the control's limits, and the band decides when the row is active.
-        Vector4 KeyBoard = selectUiControl.isWidthScreen ? new Vector4(0, 2.5f, 0, 2) : new Vector4(0, 3.5f, 0, 1);
+        Vector4 limitOffsetVec = selectUiControl.isWidthScreen ? new Vector4(0, 2.5f, 0, 2) : new Vector4(0, 3.5f, 0, 1);
 
-        limitYVec = selectUiControl.limitYVec + KeyBoard;
+        limitYVec = selectUiControl.limitYVec + limitOffsetVec;
 
         scrollRectHelper = GetComponent<ScrollRectHorizontalHelper>();
         // Handlers are added on every InitCategory call. Calling it twice on one row would
@@ -148,8 +148,8 @@ public class MapSelectVoxelCategory : GameView, IBeginDragHandler, IDragHandler,
         // to a single line of tiles.
         if (itemsCount < defaultColumns) // initial
         {
-            gridHeight = (contentGrid.cellSize.y) + 50;
-            gridWidtn = (itemsCount) * contentGrid.cellSize.x + 50;
+            gridHeight = contentGrid.cellSize.y + 50;
+            gridWidtn = itemsCount * contentGrid.cellSize.x + 50;
             gridWidtn = Mathf.Clamp(gridWidtn, screenSize.x, float.MaxValue);
 
             contentGrid.GetComponent<RectTransform>().SetSize(new Vector2(gridWidtn, gridHeight));
@@ -161,7 +161,7 @@ public class MapSelectVoxelCategory : GameView, IBeginDragHandler, IDragHandler,
         childVoxelBtns = new List<MapSelectVoxelButton>();
         selfScrollRect.horizontalNormalizedPosition = 0;
         // The "all" button appears only when there are more than 6 items.
-        allPageBtn.SetActive((childVoxelItems.Count > 6));
+        allPageBtn.SetActive(childVoxelItems.Count > 6);
         contentGrid.CalculateLayoutInputHorizontal();
         scrollRectHelper.InitData(itemsCount);
         scrollRectHelper.StartWork();

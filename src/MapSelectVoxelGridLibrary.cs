@@ -73,8 +73,8 @@ public class MapSelectVoxelGridLibrary : MapSelectVoxelGrid, IBeginDragHandler, 
             // the leftover gap. Example: width 1125, 2 columns, cell 562.5, so art is 510 each.
             // Leftover 105 gives 35 and 52.5, a difference of 17.5, divided by 2 gives 8.75. So
             // left padding is 9 and spacing is -17.5.
-            var tInitX = (screenSize.x - this.selfGridGroup.cellSize.x / 562.5f * 510f * tGridNum) / (tGridNum + 1);
-            var tNowX = (screenSize.x - this.selfGridGroup.cellSize.x / 562.5f * 510f * tGridNum) / tGridNum;
+            var tInitX = (screenSize.x - this.selfGridGroup.cellSize.x / selectUiControl.gridScale * 510f * tGridNum) / (tGridNum + 1);
+            var tNowX = (screenSize.x - this.selfGridGroup.cellSize.x / selectUiControl.gridScale * 510f * tGridNum) / tGridNum;
             var tValueXX = Mathf.Abs(tInitX - tNowX) / tGridNum;
             var tValueX = Mathf.RoundToInt(tValueXX);
             this.selfGridGroup.padding.left = tValueX;
@@ -86,8 +86,8 @@ public class MapSelectVoxelGridLibrary : MapSelectVoxelGrid, IBeginDragHandler, 
         {
             this.selfGridGroup.cellSize = Vector2.one * screenSize.x * 0.5f;
 
-            var tInitX = (screenSize.x - this.selfGridGroup.cellSize.x / 562.5f * 510f * tGridNum) / (tGridNum + 1);
-            var tNowX = (screenSize.x - this.selfGridGroup.cellSize.x / 562.5f * 510f * tGridNum) / tGridNum;
+            var tInitX = (screenSize.x - this.selfGridGroup.cellSize.x / selectUiControl.gridScale * 510f * tGridNum) / (tGridNum + 1);
+            var tNowX = (screenSize.x - this.selfGridGroup.cellSize.x / selectUiControl.gridScale * 510f * tGridNum) / tGridNum;
             var tValueXX = Mathf.Abs(tInitX - tNowX) / tGridNum;
             var tValueX = Mathf.RoundToInt(tValueXX);
             this.selfGridGroup.padding.left = tValueX;

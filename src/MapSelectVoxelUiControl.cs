@@ -51,10 +51,10 @@ public class MapSelectVoxelUiControl : GameView
 	public bool debugShowAllVoxel = false;
 
 	private Vector2 screenSize = Vector2.zero;
-	private Color enableColor = (Color32)new Color32(255, 255, 255, 255);
-	private Color disableColor = (Color32)new Color32(255, 255, 255, 0);
+	private Color enableColor = new Color32(255, 255, 255, 255);
+	private Color disableColor = new Color32(255, 255, 255, 0);
 	private readonly Color showColor = Color.white;
-	private readonly Color hideColor = (Color32)new Color32(0, 105, 166, 255);
+	private readonly Color hideColor = new Color32(0, 105, 166, 255);
 
 	public Vector4 limitYVec = Vector4.zero;
 	private float proTimeCounter = 0f;
@@ -1370,8 +1370,8 @@ public class MapSelectVoxelUiControl : GameView
             uiHandleQueue.Add(pPrefabName, new Queue<VoxBtnPartUiHandle>());
         }
         var pContentParent = pUiHandle.contentImage.transform.parent;
-        (pContentParent.GetComponent<Image>()).enabled = false;
-        (pContentParent.GetComponent<Mask>()).enabled = false;
+        pContentParent.GetComponent<Image>().enabled = false;
+        pContentParent.GetComponent<Mask>().enabled = false;
 
         pUiHandle.transform.SetParent(uiHandleParent);
         pUiHandle.transform.localPosition = Vector3.zero;

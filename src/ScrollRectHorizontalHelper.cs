@@ -165,13 +165,13 @@ public class ScrollRectHorizontalHelper : UnityEngine.EventSystems.UIBehaviour
         Vector3 pos = Vector3.zero;
         // Columns fill first: constraintCount items per column. For example, with count 3, index 7
         // is column 2, row 1.
-        int yIndex = (int)(pIndex / gridLayout.constraintCount);
-        int xIndex = (int)(pIndex % gridLayout.constraintCount);
+        int xIndex = pIndex / gridLayout.constraintCount;
+        int yIndex = pIndex % gridLayout.constraintCount;
 
         // Column centre from the grid's left edge. Width 1000, pivot 0.5, no padding, cell 100,
         // spacing 10, column 2 gives -500 + 200 + 50 + 20 = -230.
-        pos.x = -gridSize.x * gridRectTrans.pivot.x + gridLayout.padding.left + yIndex * gridLayout.cellSize.x + (gridLayout.cellSize.x * 0.5f) + yIndex * gridLayout.spacing.x;
-        pos.y = gridSize.y * (1 - gridRectTrans.pivot.y) - gridLayout.padding.top - xIndex * gridLayout.cellSize.y - gridLayout.cellSize.y * 0.5f - xIndex * gridLayout.spacing.y;
+        pos.x = -gridSize.x * gridRectTrans.pivot.x + gridLayout.padding.left + xIndex * gridLayout.cellSize.x + (gridLayout.cellSize.x * 0.5f) + xIndex * gridLayout.spacing.x;
+        pos.y = gridSize.y * (1 - gridRectTrans.pivot.y) - gridLayout.padding.top - yIndex * gridLayout.cellSize.y - gridLayout.cellSize.y * 0.5f - yIndex * gridLayout.spacing.y;
         return pos;
     }
 
@@ -180,8 +180,6 @@ public class ScrollRectHorizontalHelper : UnityEngine.EventSystems.UIBehaviour
         // Inverse of the column formula, rounded up and multiplied by constraintCount to give the
         // column's first index. x -230 with the numbers above gives column 2, which is index 6 at
         // count 3.
-        int indexY = Mathf.CeilToInt((pPos.x + gridSize.x * gridRectTrans.pivot.x - gridLayout.cellSize.x * 0.5f - gridLayout.padding.left) / (gridLayout.spacing.x + gridLayout.cellSize.x)) * gridLayout.constraintCount;
-
-        return indexY;
+        return Mathf.CeilToInt((pPos.x + gridSize.x * gridRectTrans.pivot.x - gridLayout.cellSize.x * 0.5f - gridLayout.padding.left) / (gridLayout.spacing.x + gridLayout.cellSize.x)) * gridLayout.constraintCount;
     }
 }

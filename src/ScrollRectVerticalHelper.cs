@@ -161,7 +161,7 @@ public class ScrollRectVerticalHelper : UnityEngine.EventSystems.UIBehaviour
         Vector3 pos = Vector3.zero;
         // Rows fill first. For example, with constraintCount 4, index 9 is column 1, row 2.
         int xIndex = pIndex % gridLayout.constraintCount;
-        int yIndex = (int)(pIndex / gridLayout.constraintCount);
+        int yIndex = pIndex / gridLayout.constraintCount;
         
         pos.x = -gridSize.x * gridRectTrans.pivot.x + gridLayout.padding.left + xIndex * gridLayout.cellSize.x + (gridLayout.cellSize.x * 0.5f) + xIndex * gridLayout.spacing.x;
         // Row centre from the top edge. Height 1000, pivot 0.5, no top padding, cell 100, spacing
@@ -173,12 +173,9 @@ public class ScrollRectVerticalHelper : UnityEngine.EventSystems.UIBehaviour
     private int getIndexByLocalPos(Vector3 pPos)
     {
         // Inverse of the row formula. y 230 with the numbers above gives 2.0.
-        float indexX =(gridSize.y * (1 - gridRectTrans.pivot.y) - gridLayout.cellSize.y * 0.5f - gridLayout.padding.top - pPos.y) / (gridLayout.spacing.y+ gridLayout.cellSize.y) ;
+        float yIndex =(gridSize.y * (1 - gridRectTrans.pivot.y) - gridLayout.cellSize.y * 0.5f - gridLayout.padding.top - pPos.y) / (gridLayout.spacing.y+ gridLayout.cellSize.y) ;
         // Clamped to 0..maxChildCount, floored, then multiplied by the count to give the row's
         // first index. Row 2 at count 4 gives 8.
-        int index2 = Mathf.FloorToInt(Mathf.Clamp(indexX, 0, maxChildCount)) * gridLayout.constraintCount;
-
-
-        return index2 ;
+        return Mathf.FloorToInt(Mathf.Clamp(yIndex, 0, maxChildCount)) * gridLayout.constraintCount;
     }
 }

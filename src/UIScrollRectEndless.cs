@@ -215,14 +215,14 @@ public class UIScrollRectEndless : MonoBehaviour , UnityEngine.EventSystems.IBeg
     {
         // Horizontally the helper goes opposite the drag. For example, delta.x 30 with dragFactor
         // 10 puts it at local x -300, clamped to ±565, or ±1125 on y.
-        dragEndSpeed = scrollDir == ScrollDir.horizontal ? (pVec).x * dragFactor : (pVec).y * dragFactor;
+        dragEndSpeed = scrollDir == ScrollDir.horizontal ? pVec.x * dragFactor : pVec.y * dragFactor;
         Vector3 dragVec = scrollDir == ScrollDir.horizontal ? Vector3.left * dragEndSpeed : Vector3.down * dragEndSpeed;
         dragVec.x = Mathf.Clamp(dragVec.x, -565f, 565f);
         dragVec.y = Mathf.Clamp(dragVec.y, -1125f, 1125f);
         dragRolerTrans.localPosition = dragVec;
 
-        float closestDis = 100000f;
-        float tempValue = float.MaxValue;
+        float childDis = 100000f;
+        float closestDis = float.MaxValue;
         Transform curTargetTrans = null;
 
         for (int i = 0; i < transform.childCount; i++)
@@ -230,17 +230,15 @@ public class UIScrollRectEndless : MonoBehaviour , UnityEngine.EventSystems.IBeg
             Transform child_i = transform.GetChild(i);
             if (scrollDir == ScrollDir.horizontal)
             {
-                closestDis = Mathf.Abs(child_i.position.x - dragRolerTrans.position.x);
+                childDis = Mathf.Abs(child_i.position.x - dragRolerTrans.position.x);
             }
             else
             {
-                closestDis = Mathf.Abs(child_i.position.y - dragRolerTrans.position.y);
+                childDis = Mathf.Abs(child_i.position.y - dragRolerTrans.position.y);
             }
-            // tempValue holds the smallest distance found so far; closestDis is recomputed for
-            // each child.
-            if (closestDis < tempValue)
+            if (childDis < closestDis)
             {
-                tempValue = closestDis;
+                closestDis = childDis;
                 curTargetTrans = child_i.transform;
             }
         }
